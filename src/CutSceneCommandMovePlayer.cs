@@ -1,0 +1,13 @@
+/// <summary>
+/// Moves the player character toward this command's transform.
+/// </summary>
+public sealed class CutSceneCommandMovePlayer : CutSceneCommandMoveCharacter
+{
+	protected override Character Character
+	{
+		get
+		{
+			return Scene.Player;
+		}
+	}
+}

@@ -1,0 +1,5 @@
+/// <summary>
+/// Common base for this game's store items. It adds no members.
+/// </summary>
+public abstract class SVStoreFrontItem : StoreFrontItem {
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class StoreFrontLogger: LoggerSingleton<StoreFrontLogger>
+{
+    public StoreFrontLogger()
+    {
+        SetLoggerName("Package.StoreFront");
+    }
+}

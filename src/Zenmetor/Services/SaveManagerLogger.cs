@@ -1,0 +1,12 @@
+using Logging;
+
+namespace Zenmetor.Services
+{    
+    public sealed class SaveManagerLogger : LoggerSingleton<SaveManagerLogger>
+    {
+        public SaveManagerLogger()
+        {
+            SetLoggerName("App.Services.SaveManager");
+        }
+    }
+}
