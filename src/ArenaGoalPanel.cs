@@ -37,7 +37,7 @@ public class ArenaGoalPanel : MonoBehaviour
         IsObsolete = isObsolete;
         Goal = goal;
 
-        GameData.ArenaGoalsData data = Singleton<GameDataManager>.Instance.GameData.arenaGoals[goal];
+        GameData.ArenaGoalsData data = Singleton.GameData.arenaGoals[goal];
 
         TitleText.Text = System.String.Format(Strings.GetString(data.Name), PlayerData.ArenaGoalInfo.LimitForType(info.type, data));
         // Only goals whose Save mode is "+" count up, so only they show how many remain, limit

@@ -1,7 +1,5 @@
 using Zenmetor.Localization;
 using UnityEngine;
-using Common;
-using ShadowGun;
 
 public class ArenaModeFinishPopup : UIWindow
 {

@@ -50,31 +50,31 @@ public class ArenaWaves : SpawnScenario
 	{
 		base.Start();
 		
-		if (Singleton<PlayerData>.instance.startFrom != string.Empty)
+		if (Singleton.PlayerData.startFrom != string.Empty)
 		{
 			// A saved start point replaces the default of -1 and is cleared so it applies only
 			// once.
-			currentWave = int.Parse(Singleton<PlayerData>.instance.startFrom);
-			Singleton<PlayerData>.instance.startFrom = string.Empty;
+			currentWave = int.Parse(Singleton.PlayerData.startFrom);
+			Singleton.PlayerData.startFrom = string.Empty;
 		}
 		
-		allGoals = Singleton<GameData>.instance.arenaGoals;
-		currentGoals = Singleton<PlayerData>.instance.ArenaGoals;
-		conf = Singleton<GameData>.instance.arenaConf;
+		allGoals = Singleton.GameData.arenaGoals;
+		currentGoals = Singleton.PlayerData.ArenaGoals;
+		conf = Singleton.GameData.arenaConf;
 		
 		RefreshGoals();
 		
 		Scene.Player.OnHurtExternal += OnHurtPlayer;
 		
-		Singleton<GameEvents>.instance.OnWeaponShot += OnWeaponShot;
-		Singleton<GameEvents>.instance.OnEnemyHit += OnEnemyHit;
-		Singleton<GameEvents>.instance.OnEnemyKill += OnEnemyKill;
-		Singleton<GameEvents>.instance.OnEnemyHeadshot += OnEnemyHeadshot;
-		Singleton<GameEvents>.instance.OnEnemyDismemberment += OnEnemyDismemberment;
-		Singleton<GameEvents>.instance.OnEnemyMutilated += OnEnemyMutilated;
+		Singleton.GameEvents.OnWeaponShot += OnWeaponShot;
+		Singleton.GameEvents.OnEnemyHit += OnEnemyHit;
+		Singleton.GameEvents.OnEnemyKill += OnEnemyKill;
+		Singleton.GameEvents.OnEnemyHeadshot += OnEnemyHeadshot;
+		Singleton.GameEvents.OnEnemyDismemberment += OnEnemyDismemberment;
+		Singleton.GameEvents.OnEnemyMutilated += OnEnemyMutilated;
 
-		Singleton<FpsCounter>.instance.debugInfo += delegate { return "goals: " + string.Join(", ", ((from p in currentGoals select string.Format("{0}~{1} ({2}/{3})", p.Key, p.Value.type, p.Value.counter, PlayerData.ArenaGoalInfo.LimitForType(p.Value.type, allGoals[p.Key]))).ToArray())); };
-		Singleton<FpsCounter>.instance.debugInfo += delegate { return string.Format("overkill head: {0}, dismember: {1}, hand: {2}", OverkillHeadshots, OverkillDismembers, OverkillHands); };
+		Singleton.FpsCounter.debugInfo += delegate { return "goals: " + string.Join(", ", ((from p in currentGoals select string.Format("{0}~{1} ({2}/{3})", p.Key, p.Value.type, p.Value.counter, PlayerData.ArenaGoalInfo.LimitForType(p.Value.type, allGoals[p.Key]))).ToArray())); };
+		Singleton.FpsCounter.debugInfo += delegate { return string.Format("overkill head: {0}, dismember: {1}, hand: {2}", OverkillHeadshots, OverkillDismembers, OverkillHands); };
 	}
 
 	public bool IsBonusRewardHard()
@@ -100,7 +100,7 @@ public class ArenaWaves : SpawnScenario
 	
 	private void SuggestMerc()
 	{
-		ConsumableShopItem mercItem = Singleton<ShopData>.instance.GetConsumableShopItemByItem("Mercenary");
+		ConsumableShopItem mercItem = Singleton.ShopData.GetConsumableShopItemByItem("Mercenary");
 		
 		MercenaryHiringPopup popup = Util.CreateGameObject("MercenaryHiringPopup").GetComponent<MercenaryHiringPopup>();
 		popup.YesButtonLabel.Text = string.Format("{0} (^{1})", Strings.GetString("Yes"), mercItem.Price);
@@ -131,7 +131,7 @@ public class ArenaWaves : SpawnScenario
 			mercItem.OnActualPurchase -= purchased;
 		});
 		
-		Singleton<UI>.instance.PopupManager.AddPopup(popup);
+		Singleton.UI.PopupManager.AddPopup(popup);
 	}
 
 	protected override void OnDestroy()
@@ -141,17 +141,17 @@ public class ArenaWaves : SpawnScenario
 			Scene.Player.OnHurtExternal -= OnHurtPlayer;
 		}
 		
-		if (Singleton<GameEvents>.Exists())
+		if (Singleton.Exists())
 		{
-			Singleton<GameEvents>.instance.OnWeaponShot -= OnWeaponShot;
-			Singleton<GameEvents>.instance.OnEnemyHit -= OnEnemyHit;
-			Singleton<GameEvents>.instance.OnEnemyKill -= OnEnemyKill;
-			Singleton<GameEvents>.instance.OnEnemyHeadshot -= OnEnemyHeadshot;
-			Singleton<GameEvents>.instance.OnEnemyDismemberment -= OnEnemyDismemberment;
-			Singleton<GameEvents>.instance.OnEnemyMutilated -= OnEnemyMutilated;
+			Singleton.GameEvents.OnWeaponShot -= OnWeaponShot;
+			Singleton.GameEvents.OnEnemyHit -= OnEnemyHit;
+			Singleton.GameEvents.OnEnemyKill -= OnEnemyKill;
+			Singleton.GameEvents.OnEnemyHeadshot -= OnEnemyHeadshot;
+			Singleton.GameEvents.OnEnemyDismemberment -= OnEnemyDismemberment;
+			Singleton.GameEvents.OnEnemyMutilated -= OnEnemyMutilated;
 		}
 		
-		if (Singleton<PlayerData>.Exists())
+		if (Singleton.Exists())
 		{
 			// Goals whose data does not mark Save as "+" lose their progress when the arena
 			// closes. The loop runs over a copy of the dictionary while the counters are changed.
@@ -220,7 +220,7 @@ public class ArenaWaves : SpawnScenario
 	
 	protected override void Generate()
 	{
-		var waves = Singleton<GameData>.instance.arenaWaves;
+		var waves = Singleton.GameData.arenaWaves;
 		
 		var isLooped = false;
 		// When no configured wave is at or above currentWave, the run has passed the last wave:
@@ -282,7 +282,7 @@ public class ArenaWaves : SpawnScenario
 			AddSpawnSequence(specials.Count, () => Scene.Spawner.SpecialZombie((Spawner.SpecialType) System.Enum.Parse(typeof(Spawner.SpecialType), specials[index++], true), wave.SpecialTier > 1 ? 100 : 0).Invoke(), delay: wave.Delay, interval: tempo);
 		}
 		
-		GameAnalytics.LogAMFinishedWave(Singleton<PlayerData>.instance.Level, currentWave, scoreTotal, revives, mercWasHired ? 1 : 0);
+		GameAnalytics.LogAMFinishedWave(Singleton.PlayerData.Level, currentWave, scoreTotal, revives, mercWasHired ? 1 : 0);
 		
 		base.Generate();
 	}
@@ -298,12 +298,12 @@ public class ArenaWaves : SpawnScenario
 		// second has passed, and the other way round.
 		if (notifies.Count > 0 && !notifiesTimer.IsRunning())
 		{
-			Singleton<UI>.instance.Hud.ShowNotifier(notifies.Dequeue());
+			Singleton.UI.Hud.ShowNotifier(notifies.Dequeue());
 			notifiesTimer.Run(1f);
 		}
 		if (notifiesLong.Count > 0 && !notifiesTimer.IsRunning())
 		{
-			Singleton<UI>.instance.Hud.ShowNotifierLong(notifiesLong.Dequeue());
+			Singleton.UI.Hud.ShowNotifierLong(notifiesLong.Dequeue());
 			notifiesTimer.Run(3f);
 		}
 		
@@ -354,23 +354,23 @@ public class ArenaWaves : SpawnScenario
 	
 	public static bool IsObsolete(string goal)
 	{
-		var current = Singleton<PlayerData>.instance.ArenaGoals;
+		var current = Singleton.PlayerData.ArenaGoals;
 		// A daily goal is obsolete one full day after the last daily was handed out, measured in
 		// local time.
-		return current.ContainsKey(goal) && current[goal].type == "d" && System.DateTime.Now >= Singleton<PlayerData>.instance.LastArenaDailyGoalReceived + new System.TimeSpan(1, 0, 0, 0);
+		return current.ContainsKey(goal) && current[goal].type == "d" && System.DateTime.Now >= Singleton.PlayerData.LastArenaDailyGoalReceived + new System.TimeSpan(1, 0, 0, 0);
 	}
 	
 	public static Dictionary<string, PlayerData.ArenaGoalInfo> RefreshGoals()
 	{
-		var myGoals = Singleton<PlayerData>.instance.ArenaGoals;
-		var allGoals = Singleton<GameData>.instance.arenaGoals;
+		var myGoals = Singleton.PlayerData.ArenaGoals;
+		var allGoals = Singleton.GameData.arenaGoals;
 		var result = new Dictionary<string, PlayerData.ArenaGoalInfo>();
 
-		Singleton<PlayerData>.instance.LastCompletedArenaGoals.Clear();
+		Singleton.PlayerData.LastCompletedArenaGoals.Clear();
 		
 		// After a day has passed, every daily goal is dropped and one random goal from the full
 		// table is issued as the new daily. Its key may overwrite an existing non-daily entry.
-		if (System.DateTime.Now >= Singleton<PlayerData>.instance.LastArenaDailyGoalReceived + new System.TimeSpan(1, 0, 0, 0))
+		if (System.DateTime.Now >= Singleton.PlayerData.LastArenaDailyGoalReceived + new System.TimeSpan(1, 0, 0, 0))
 		{
 			foreach (var goal in (from p in myGoals where p.Value.type == "d" select p.Key).ToList())
 			{
@@ -378,7 +378,7 @@ public class ArenaWaves : SpawnScenario
 			}
 			if ((from p in myGoals where p.Value.type == "d" select p.Key).Count() == 0)
 			{
-				Singleton<PlayerData>.instance.LastArenaDailyGoalReceived = System.DateTime.Now;
+				Singleton.PlayerData.LastArenaDailyGoalReceived = System.DateTime.Now;
 
 				var goal = (from n in (from p in allGoals select p.Key).ToList().Shuffled() select n).First();
 				myGoals[goal] = new PlayerData.ArenaGoalInfo { type = "d" };
@@ -395,7 +395,7 @@ public class ArenaWaves : SpawnScenario
 				if (myGoals.ContainsKey(goal.Key)) {
 					continue;
 				}
-				if (Singleton<PlayerData>.instance.CompletedArenaGoals.Contains(goal.Key + "~" + goal.Value)) {
+				if (Singleton.PlayerData.CompletedArenaGoals.Contains(goal.Key + "~" + goal.Value)) {
 					continue;
 				}
 				myGoals[goal.Key] = new PlayerData.ArenaGoalInfo { type = goal.Value };
@@ -411,7 +411,7 @@ public class ArenaWaves : SpawnScenario
 	
 	public static System.Collections.Generic.IEnumerable<KeyValuePair<string, string>> QueryAllGoals()
 	{
-		var allGoals = Singleton<GameData>.instance.arenaGoals;
+		var allGoals = Singleton.GameData.arenaGoals;
 
 		// All goals are offered as type "a" first, then "b", then "c". Within each type, shuffling
 		// first breaks ties among equal Order values at random.
@@ -427,20 +427,20 @@ public class ArenaWaves : SpawnScenario
 		NotifyGoal(string.Format(Strings.GetString("Challenge completed:") + " " + Strings.GetString(allGoals[goal].Name), PlayerData.ArenaGoalInfo.LimitForType(currentGoals[goal].type, allGoals[goal])), allGoals[goal].Score, allGoals[goal].Soft, allGoals[goal].Xp, allGoals[goal].Hard);
 		// The completion key is "goal~type", so the same goal can be issued again under a
 		// different type.
-		Singleton<PlayerData>.instance.CompletedArenaGoals.Add(goal + "~" + type);
-		Singleton<PlayerData>.instance.LastCompletedArenaGoals[goal] = currentGoals[goal];
+		Singleton.PlayerData.CompletedArenaGoals.Add(goal + "~" + type);
+		Singleton.PlayerData.LastCompletedArenaGoals[goal] = currentGoals[goal];
 		currentGoals.Remove(goal);
 	}
 	
 	public static void CompleteAllCurrentGoals()
 	{
-		var myGoals = Singleton<PlayerData>.instance.ArenaGoals;
+		var myGoals = Singleton.PlayerData.ArenaGoals;
 		foreach (var c in new Dictionary<string, PlayerData.ArenaGoalInfo>(myGoals)) {
 			var goal = c.Key;
 			var type = c.Value.type;
-			Singleton<PlayerData>.instance.CompletedArenaGoals.Add(goal + "~" + type);
+			Singleton.PlayerData.CompletedArenaGoals.Add(goal + "~" + type);
 			// The loop runs over a copy because entries are removed from myGoals inside it.
-			Singleton<PlayerData>.instance.LastCompletedArenaGoals[goal] = myGoals[goal];
+			Singleton.PlayerData.LastCompletedArenaGoals[goal] = myGoals[goal];
 			myGoals.Remove(goal);
 		}
 	}

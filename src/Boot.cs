@@ -1,6 +1,6 @@
 using System.IO;
 using System.Collections;
-using Logging;
+using static Logging;
 using Zenmetor.AssetBundles;
 using Zenmetor.DynamicContentPipeline;
 

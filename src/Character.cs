@@ -541,7 +541,7 @@ public class Character : MonoBehaviourAndLog
 		ChangeState(newState, State.None, 0);
 	}
 
-	protected virtual void ChangeState(State newState, State nextState_, float nextStateDelay_)
+	protected virtual void ChangeState(State newState, State nextState_, float nextStateDelay_ = 0)
 	{
 	    // A character that starts Appearing gets no shadow in Start, so one is made on its first
 	    // change of state.
@@ -780,9 +780,9 @@ public class Character : MonoBehaviourAndLog
 	    // though the null entries stay in the cache.
 	    if (shadowOccluders.Count == 0)
 	    {
-            var occluder1 = QuickFindChild(this, "Point01/HIP_locator/Bip01hip_Bone") ?? FindCustomChild(this, n => n.name.ToLower().EndsWith("hip_bone"));
-	        var occluder2 = QuickFindChild(this, "Point01/HIP_locator/Bip01hip_Bone/Bip01R_thigh_Bone/Bip01R_leg_Bone/Bip01R_foot_Bone") ?? FindCustomChild(this, n => n.name.ToLower().EndsWith("l_leg_bone"));
-	        var occluder3 = QuickFindChild(this, "Point01/HIP_locator/Bip01hip_Bone/Bip01L_thigh_Bone/Bip01L_leg_Bone/Bip01L_foot_Bone") ?? FindCustomChild(this, n => n.name.ToLower().EndsWith("r_leg_bone"));
+            var occluder1 = Util.QuickFindChild(this, "Point01/HIP_locator/Bip01hip_Bone") ?? Util.FindCustomChild(this, n => n.name.ToLower().EndsWith("hip_bone"));
+	        var occluder2 = Util.QuickFindChild(this, "Point01/HIP_locator/Bip01hip_Bone/Bip01R_thigh_Bone/Bip01R_leg_Bone/Bip01R_foot_Bone") ?? Util.FindCustomChild(this, n => n.name.ToLower().EndsWith("l_leg_bone"));
+	        var occluder3 = Util.QuickFindChild(this, "Point01/HIP_locator/Bip01hip_Bone/Bip01L_thigh_Bone/Bip01L_leg_Bone/Bip01L_foot_Bone") ?? Util.FindCustomChild(this, n => n.name.ToLower().EndsWith("r_leg_bone"));
 	        shadowOccluders.Add(occluder1);
             shadowOccluders.Add(occluder2);
             shadowOccluders.Add(occluder3);
@@ -832,11 +832,11 @@ public class Character : MonoBehaviourAndLog
             oclud.Cleanup();
             oclud.SetAdaptiveMode(true);
             GameObject occluder;
-            occluder = FindCustomChild(biped, n => n.name.EndsWith("hip_Bone"));
+            occluder = Util.FindCustomChild(biped, n => n.name.EndsWith("hip_Bone"));
             oclud.AddOccluder(occluder.transform, 0.5f);
-            occluder = FindCustomChild(biped, n => n.name.EndsWith("L_leg_Bone"));
+            occluder = Util.FindCustomChild(biped, n => n.name.EndsWith("L_leg_Bone"));
             oclud.AddOccluder(occluder.transform, 0.25f);
-            occluder = FindCustomChild(biped, n => n.name.EndsWith("R_leg_Bone"));
+            occluder = Util.FindCustomChild(biped, n => n.name.EndsWith("R_leg_Bone"));
             oclud.AddOccluder(occluder.transform, 0.25f);
         }
     }

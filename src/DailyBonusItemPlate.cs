@@ -1,8 +1,5 @@
 using UnityEngine;
 using Zenmetor.Localization;
-using ShadowGun;
-using ShadowGun.Configuration;
-using ShadowGun.Serialization;
 
 public class DailyBonusItemPlate : MonoBehaviour
 {

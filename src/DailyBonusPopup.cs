@@ -1,8 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ShadowGun;
-using Common;
-using ShadowGun.Configuration;
 using Zenmetor.Localization;
 
 public class DailyBonusPopup : UIWindow

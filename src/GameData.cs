@@ -206,6 +206,30 @@ public class GameData : MonoBehaviour
 	[Serializable]
 	public class AchievementData
 	{
+		public enum AchievementId
+		{
+			character_save_survivors,
+			storyline_rescue_events,
+			items_collect_resources,
+			combat_kill_enemies,
+			combat_kill_special_enemies,
+			combat_kill_enemies_with_dismemberment,
+			items_collect_treasures,
+			combat_kill_enemies_with_headshot,
+			combat_proficiency_assault_rifles,
+			combat_proficiency_exotics,
+			combat_proficiency_melee,
+			combat_proficiency_pistols,
+			combat_proficiency_shotguns,
+			combat_proficiency_sniper_rifles,
+			combat_accumulated_shots_pistols,
+			combat_accumulated_shots_shotguns,
+			combat_accumulated_shots_sniper_rifles,
+			combat_accumulated_shots_assault_rifles,
+			combat_accumulated_shots_exotics,
+			items_buy_weapons,
+		}
+
 		public int Id;
 		public string GameCenterId = string.Empty;
 		[Localize]
@@ -945,9 +969,9 @@ public class GameData : MonoBehaviour
 
 	public static bool IsStorylineMission(Mission.Type type)
 	{
-		// Range check over enum order: every type declared between Story1 and StoryDLC4 counts as
+		// Range check over enum order: every type declared between Story1 and Story25 counts as
 		// storyline.
-		return type >= Mission.Type.Story1 && type <= Mission.Type.StoryDLC4;
+		return type >= Mission.Type.Story1 && type <= Mission.Type.Story25;
 	}
 
 	public bool IsStorylineMission (int missionIndex)

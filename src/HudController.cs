@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using EZGUI.Screenplay;
 using Zenmetor.Localization;
 using UnityEngine;
 

@@ -251,7 +251,7 @@ public class Human : Character {
 	{
 		lastDamageTime = Time.time;
 		OnHurtExternal(info);
-		if (info.type == DamageType.Melee)
+		if (info.type == DamageInfo.Type.Melee)
 			lastMeleeDamageTime = Time.time;
 		if (_humanAnimation && this is Player)
 			_humanAnimation.AnimateDamage(transform.worldToLocalMatrix.MultiplyVector(info.momentum.normalized * -1));

@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using Zenmetor.Localization;
-using UI;
 using UnityEngine;
 
 /// <summary>

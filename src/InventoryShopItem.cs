@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Xml.Serialization;
 using Zenmetor.Localization;
-using UI;
 using UnityEngine;
 
 /// <summary>

@@ -24,7 +24,7 @@ public class LeaderboardsWidget : MonoBehaviour {
 	
 	public void Populate(Leaderboards.LeaderboardType type)
 	{
-		int myBestScore = type == Leaderboards.LeaderboardType.Gates ? Singleton.PlayerData.PlayerStatistics.GetSurvivalGatesBestScore() : Singleton.PlayerData.PlayerStatistics.GetSurvivalArenaBestScore();
+		int myBestScore = type == Leaderboards.LeaderboardType.Survival1 ? Singleton.PlayerData.PlayerStatistics.GetSurvivalGatesBestScore() : Singleton.PlayerData.PlayerStatistics.GetSurvivalArenaBestScore();
 		
 		_font = FontStore.GetFont(Zenmetor.AssetMapping.AssetMapper.Instance.MapObjectOrDefault<TextAsset>(UserText.font, UserText.font));
 

@@ -29,7 +29,7 @@ public class MapNarrative : MonoBehaviour
 
     /// <summary>
     /// Returns unlocked locations of the given kind, whether or not they already hold a mission;
-    /// RandomTown matches every unlocked location.
+    /// Any matches every unlocked location.
     /// </summary>
     private MapLocation[] GetLocations(GameData.MissionLocation missionLocation)
     {
@@ -41,7 +41,7 @@ public class MapNarrative : MonoBehaviour
         {
             if (l.Level <= PlayerData.Instance.Level)
             {
-                if ((l.Location == missionLocation) || (missionLocation == GameData.MissionLocation.RandomTown))
+                if ((l.Location == missionLocation) || (missionLocation == GameData.MissionLocation.Any))
                 {
                     locations[index] = l;
                     index++;
@@ -70,7 +70,7 @@ public class MapNarrative : MonoBehaviour
         {
             if (!l.HasMission && (l.Level <= PlayerData.Instance.Level))
             {
-                if ((l.Location == missionLocation) || (missionLocation == GameData.MissionLocation.RandomTown))
+                if ((l.Location == missionLocation) || (missionLocation == GameData.MissionLocation.Any))
                 {
                     locations[index] = l;
                     index++;
@@ -106,7 +106,7 @@ public class MapNarrative : MonoBehaviour
                     PlayerData.Instance.QueueMission(missionIndex);
                     GameData.MissionLocation missionLocation = GetMissionByIndex(missionIndex).Location;
 
-                    if ((l.Location == missionLocation) || (missionLocation == GameData.MissionLocation.RandomTown))
+                    if ((l.Location == missionLocation) || (missionLocation == GameData.MissionLocation.Any))
                     {
                         locations[index] = l;
                         index++;
@@ -178,7 +178,7 @@ public class MapNarrative : MonoBehaviour
     }
 
     /// <summary>
-    /// Places at most one storyline mission (Type &gt;= First); the others are queued again.
+    /// Places at most one storyline mission (Type &gt;= Story1); the others are queued again.
     /// </summary>
     private void AssignStorylineMissions()
     {
@@ -188,7 +188,7 @@ public class MapNarrative : MonoBehaviour
         for (int i = num; i > 0; i--)
         {
             int missionIndex = PlayerData.Instance.PopMission();
-            if (GetMissionByIndex(missionIndex).Type >= Mission.Type.First)
+            if (GetMissionByIndex(missionIndex).Type >= Mission.Type.Story1)
             {
                 MapLocation[] locs = GetAvailableLocations(GetMissionByIndex(missionIndex).Location);
                 // With no free location of the right kind, one occupied location is emptied at
@@ -563,14 +563,14 @@ public class MapNarrative : MonoBehaviour
     }
 
     /// <summary>
-    /// The storyline ticket maps to a mission type counted up from First, so ticket 2 means First +
+    /// The storyline ticket maps to a mission type counted up from Story1, so ticket 2 means Story1 +
     /// 2.
     /// </summary>
     private void GenerateStoryline()
     {
         if (PlayerData.Instance.StorylineTicket < Singleton.GameData.GetStorylineLength())
         {
-            Mission.Type first = Mission.Type.First;
+            Mission.Type first = Mission.Type.Story1;
             Mission.Type missionType = first + PlayerData.Instance.StorylineTicket;
 
             // Reverse search to prefer last redefined mission
@@ -615,7 +615,7 @@ public class MapNarrative : MonoBehaviour
                         && (Singleton.PlayerData.Level <= mission.MaxLevel)
                         && (mission.Type == pool.Type)
                         && (mission.Difficulty == pool.Difficulty)
-                        && (mission.Type < Mission.Type.First))
+                        && (mission.Type < Mission.Type.Story1))
                     {
                         indices.Add(i);
                     }

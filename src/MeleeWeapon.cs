@@ -88,8 +88,8 @@ public class MeleeWeapon : Weapon
 
     public DamageInfo.Type DamageType
     {
-        // Looping (stab) weapons report LaserBeam damage, all others Impact.
-        get { return _hasLoopMeleeAnimation ? DamageInfo.Type.LaserBeam : DamageInfo.Type.Impact; }
+        // Looping (stab) weapons report Laceration damage, all others Melee.
+        get { return _hasLoopMeleeAnimation ? DamageInfo.Type.Laceration : DamageInfo.Type.Melee; }
     }
 
     // -------------------------------------------------------------------------------

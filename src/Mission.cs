@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
-using Assets.Scripts.Common;
 using UnityEngine;
 using Random = System.Random;
 
@@ -670,7 +669,7 @@ public class Mission : MonoBehaviourAndLog
                     log.Debug(wave.gameObject, "added to hell from {0}: {1} zombies{2}",
                         TaskIdFromNode(wave.gameObject),
                         wave.GetQuantity(),
-                        wave.specialType == ScenarioWave.SpecialType.None ? string.Empty :
+                        wave.specialType == Spawner.SpecialType.Any ? string.Empty :
                         string.Format(", {0} {1}", wave.GetSpecialQuantity(), wave.specialType.ToString().ToLower())
                     );
                 }

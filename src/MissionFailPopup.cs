@@ -46,16 +46,16 @@ public class MissionFailPopup : UIWindow
             RewardHard.Text = GUIUtils.ColorYellowHard + GUIUtils.GetSymbolForCurrency("hard") + " " + BonusStringParensless(reward.hardCurrency);
         else
             RewardHard.gameObject.active = false;
-        bool showDefib = Singleton<DataManager>.Instance.GameData.DefibrillatorOnFailEnabled;
+        bool showDefib = Singleton.GameData.DefibrillatorOnFailEnabled;
         if (showDefib)
             AdviceText.Text = Strings.GetString("USE DEFIBRILATOR TO REVIVE\n AND CONTINUE ON MISSION");
         else
             AdviceText.Text = Strings.GetString("Equip better weapons to deal with tougher zombies, use medkits and power ups to aid you in battle, throw beacon grenades to distract enemies!");
-        TitleText.Text = failure == GameEvents.MissionFailure.EvelynKilled ? Strings.GetString("Evelyn was killed") : Strings.GetString("Survivor was killed");
-        _consumableItem = Singleton<ShopManager>.Instance.GetConsumableShopItemByItem("Defibrillator");
+        TitleText.Text = failure == GameEvents.MissionFailure.PlayerKilled ? Strings.GetString("Evelyn was killed") : Strings.GetString("Survivor was killed");
+        _consumableItem = Singleton.ShopData.GetConsumableShopItemByItem("Defibrillator");
         // Recorded before any purchase so the revive callbacks can tell whether the player owned a
         // defibrillator before this screen opened.
-        _initialCountOfConsumableItems = Singleton<PlayerManager>.Instance.GetConsumableCount(_consumableItem.item);
+        _initialCountOfConsumableItems = Singleton.PlayerData.GetConsumableCount(_consumableItem.item);
         ReviveWidget.SetItem(_consumableItem);
         (ReviveWidget.StoreFrontItem as ConsumableStoreFrontItemPlate).ShowUseButton = true;
         // Unsubscribed in OnDestroy; without that the shop item would keep calling a destroyed

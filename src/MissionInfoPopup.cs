@@ -38,7 +38,7 @@ public class MissionInfoPopup : UIWindow
 
         GUIUtils.HookButton(CloseButton, Close);
         // The second hook adds to the first, so closing also stops any voice-over.
-        GUIUtils.HookButton(CloseButton, delegate { Singleton<ThemeController>.Instance.StopVoiceOver(); });
+        GUIUtils.HookButton(CloseButton, delegate { Singleton.MainTheme.StopVoiceOver(); });
     }
 
     protected override void Start()
@@ -51,7 +51,7 @@ public class MissionInfoPopup : UIWindow
 
     public virtual void Init(MapNarrative mapNarrative, MapLocation mapLocation)
     {
-        if (Singleton<GameManager>.Instance.Quality.ShowLoadingScreenBackgrounds)
+        if (Singleton.Quality.ShowLoadingScreenBackgrounds)
         {
             if (ImageLeft != null)
             {
@@ -80,13 +80,13 @@ public class MissionInfoPopup : UIWindow
             GUIUtils.HookButton(StartButton, delegate
                                                  {
                                                      PlayerData.Instance.CurrentLocation = mapNarrative.SelectedLocation;
-                                                     Singleton<GameManager>.Instance.GoToGameLevel(missionData.Scene, missionData.Type);
+                                                     Singleton.Game.GoToGameLevel(missionData.Scene, missionData.Type);
                                                  });
         }
 
         if (LocationImage != null)
         {
-            var ld = Singleton<GameDataManager>.Instance.GetSceneData(mapLocation.MissionData.Scene);
+            var ld = Singleton.GameData.GetSceneData(mapLocation.MissionData.Scene);
             Texture2D t = null;
             if (ld != null)
             {
@@ -116,7 +116,7 @@ public class MissionInfoPopup : UIWindow
     {
         if (_voiceOver != string.Empty && IsTopmost())
         {
-            Singleton<ThemeController>.Instance.PlayVoiceOver(_voiceOver);
+            Singleton.MainTheme.PlayVoiceOver(_voiceOver);
             _voiceOver = string.Empty;
         }
     }

@@ -24,7 +24,7 @@ public class MissionLockedPopup : UsualMissionInfoPopup
     public override void Init(MapNarrative mapNarrative, MapLocation mapLocation)
     {
         // Required by the current act minus progress; 1 or less uses the singular text.
-        int missionsRemaining = Singleton<GameDataManager>.Instance.Acts[Singleton<PlayerManager>.Instance.Act].Required - Singleton<PlayerManager>.Instance.StorylineProgress;        
+        int missionsRemaining = Singleton.GameData.Acts[Singleton.PlayerData.Act].Required - Singleton.PlayerData.StorylineProgress;        
         DescriptionText.Text = missionsRemaining > 1 ? Strings.GetStringFormat("Complete {0} missions to unlock.", missionsRemaining) : Strings.GetString("Complete 1 mission to unlock.");                    
 
         base.Init(mapNarrative, mapLocation);

@@ -27,7 +27,7 @@ public class NewItemAvailablePopup : UIWindow
 
         // Removes the close button component, so the popup is dismissed by checkout or a purchase.
         Destroy(CloseButton);
-        Singleton<GameEvents>.Instance.OnItemPurchase += OnItemPurchase;
+        Singleton.GameEvents.OnItemPurchase += OnItemPurchase;
     }
 
     #endregion
@@ -49,14 +49,14 @@ public class NewItemAvailablePopup : UIWindow
                                                 {
                                                     Close();
                                                     if(item is WeaponShopItem)
-                                                        Singleton<GameManager>.Instance.UI.Store.CompareWeapon(item as WeaponShopItem);
+                                                        Singleton.UI.Store.CompareWeapon(item as WeaponShopItem);
                                                     else
                                                     {
-                                                        Singleton<GameManager>.Instance.UI.Store.Show();
-                                                        ShopConfigGroup group = Singleton<ShopManager>.Instance.FindGroupWithItem(item);
+                                                        Singleton.UI.Store.Show();
+                                                        ShopConfigGroup group = Singleton.ShopData.FindGroupWithItem(item);
                                                         UnityEngine.Debug.Log(group != null ? group.nameId : null);
                                                         if (group != null)
-                                                            Singleton<GameManager>.Instance.UI.Store.SelectGroup(group.id);
+                                                            Singleton.UI.Store.SelectGroup(group.id);
                                                     }
                                                 });
         
@@ -65,9 +65,9 @@ public class NewItemAvailablePopup : UIWindow
     protected override void OnDestroy()
     {
         // The events singleton may already be gone during shutdown.
-        if (Singleton<GameEvents>.Exists())
+        if (Singleton.Exists())
         {
-            Singleton<GameEvents>.Instance.OnItemPurchase -= OnItemPurchase;
+            Singleton.GameEvents.OnItemPurchase -= OnItemPurchase;
         }
 
         base.OnDestroy();

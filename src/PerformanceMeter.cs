@@ -1,5 +1,4 @@
 // Measures average FPS over consecutive blocks of BufferSize frames.
-using Device;
 using UnityEngine;
 
 public class PerformanceMeter : MonoBehaviour

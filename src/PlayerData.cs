@@ -395,7 +395,7 @@ public class PlayerData : MonoBehaviourAndLog
 	/// Shuffle inserts at a random position in [0, Count). Because Range's upper bound is exclusive
 	/// for ints, a shuffled mission never lands last. An empty queue simply appends.
 	/// </summary>
-	public void QueueMission(int missionIndex, bool shuffle)
+	public void QueueMission(int missionIndex, bool shuffle = false)
 	{
 		if (shuffle && _data.QueuedMissions.Count > 0)
 		{

@@ -247,7 +247,7 @@ public class PlayerStatistics : MissionStatistics
 	}
 
 	/// <summary>
-	/// The first completion ever, or any mission of type Challenge04 or later, resets storyline
+	/// The first completion ever, or any mission of type Story1 or later, resets storyline
 	/// progress and issues a new ticket; every other completion only advances progress.
 	/// </summary>
 	public void OnMissionCompleted(string location)
@@ -256,7 +256,7 @@ public class PlayerStatistics : MissionStatistics
 		if (Singleton.PlayerData.HasMission(location))
 		{
 			int mission = Singleton.PlayerData.GetMission(location);
-			flag = flag || Singleton.GameData.Missions[mission].Type >= Mission.Type.Challenge04;
+			flag = flag || Singleton.GameData.Missions[mission].Type >= Mission.Type.Story1;
 		}
 		if (flag)
 		{

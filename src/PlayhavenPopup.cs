@@ -23,10 +23,10 @@ public class PlayhavenPopup : UIWindow
     {
         if (_activated && TimeControl.RealTime - _activationTime > 1.2f)
         {
-            if (Singleton<GameManager>.Instance.PlayHavenMissionEnd)
+            if (Singleton.Game.PlayHavenMissionEnd)
             {
                 string placement = string.Empty;
-                var missionIndex = Singleton<GameManager>.Instance.LastPlayedMissionNumber;
+                var missionIndex = Singleton.Game.LastPlayedMissionNumber;
                 // Missions 1 and 2 are tutorial placements; later ones count from 1, so mission 5
                 // is "mission_end_3" and mission 13 onward is "mission_end_11plus".
                 switch (missionIndex)
@@ -46,7 +46,7 @@ public class PlayhavenPopup : UIWindow
                 }
 
                 // Cleared even when ads are disabled so the request is not retried.
-                Singleton<GameManager>.Instance.PlayHavenMissionEnd = false;
+                Singleton.Game.PlayHavenMissionEnd = false;
                 if (QualitySetter.PlayHavenEnabled)
                 {
                     PlayHavenInterface.CancelCurrentContentRequest();
@@ -57,7 +57,7 @@ public class PlayhavenPopup : UIWindow
 
             // The launch placement is asked once per run, only at 200 XP or more; the flag is set
             // even when ads are off.
-            if (!App.PlayHavenGameLaunch && Singleton<PlayerManager>.Instance.XP >= 200)
+            if (!App.PlayHavenGameLaunch && Singleton.PlayerData.XP >= 200)
             {
                 if (QualitySetter.PlayHavenEnabled)
                 {

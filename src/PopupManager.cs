@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Zenmetor.Localization;
 using System;
-using AJavaTools;
+using static AJavaTools;
 using System.Linq;
 
 public class PopupManager : MonoBehaviour
@@ -499,15 +499,15 @@ public class PopupManager : MonoBehaviour
     public static void ShowNotificationPrompt()
     {
         PopupInfo popupInfo = new PopupInfo();
-        popupInfo.Title = UI.GetString("game_notifications");
-        popupInfo.Message = UI.GetString("game_do_you_wish_to_receive_notifications");
-        popupInfo.AddButton(UI.GetString("game_yes"),
+        popupInfo.Title = AJavaTools.UI.GetString("game_notifications");
+        popupInfo.Message = AJavaTools.UI.GetString("game_do_you_wish_to_receive_notifications");
+        popupInfo.AddButton(AJavaTools.UI.GetString("game_yes"),
                             () => 
                             {
                                 Singleton.Settings.Notifications = true;
                             }, true
                             );
-        popupInfo.AddButton(UI.GetString("game_no"),
+        popupInfo.AddButton(AJavaTools.UI.GetString("game_no"),
                             () => 
                             {
                                 Singleton.Settings.Notifications = false;
@@ -520,15 +520,15 @@ public class PopupManager : MonoBehaviour
     public static void ShowExitPrompt()
     {
         PopupInfo popupInfo = new PopupInfo();
-        popupInfo.Title = UI.GetString("game_quit");
-        popupInfo.Message = UI.GetString("game_are_you_sure_you_want_to_quit");
-        popupInfo.AddButton(UI.GetString("game_yes"),
+        popupInfo.Title = AJavaTools.UI.GetString("game_quit");
+        popupInfo.Message = AJavaTools.UI.GetString("game_are_you_sure_you_want_to_quit");
+        popupInfo.AddButton(AJavaTools.UI.GetString("game_yes"),
                             () => 
                             {
                                 App.Instance.Quit();
                             }, true
                             );
-        popupInfo.AddButton(UI.GetString("game_no"),
+        popupInfo.AddButton(AJavaTools.UI.GetString("game_no"),
                             () => 
                             {
                             }, true

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using UnityEngine;
-using AJavaTools;
+using static AJavaTools;
 using Zenmetor.Localization;
 
 /// <summary>
@@ -65,7 +65,7 @@ public class ProposalAfterDeathPopup : UIWindow
     /// </summary>
     public void Init(string itemName, int discountPercents)
     {
-        ShopConfigItem item = Singleton<ShopManager>.Instance.GetShopItem(itemName) as WeaponShopItem;
+        ShopConfigItem item = Singleton.ShopData.GetShopItem(itemName) as WeaponShopItem;
         if (item != null && item is CommonShopItem)
         {
             SimulateSale(item as CommonShopItem, discountPercents);
@@ -83,7 +83,7 @@ public class ProposalAfterDeathPopup : UIWindow
     public void Init()
     {
         ShopConfigItem item = GetRecommendedItem();
-        int failedMissionsInRow = Singleton<PlayerManager>.Instance.PlayerStatistics.NumMissionsFailedInRow;
+        int failedMissionsInRow = Singleton.PlayerData.PlayerStatistics.NumMissionsFailedInRow;
 
         // The 50% simulated sale applies only from the third failed mission in a row.
         if (item != null && item is CommonShopItem && failedMissionsInRow > 2)
@@ -109,7 +109,7 @@ public class ProposalAfterDeathPopup : UIWindow
         {
             if (item.id == MedkitToRecommend)
             {
-                if (Singleton<PlayerManager>.Instance.PlayerStatistics.LastPlayedMissionWasCompletedWithLowHP)
+                if (Singleton.PlayerData.PlayerStatistics.LastPlayedMissionWasCompletedWithLowHP)
                     DifficultText.Text = Strings.GetString("ALMOST GOT YOU!");
                 else
                     DifficultText.Text = Strings.GetString("BUY MORE MEDKITS!");
@@ -132,11 +132,11 @@ public class ProposalAfterDeathPopup : UIWindow
 
     private static ShopConfigItem GetRecommendedItem()
     {
-        bool missionWasCompleted = Singleton<PlayerManager>.Instance.PlayerStatistics.LastPlayedMissionWasCompleted;
-        int failedMissionsInRow = Singleton<PlayerManager>.Instance.PlayerStatistics.NumMissionsFailedInRow;
+        bool missionWasCompleted = Singleton.PlayerData.PlayerStatistics.LastPlayedMissionWasCompleted;
+        int failedMissionsInRow = Singleton.PlayerData.PlayerStatistics.NumMissionsFailedInRow;
 
-        ConsumableShopItem medkit = Singleton<ShopManager>.Instance.GetShopItem(MedkitToRecommend) as ConsumableShopItem;
-        ConsumableShopItem beacon = Singleton<ShopManager>.Instance.GetShopItem(GrenadeToRecommend) as ConsumableShopItem;
+        ConsumableShopItem medkit = Singleton.ShopData.GetShopItem(MedkitToRecommend) as ConsumableShopItem;
+        ConsumableShopItem beacon = Singleton.ShopData.GetShopItem(GrenadeToRecommend) as ConsumableShopItem;
 
 		if(medkit == null || beacon == null){
 			return null;
@@ -146,8 +146,8 @@ public class ProposalAfterDeathPopup : UIWindow
 		// before beacon.
 		if (missionWasCompleted)
 		{
-            if (Singleton<PlayerManager>.Instance.Level >= 4 &&
-                    Singleton<PlayerManager>.Instance.PlayerStatistics.NumMissionsCompleted % 2 == 1)
+            if (Singleton.PlayerData.Level >= 4 &&
+                    Singleton.PlayerData.PlayerStatistics.NumMissionsCompleted % 2 == 1)
 			{
 
 				if (medkit.GetCountInPlayersInventory() == 0)
@@ -211,8 +211,8 @@ public class ProposalAfterDeathPopup : UIWindow
     {
         WeaponShopItem result = null;
         int minCost = Int32.MaxValue;
-        int maxCost = Mathf.RoundToInt((Singleton<PlayerManager>.Instance.HardCurrency / 0.5f + 1));
-        foreach (var item in Singleton<ShopManager>.Instance.shopConfig.items)
+        int maxCost = Mathf.RoundToInt((Singleton.PlayerData.HardCurrency / 0.5f + 1));
+        foreach (var item in Singleton.ShopData.shopConfig.items)
         {
             var weapon = item as WeaponShopItem;
             if (weapon != null && weapon.slot == slot && weapon.currency == "hard" && weapon.IsAvailableForEquipment())
@@ -220,7 +220,7 @@ public class ProposalAfterDeathPopup : UIWindow
                 maxCost = Math.Max(weapon.BasePrice, maxCost);
             }
         }
-        foreach (var item in Singleton<ShopManager>.Instance.shopConfig.items)
+        foreach (var item in Singleton.ShopData.shopConfig.items)
         {
             var weapon = item as WeaponShopItem;
             if (weapon != null && weapon.slot == slot && weapon.currency == "hard" && !weapon.IsAvailableForEquipment() && weapon.readyToShow)
@@ -253,9 +253,9 @@ public class ProposalAfterDeathPopup : UIWindow
 
     protected override void Deactivate()
     {
-        if (_salesSimulated && Singleton<ShopManager>.Exists())
+        if (_salesSimulated && Singleton.Exists())
         {
-            Singleton<ShopManager>.Instance.ReloadConfig();
+            Singleton.ShopData.ReloadConfig();
         }
 
         base.Deactivate();

@@ -1,5 +1,5 @@
 using System.Text;
-using AJavaTools;
+using static AJavaTools;
 using Zenmetor.Localization;
 
 /// <summary>
@@ -40,12 +40,12 @@ public class RateMePopup : UIWindow
             if (Properties.IsBuildGoogle())
             {
                 // Awards 5 hard currency from the amount field.
-                Singleton<PlayerManager>.Instance.ChangeHardCurrency(amount, "CREDIT_IN_GAME_AWARD", "Incentivized Rate Me");
+                Singleton.PlayerData.ChangeHardCurrency(amount, "CREDIT_IN_GAME_AWARD", "Incentivized Rate Me");
             }
 
-            Singleton<PlayerManager>.Instance.HandleGameRated();
+            Singleton.PlayerData.HandleGameRated();
             // Saved before leaving the app so the award and rated state persist.
-            Singleton<PlayerManager>.Instance.ForceSave();
+            Singleton.PlayerData.ForceSave();
 
             UnityEngine.Application.OpenURL(Internet.GetGameURL());
             Close();

@@ -25,7 +25,7 @@ public class Special : Unit
 			else if (this is Spitter)
 				PlayerData.Instance.ProgressGoal(Goal.Type.KillSpitter);
 			
-			if (info.type == DamageInfo.Type.Bash || info.type == DamageInfo.Type.Laceration)
+			if (info.type == DamageInfo.Type.Melee || info.type == DamageInfo.Type.Laceration)
 				PlayerData.Instance.ProgressGoal(Goal.Type.MeleeKillSpecial);
 		}
 		

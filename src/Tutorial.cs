@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-using AStats;
-using AAds;
+using static AStats;
+using static AAds;
 
 /// <summary>
 /// Drives the tutorial as an ordered list of states; the index into that list is persisted in

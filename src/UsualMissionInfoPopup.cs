@@ -28,7 +28,7 @@ public class UsualMissionInfoPopup : MissionInfoPopup
         Mission.Type type = missionData.Type;
         Mission.Difficulty difficulty = mapLocation.MissionDifficulty;
         bool isStorylineMission = Mission.IsStorylineMission(type);
-        GameData.StorylineData storylineData = isStorylineMission ? Singleton<GameDataManager>.Instance.GetMissionStoryline(type) : null;
+        GameData.StorylineData storylineData = isStorylineMission ? Singleton.GameData.GetMissionStoryline(type) : null;
 
         if (ObjectiveText2 != null)
         {
@@ -36,8 +36,8 @@ public class UsualMissionInfoPopup : MissionInfoPopup
         }
 
         // The special hunt applies only to its mission index and only until it has been received.
-        bool isSpecialHunt = !Singleton<PlayerManager>.Instance.IsSpecialHuntReceived &&
-                           PlayerData.Instance.CurrentMissionIndex == Singleton<ShopManager>.Instance.SpecialHunt.missionIndex;
+        bool isSpecialHunt = !Singleton.PlayerData.IsSpecialHuntReceived &&
+                           PlayerData.Instance.CurrentMissionIndex == Singleton.ShopData.SpecialHunt.missionIndex;
         int experienceBase = Mission.ExperienceBase(type, difficulty, isSpecialHunt);
         int softCurrencyBase = Mission.SoftCurrencyBase(type, difficulty, isSpecialHunt);
         int hardCurrencyBase = storylineData != null ? storylineData.RewardHC : 0;
@@ -47,7 +47,7 @@ public class UsualMissionInfoPopup : MissionInfoPopup
 
         if (isStorylineMission && _voiceOverEnabled)
         {
-            _voiceOver = Singleton<GameDataManager>.Instance.GetMissionVoiceover(mapNarrative.SelectedMissionIndex);
+            _voiceOver = Singleton.GameData.GetMissionVoiceover(mapNarrative.SelectedMissionIndex);
         }
 
         bool showHardReward = hardCurrencyBase > 0;
@@ -70,12 +70,12 @@ public class UsualMissionInfoPopup : MissionInfoPopup
 
         if (RecWeapon1Widget != null)
         {
-            RecWeapon1Widget.SetItem(Singleton<GameDataManager>.Instance.GetRecommendedItem(missionData, 1));
+            RecWeapon1Widget.SetItem(Singleton.GameData.GetRecommendedItem(missionData, 1));
         }
 
         if (RecWeapon2Widget != null)
         {
-            RecWeapon2Widget.SetItem(Singleton<GameDataManager>.Instance.GetRecommendedItem(missionData, 2));
+            RecWeapon2Widget.SetItem(Singleton.GameData.GetRecommendedItem(missionData, 2));
         }
 
         Color color;

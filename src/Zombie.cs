@@ -638,9 +638,9 @@ public class Zombie : Unit {
 
 
     protected override void OnHurt(DamageInfo info) {
-        // Only projectile hits that can stun cause a push-back. The flag must be set before
+        // Only bullet hits that can stun cause a push-back. The flag must be set before
         // base.OnHurt, which starts the Pain state.
-        isPushedBack = info.type == DamageInfo.Type.Projectile && CanBeStunned(info);
+        isPushedBack = info.type == DamageInfo.Type.Bullet && CanBeStunned(info);
 
         base.OnHurt(info);
 
