@@ -314,7 +314,7 @@ public  class AbstractProjectile : MonoBehaviourAndLog {
     /// Parents the projectile under the projectiles group and sets its velocity. The owner's
     /// enabled colliders are ignored both by physics and by the raycasts. owner must not be null.
     /// </summary>
-    public static GameObject Create(GameObject prefab, Vector3 position, Vector3 velocity, Character owner, Consumable consumable)
+    public static GameObject Create(GameObject prefab, Vector3 position, Vector3 velocity, Character owner, Consumable consumable = null)
     {
         var projectileObj = Instantiate(prefab, position, Quaternion.identity) as GameObject;
 		projectileObj.transform.parent = Scene.Groups.Projectiles;

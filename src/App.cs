@@ -135,7 +135,7 @@ public class App : MonoBehaviour
         {
             GameAnalytics.LogAppStart();
         }
-        GameAnalytics.LogJailbroken( AJavaTools.DeviceInfo.IsDeviceRooted() ? GameAnalytics.IntegrityType.Jailbroken : GameAnalytics.IntegrityType.NotJailbroken );
+        GameAnalytics.LogJailbroken( AJavaTools.DeviceInfo.IsDeviceRooted() ? GameAnalytics.IntegrityType.Jailbroken : GameAnalytics.IntegrityType.Genuine );
         GameAnalytics.LogGameStart();
 
         if( QualitySetter.PlayHavenEnabled )

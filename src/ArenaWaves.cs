@@ -251,7 +251,7 @@ public class ArenaWaves : SpawnScenario
 		bonusInfo = bonus.Count() > 0 ? bonus[0] : null;
 		if (bonusInfo != null && Util.Chance(bonusInfo.BonusChance))
 		{
-			var origin = Util.RandomFrom(bonusBoxes);
+			var origin = Util.RandomFrom<GameObject>(bonusBoxes);
 			var box = Instantiate(origin, origin.transform.position, origin.transform.rotation) as GameObject;
 			box.name = "BonusBoxCurrent";
 			Util.SetParent(box, null);

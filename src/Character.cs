@@ -541,7 +541,12 @@ public class Character : MonoBehaviourAndLog
 		ChangeState(newState, State.None, 0);
 	}
 
-	protected virtual void ChangeState(State newState, State nextState_, float nextStateDelay_ = 0)
+	protected void ChangeState(State newState, State nextState_)
+	{
+		ChangeState(newState, nextState_, 0);
+	}
+
+	protected virtual void ChangeState(State newState, State nextState_, float nextStateDelay_)
 	{
 	    // A character that starts Appearing gets no shadow in Start, so one is made on its first
 	    // change of state.

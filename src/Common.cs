@@ -568,7 +568,7 @@ public class ScenarioCustomWave : SpawnScenario
 	{
 		return o =>
 		{
-			if (survivorType == Spawner.SurvivorType.Woman)
+			if (survivorType == Spawner.SurvivorType.SurvivorUnarmed)
 			{
 				// у девушки не должно быть оружия
 				o.GetComponent<HumanInventory>().startWeapons = new HumanInventory.StartWeapon[0];

@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using Zenmetor;
 using Zenmetor.Localization;
 using Zenmetor.Plugins.ASocial;
 using UnityEngine;

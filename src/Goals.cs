@@ -82,6 +82,7 @@ public class Goal {
         ASRShots                    = 29,       // make X assault rifle shots
         SniperShots                 = 30,       // make X sniper rifle shots
         KillBirds                   = 31,       // kill X birds
+        NONE                        = -1,       // no goal
     }
 
     // Data-members

@@ -19,11 +19,11 @@ public class HowToAimTutorial : TutorialScript
 		Scene.Player.Health = Scene.Player.healthTotal * 0.5f;
 		Scene.Mission.OnTaskChanged += OnTaskChanged;
 		// Limits camera yaw to 250–365 degrees so the player faces the first zombies.
-		Scene.Camera.SetAngleYLock(enable : true, minAngleY:250f , maxAngleY:365f);
+		Scene.Camera.SetAngleYLock(true, 250f, 365f);
 
 		GameAnalytics.LogTutorialStepCompleted(Tutorial.AnalyticEvents.First_Mission_Started);
 		if (App.FirstGameLaunch && QualitySetter.PlayHavenEnabled)
-			PlayHavenInterface.StartPublisherContentRequest("tutorial_start");
+			PlayHavenInterface.StartPublisherContentRequest("tutorial_start", false, false);
 	}
 
 	public void OnTaskChanged(Task newTask)

@@ -265,7 +265,7 @@ public class Loading : MonoBehaviourAndLog
     {     
         Mission.Type missionType     = Singleton.MetaMission.missionType;
         GameData.LoadingScreenType currentScreenType = 
-          (Singleton.Loader.LevelToLoad.sceneName == "CityMap" ? GameData.LoadingScreenType.Coop : GameData.LoadingScreenType.Standard);
+          (Singleton.Loader.LevelToLoad.sceneName == "CityMap" ? GameData.LoadingScreenType.AfterLevel : GameData.LoadingScreenType.BeforeLevel);
 
         GameData.LoadingScreenDescriptor specialized = 
           (from desc in Singleton.GameData.LoadingScreenDescriptors 

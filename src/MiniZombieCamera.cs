@@ -648,7 +648,7 @@ public class MiniZombieCamera : MonoBehaviour
 		AutoRotate(180f * Mathf.Sign(num), target);
 	}
 
-	public void AutoRotate(float angle, Transform target)
+	public void AutoRotate(float angle, Transform target = null)
 	{
 		// A rotation already in progress is never replaced. Calls made during it are ignored.
 		if (!_targetedRotation.enabled)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using Assets.Scripts.Common;
 using UnityEngine;
 using Random = System.Random;
 
@@ -943,7 +944,7 @@ public class Mission : MonoBehaviourAndLog
         // chooses whether to play the sound.
         if (currentTask && currentTask.soundWhenCompleted)
         {
-            SoundManager.Play(IsSurvival() ? "task_finished" : "Mission/task_changed", ignoreListenerVolume: false);
+            SoundManager.Play(IsSurvival() ? "task_finished" : "Mission/task_changed", false);
         }
 
 		currentTask = node.GetComponent<Task>();

@@ -22,7 +22,7 @@ public class OpenConsumables : TutorialScript
 	{
 		// While the groups are expanded, the arrow points at the selected-group button to open the
 		// list.
-		if (_groupContainer.GetState() == StoreGroupContainer.State.GroupsExpanded)
+		if (_groupContainer.GetState() == StoreGroupContainer.State.Unfolding)
 		{
 			_selectBlinker.Play(true);
 			Singleton.Tutorial.Arrow.SetTarget(_selectBlinker.GetComponent<UIButton>(), 0.0f, 0.0f);

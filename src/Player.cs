@@ -389,7 +389,7 @@ public class Player : Human
 					if (distance2 > weapon.MaxAutofireDistance * weapon.MaxAutofireDistance)
 					{
 						if (!weapon.IsMelee())
-							hud.ShowCursorInfo(Strings.GetString("out of range"), 0f);
+							hud.ShowCursorInfo(Strings.GetString("out of range"));
 					}
 					else if (victim && victim is Human)
 					{

@@ -38,7 +38,7 @@ public class PopupInfo
 	/// <summary>
 	/// Buttons added this way close the popup after their action runs.
 	/// </summary>
-	public void AddButton(string label, Action action)
+	public void AddButton(string label, Action action = null)
 	{
 		AddButton(label, action, true);
 	}

@@ -504,17 +504,17 @@ public class SoundManager : MonoBehaviourAndLog
 		return _instance?_instance._Play(soundName, priority, volume, pan, loop, fadeIn, fadeOut):null;
 	}
 
-	public static AudioClip Play(string soundName, int priority, float volume, float pan, bool loop) // Screen
+	public static AudioClip Play(string soundName, int priority, float volume, float pan, bool loop = false) // Screen
 	{
 		return _instance?_instance._Play(soundName, priority, volume, pan, loop, 0.0f, 0.0f):null;
 	}
 
-	public static AudioClip Play(string soundName, int priority, bool loop) // Screen
+	public static AudioClip Play(string soundName, int priority, bool loop = false) // Screen
 	{
 		return _instance?_instance._Play(soundName, priority, 1.0f, 0.0f, loop, 0.0f, 0.0f):null;
 	}
 
-	public static AudioClip Play(string soundName, bool loop) // Screen
+	public static AudioClip Play(string soundName, bool loop = false) // Screen
 	{
 		return _instance?_instance._Play(soundName, PriorityDefault, 1.0f, 0.0f, loop, 0.0f, 0.0f):null;
 	}
@@ -524,37 +524,37 @@ public class SoundManager : MonoBehaviourAndLog
 		return _instance?_instance._PlayExclusive(soundName, priority, volume, pan, loop, fadeIn, fadeOut):null;
 	}
 
-	public static AudioClip PlayExclusive(string soundName, int priority, float volume, float pan, bool loop) // Screen
+	public static AudioClip PlayExclusive(string soundName, int priority, float volume, float pan, bool loop = false) // Screen
 	{
 		return _instance?_instance._PlayExclusive(soundName, priority, volume, pan, loop, 0.0f, 0.0f):null;
 	}
 
-	public static AudioClip PlayExclusive(string soundName, int priority, bool loop) // Screen
+	public static AudioClip PlayExclusive(string soundName, int priority, bool loop = false) // Screen
 	{
 		return _instance?_instance._PlayExclusive(soundName, priority, 1.0f, 0.0f, loop, 0.0f, 0.0f):null;
 	}
 
-	public static AudioClip PlayExclusive(string soundName, bool loop) // Screen
+	public static AudioClip PlayExclusive(string soundName, bool loop = false) // Screen
 	{
 		return _instance?_instance._PlayExclusive(soundName, PriorityDefault, 1.0f, 0.0f, loop, 0.0f, 0.0f):null;
 	}
 
-	public static AudioClip Play(string soundName, Vector3 position, float minDistance, float maxDistance, bool loop) // 3D
+	public static AudioClip Play(string soundName, Vector3 position, float minDistance = 5.0f, float maxDistance = 25.0f, bool loop = false) // 3D
 	{
 		return _instance?_instance._Play(soundName, position, null, minDistance, maxDistance, loop):null;
 	}
 
-	public static AudioClip PlayExclusive(string soundName, Vector3 position, float minDistance, float maxDistance, bool loop) // 3D
+	public static AudioClip PlayExclusive(string soundName, Vector3 position, float minDistance = 5.0f, float maxDistance = 25.0f, bool loop = false) // 3D
 	{
 		return _instance?_instance._PlayExclusive(soundName, position, null, minDistance, maxDistance, loop):null;
 	}
 
-	public static AudioClip Play(string soundName, Transform transform, float minDistance, float maxDistance, bool loop) // Dynamic 3D
+	public static AudioClip Play(string soundName, Transform transform, float minDistance, float maxDistance, bool loop = false) // Dynamic 3D
 	{
 		return _instance?_instance._Play(soundName, Vector2.zero, transform, minDistance, maxDistance, loop):null;
 	}
 
-	public static AudioClip PlayExclusive(string soundName, Transform transform, float minDistance, float maxDistance, bool loop) // Dynamic 3D
+	public static AudioClip PlayExclusive(string soundName, Transform transform, float minDistance, float maxDistance, bool loop = false) // Dynamic 3D
 	{
 		return _instance?_instance._PlayExclusive(soundName, Vector3.zero, transform, minDistance, maxDistance, loop):null;
 	}

@@ -52,6 +52,11 @@ public abstract class SpawnScenario : Scenario
     {
     }
 
+    protected void AddSpawnSequence(int count, Func<Spawner.SpawnInfo> whatToSpawn, float delay, float interval)
+    {
+        AddSpawnSequence(count, whatToSpawn, null, null, Spawner.PointDesc.AnyInvisible(), delay, 1.0f / interval, CustomInterpolators.EASING_TYPE.Linear);
+    }
+
     protected void AddSpawnSequence(int count, Func<Spawner.SpawnInfo> whatToSpawn, Action preSpawn, Action<GameObject> postSpawn,
         Spawner.PointDesc pointDescription, float initialDelay_, float tempo, CustomInterpolators.EASING_TYPE timeInterpolatorType)
     {

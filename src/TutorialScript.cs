@@ -19,11 +19,11 @@ public abstract class TutorialScript : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Every step is discarded while the loader is NotReady, so steps do not outlive scene changes.
+	/// Every step is discarded while the loader is Loading, so steps do not outlive scene changes.
 	/// </summary>
 	protected virtual void LateUpdate()
 	{
-		if (Loader.State == Loader.LoaderState.NotReady)
+		if (Loader.State == Loader.LoaderState.Loading)
 			Destroy(this);
 	}
 

@@ -39,7 +39,7 @@ public static class Util {
     return new Vector3(vector.x, vector.z, 0);
   }
 
-  public static Vector2 XyzToXz(Vector3 vector) {
+  public static Vector2 XyzToXz(this Vector3 vector) {
     return new Vector2(vector.x, vector.z);
   }
 
@@ -164,7 +164,7 @@ public static class Util {
   }
 
 
-  public static T RandomFrom<T>(IEnumerable<T> array) {
+  public static T RandomFrom<T>(this IEnumerable<T> array) {
     return RandomFrom(array.ToArray());
   }
 
@@ -305,7 +305,7 @@ public static class Util {
     }
   }
 
-  public static void ModifyValues(GameObject obj, Dictionary<string, Dictionary<string, string>> modifiers) {
+  public static void ModifyValues(this GameObject obj, Dictionary<string, Dictionary<string, string>> modifiers) {
     foreach (var pair in modifiers) {
       var componentName = pair.Key;
       var component = obj.GetComponent(componentName);
@@ -660,7 +660,7 @@ public static class Util {
   public static bool DoRarely(
     object obj,
     string name,
-    float minDelay
+    float minDelay = 1.0f
   ) {
     return DoRarely(obj, name, minDelay, false);
   }
@@ -977,7 +977,7 @@ public static class Util {
     return PathHelper.GetPathLength(path);
   }
 
-  public static void RotateToCamera(Transform transform) {
+  public static void RotateToCamera(this Transform transform) {
     transform.forward = Scene.MainCamera.transform.forward;
   }
 

@@ -268,7 +268,7 @@ public class Zombie : Unit {
 
 	#region API
 
-    public bool IsAttacking(GameObject obj) {
+    public bool IsAttacking(GameObject obj = null) {
         // A null argument means any target.
         return ((state == State.Chasing || state == State.Running || state == State.Melee) && (obj == null || targetToAttack == obj));
     }

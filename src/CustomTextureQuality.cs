@@ -1,0 +1,6 @@
+// Missing game enum: the texture quality levels TexturesReplacer picks textures for.
+public enum CustomTextureQuality
+{
+	Medium,
+	High
+}

@@ -1,0 +1,19 @@
+// Missing game class: a consumable that its user throws (explosive or beacon grenade).
+using UnityEngine;
+
+public class Grenade : Consumable
+{
+	// The projectile thrown (an AbstractProjectile prefab).
+	public GameObject ProjectilePrefab;
+
+	public override bool IsReadyToConsume(GameObject user)
+	{
+		Human human = user.GetComponent<Human>();
+		return base.IsReadyToConsume(user) && human != null && human.IsReadyToThrow();
+	}
+
+	protected override void Use(GameObject user)
+	{
+		user.GetComponent<Human>().Throw(ProjectilePrefab, this);
+	}
+}

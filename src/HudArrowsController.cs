@@ -1,0 +1,62 @@
+// Missing game class: on the HUD, keeps one danger arrow (HudController.CreateDamageArrow) for each
+// attacking zombie within MinDistanceToDanger of the player that is off screen.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class HudArrowsController : MonoBehaviour
+{
+	Player _player;
+	HudController _hud;
+	Dictionary<Zombie, GameObject> _arrows = new Dictionary<Zombie, GameObject>();
+	List<Zombie> _toRemove = new List<Zombie>();
+
+	public void RegisterPlayer(Player player)
+	{
+		_player = player;
+		_hud = GetComponent<HudController>();
+	}
+
+	void Update()
+	{
+		if (!_player || !Scene.MainCamera)
+			return;
+
+		_toRemove.Clear();
+		foreach (var pair in _arrows)
+		{
+			if (!IsDanger(pair.Key))
+				_toRemove.Add(pair.Key);
+		}
+		foreach (var zombie in _toRemove)
+		{
+			Destroy(_arrows[zombie]);
+			_arrows.Remove(zombie);
+		}
+
+		foreach (var zombie in Scene.AttackingZombies)
+		{
+			if (!IsDanger(zombie))
+				continue;
+			GameObject arrow;
+			if (!_arrows.TryGetValue(zombie, out arrow))
+			{
+				arrow = _hud.CreateDamageArrow();
+				arrow.transform.GetComponentInChildren<PackedSprite>().hideAtStart = false;
+				Util.SetGameObjectVisible(arrow, true);
+				_arrows[zombie] = arrow;
+			}
+			arrow.transform.rotation = Quaternion.FromToRotation(Util.XyzToXz0(Scene.MainCamera.transform.forward),
+				Util.XyzToXz0(zombie.transform.position - _player.transform.position));
+		}
+	}
+
+	bool IsDanger(Zombie zombie)
+	{
+		if (!zombie || zombie.IsDying())
+			return false;
+		if ((zombie.transform.position - _player.transform.position).magnitude > _hud.MinDistanceToDanger)
+			return false;
+		Vector3 point = Scene.MainCamera.WorldToViewportPoint(zombie.transform.position);
+		return point.z <= 0f || point.x < 0f || point.x > 1f || point.y < 0f || point.y > 1f;
+	}
+}

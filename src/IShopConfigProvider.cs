@@ -1,0 +1,5 @@
+// Missing game interface: what provides the loaded shop config (ShopData implements it).
+public interface IShopConfigProvider
+{
+	ShopConfig shopConfig { get; }
+}

@@ -1,0 +1,8 @@
+// Missing game class: a MiniScript timed on real time, so it runs on while the game is paused.
+public class RTMiniScript : MiniScript
+{
+	protected override CountdownTimer CreateTimer(float time)
+	{
+		return new RTCountdownTimer(time);
+	}
+}

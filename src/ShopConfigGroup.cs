@@ -1,0 +1,45 @@
+// Missing game class: a shop group (a store tab) of Stores.xml, holding references to shop items by id.
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
+[XmlType("group")]
+public class ShopConfigGroup
+{
+	[XmlType("itemRef")]
+	public class Reference
+	{
+		[XmlAttribute("item")]
+		public string itemId;
+
+		private ShopConfigItem _item;
+
+		// The shop item this reference names; ShopConfig resolves it by id when the config is built.
+		[XmlIgnore]
+		public ShopConfigItem item
+		{
+			get { return _item; }
+			set
+			{
+				_item = value;
+				itemId = value != null ? value.id : null;
+			}
+		}
+
+		internal void Resolve(ShopConfig config)
+		{
+			_item = config.FindItemById(itemId);
+		}
+	}
+
+	[XmlAttribute("id")]
+	public string id;
+
+	[XmlAttribute("nameId")]
+	public string nameId;
+
+	[XmlAttribute("prefab")]
+	public string prefab;
+
+	[XmlElement("itemRef")]
+	public List<Reference> itemRefs = new List<Reference>();
+}

@@ -1,0 +1,25 @@
+using UnityEngine;
+
+/// <summary>
+/// A horizontal bar sprite with fixed end caps (BorderLeft, BorderRight) around a stretched middle;
+/// Width is the whole width, caps included.
+/// </summary>
+public class UIBorderSprite : UIPackable
+{
+	public float BorderLeft;
+	public float BorderRight;
+
+	public void SetWidth(float width)
+	{
+		Width = width;
+		Rebuild();
+	}
+
+	/// <summary>
+	/// Sets the width of the middle part; the caps are added around it.
+	/// </summary>
+	public void SetInternalWidth(float width)
+	{
+		SetWidth(width + BorderLeft + BorderRight);
+	}
+}

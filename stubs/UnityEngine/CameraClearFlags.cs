@@ -1,0 +1,12 @@
+// Stand-in for the Unity engine's CameraClearFlags (engine not available here).
+
+namespace UnityEngine
+{
+	public enum CameraClearFlags
+	{
+		Skybox = 1,
+		SolidColor = 2,
+		Depth = 3,
+		Nothing = 4
+	}
+}

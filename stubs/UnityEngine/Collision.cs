@@ -1,0 +1,20 @@
+// Stand-in for the Unity engine's Collision (engine not available here); nothing collides, so only code makes these.
+
+namespace UnityEngine
+{
+	public class Collision
+	{
+		public Vector3 relativeVelocity { get; set; }
+		public Collider collider { get; set; }
+		public ContactPoint[] contacts { get; set; }
+
+		public Collision()
+		{
+			contacts = new ContactPoint[0];
+		}
+
+		public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
+		public Transform transform { get { return collider != null ? collider.transform : null; } }
+		public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
+	}
+}

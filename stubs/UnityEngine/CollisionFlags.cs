@@ -1,0 +1,12 @@
+// Stand-in for the Unity engine's CollisionFlags (engine not available here).
+
+namespace UnityEngine
+{
+	public enum CollisionFlags
+	{
+		None = 0,
+		Sides = 1,
+		Above = 2,
+		Below = 4
+	}
+}

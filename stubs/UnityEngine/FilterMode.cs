@@ -1,0 +1,11 @@
+// Stand-in for the Unity engine's FilterMode (engine not available here).
+
+namespace UnityEngine
+{
+	public enum FilterMode
+	{
+		Point = 0,
+		Bilinear = 1,
+		Trilinear = 2
+	}
+}

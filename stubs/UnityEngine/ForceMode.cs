@@ -1,0 +1,12 @@
+// Stand-in for the Unity engine's ForceMode (engine not available here).
+
+namespace UnityEngine
+{
+	public enum ForceMode
+	{
+		Force = 0,
+		Impulse = 1,
+		VelocityChange = 2,
+		Acceleration = 5
+	}
+}

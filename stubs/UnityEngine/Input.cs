@@ -1,0 +1,46 @@
+// Stand-in for the Unity engine's Input (engine not available here): no device, so nothing is pressed unless a
+// test presses a key with PressKey.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public sealed class Input
+	{
+		private static bool s_MultiTouchEnabled = true;
+		private static readonly Dictionary<KeyCode, int> s_Pressed = new Dictionary<KeyCode, int>();
+
+		public static bool multiTouchEnabled
+		{
+			get { return s_MultiTouchEnabled; }
+			set { s_MultiTouchEnabled = value; }
+		}
+
+		public static Vector3 mousePosition { get { return Vector3.zero; } }
+		public static Vector3 acceleration { get { return new Vector3(0f, 0f, -1f); } }
+		public static Touch[] touches { get { return new Touch[0]; } }
+		public static int touchCount { get { return 0; } }
+
+		// Test hook (not in Unity): the key goes down for the next frame only, like a tap of the device's key.
+		public static void PressKey(KeyCode key)
+		{
+			s_Pressed[key] = Time.frameCount;
+		}
+
+		public static bool GetKey(KeyCode key) { return GetKeyDown(key); }
+
+		public static bool GetKeyDown(KeyCode key)
+		{
+			int frame;
+			return s_Pressed.TryGetValue(key, out frame) && frame == Time.frameCount;
+		}
+
+		public static bool GetKeyUp(KeyCode key) { return false; }
+		public static bool GetButton(string buttonName) { return false; }
+		public static bool GetButtonDown(string buttonName) { return false; }
+		public static bool GetButtonUp(string buttonName) { return false; }
+		public static float GetAxis(string axisName) { return 0f; }
+		public static bool GetMouseButton(int button) { return false; }
+		public static bool GetMouseButtonDown(int button) { return false; }
+		public static bool GetMouseButtonUp(int button) { return false; }
+	}
+}

@@ -1,0 +1,11 @@
+// Stand-in for the Unity engine's KeyCode (engine not available here).
+
+namespace UnityEngine
+{
+	public enum KeyCode
+	{
+		None = 0,
+		Escape = 27,
+		LeftShift = 304
+	}
+}

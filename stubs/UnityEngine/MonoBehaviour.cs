@@ -1,0 +1,93 @@
+// Stand-in for the Unity engine's MonoBehaviour (engine not available here).
+using System;
+using System.Collections;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	public class MonoBehaviour : Behaviour
+	{
+		internal bool m_awoken;
+		internal bool m_started;
+		internal bool m_live;
+
+		public Coroutine StartCoroutine(IEnumerator routine)
+		{
+			return Coroutines.Start(this, routine, null);
+		}
+
+		public Coroutine StartCoroutine(string methodName)
+		{
+			return StartCoroutine(methodName, null);
+		}
+
+		public Coroutine StartCoroutine(string methodName, object value)
+		{
+			MethodInfo m = Lifecycle.FindMethod(GetType(), methodName, value != null ? 1 : -1);
+			if (m == null)
+			{
+				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
+				return null;
+			}
+			object result;
+			try
+			{
+				result = m.Invoke(this, m.GetParameters().Length == 1 ? new object[] { value } : null);
+			}
+			catch (TargetInvocationException e)
+			{
+				Debug.LogException(e.InnerException);
+				return null;
+			}
+			IEnumerator routine = result as IEnumerator;
+			if (routine == null)
+				return null;
+			return Coroutines.Start(this, routine, methodName);
+		}
+
+		public void StopCoroutine(string methodName)
+		{
+			Coroutines.Stop(this, methodName);
+		}
+
+		public void StopAllCoroutines()
+		{
+			Coroutines.Stop(this, null);
+		}
+
+		public void Invoke(string methodName, float time)
+		{
+			Invokes.Add(this, methodName, time, -1f);
+		}
+
+		public void InvokeRepeating(string methodName, float time, float repeatRate)
+		{
+			Invokes.Add(this, methodName, time, repeatRate);
+		}
+
+		public void CancelInvoke()
+		{
+			Invokes.Cancel(this, null);
+		}
+
+		public void CancelInvoke(string methodName)
+		{
+			Invokes.Cancel(this, methodName);
+		}
+
+		public bool IsInvoking()
+		{
+			return Invokes.IsInvoking(this, null);
+		}
+
+		public bool IsInvoking(string methodName)
+		{
+			return Invokes.IsInvoking(this, methodName);
+		}
+
+		public static void print(object message)
+		{
+			Debug.Log(message);
+		}
+	}
+}

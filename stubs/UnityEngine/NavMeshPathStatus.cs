@@ -1,0 +1,11 @@
+// Stand-in for the Unity engine's NavMeshPathStatus (engine not available here).
+
+namespace UnityEngine
+{
+	public enum NavMeshPathStatus
+	{
+		PathComplete = 0,
+		PathPartial = 1,
+		PathInvalid = 2
+	}
+}

@@ -1,0 +1,11 @@
+// Stand-in for the Unity engine's NetworkReachability (engine not available here).
+
+namespace UnityEngine
+{
+	public enum NetworkReachability
+	{
+		NotReachable = 0,
+		ReachableViaCarrierDataNetwork = 1,
+		ReachableViaLocalAreaNetwork = 2
+	}
+}

@@ -1,0 +1,29 @@
+// Stand-in for the Unity engine's Screen (engine not available here): a 1024x600 device screen; SetResolution
+// changes it.
+
+namespace UnityEngine
+{
+	public sealed class Screen
+	{
+		private static int s_Width = 1024;
+		private static int s_Height = 600;
+		private static float s_Dpi = 160f;
+		private static int s_SleepTimeout = SleepTimeout.SystemSetting;
+
+		public static int width { get { return s_Width; } }
+		public static int height { get { return s_Height; } }
+		public static float dpi { get { return s_Dpi; } }
+
+		public static int sleepTimeout
+		{
+			get { return s_SleepTimeout; }
+			set { s_SleepTimeout = value; }
+		}
+
+		public static void SetResolution(int width, int height, bool fullscreen)
+		{
+			s_Width = width;
+			s_Height = height;
+		}
+	}
+}

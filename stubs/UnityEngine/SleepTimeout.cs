@@ -1,0 +1,10 @@
+// Stand-in for the Unity engine's SleepTimeout (engine not available here).
+
+namespace UnityEngine
+{
+	public sealed class SleepTimeout
+	{
+		public const int NeverSleep = -1;
+		public const int SystemSetting = -2;
+	}
+}

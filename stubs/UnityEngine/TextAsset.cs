@@ -1,0 +1,36 @@
+// Stand-in for the Unity engine's TextAsset (engine not available here).
+using System.Text;
+
+namespace UnityEngine
+{
+	public class TextAsset : Object
+	{
+		byte[] m_bytes = new byte[0];
+
+		public TextAsset()
+		{
+		}
+
+		internal TextAsset(string name, byte[] bytes)
+		{
+			this.name = name;
+			m_bytes = bytes;
+		}
+
+		public byte[] bytes { get { return m_bytes; } }
+
+		public string text
+		{
+			get
+			{
+				int skip = m_bytes.Length >= 3 && m_bytes[0] == 0xEF && m_bytes[1] == 0xBB && m_bytes[2] == 0xBF ? 3 : 0;
+				return Encoding.UTF8.GetString(m_bytes, skip, m_bytes.Length - skip);
+			}
+		}
+
+		public override string ToString()
+		{
+			return text;
+		}
+	}
+}

@@ -1,0 +1,12 @@
+// Stand-in for the Unity engine's ThreadPriority (engine not available here).
+
+namespace UnityEngine
+{
+	public enum ThreadPriority
+	{
+		Low = 0,
+		BelowNormal = 1,
+		Normal = 2,
+		High = 4
+	}
+}

@@ -1,0 +1,11 @@
+// Stand-in for the Unity engine's Touch (engine not available here).
+
+namespace UnityEngine
+{
+	public struct Touch
+	{
+		public int fingerId { get; set; }
+		public Vector2 position { get; set; }
+		public TouchPhase phase { get; set; }
+	}
+}
