@@ -161,6 +161,7 @@ namespace UnityEngine
 
 		static void LoadScene(string name)
 		{
+			Debug.Log("[Engine] loading scene '" + name + "'");
 			foreach (GameObject go in s_objects.ToArray())
 				if (!go.m_destroyed && (object)go.m_transform.m_parent == null && !go.m_dontDestroyOnLoad)
 					Lifecycle.Destroy(go);
