@@ -8,6 +8,7 @@ public class HumanHealer : MonoBehaviour
 	
     private Human _human = null;
     private ParticleSystem _effect = null;
+    private float _elapsed = 0;
 
     public ParticleSystem HealEffect;
     public float HealthToHeal = 100;
@@ -34,12 +35,11 @@ public class HumanHealer : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-		// The rate is recomputed each frame from the remaining Duration. Healing stops once
-		// Duration drops below zero.
+		// HealthToHeal is spread evenly over Duration; healing stops once Duration has passed.
 		_human.Health += Time.deltaTime * (HealthToHeal / Duration);
-		Duration -= Time.deltaTime;
+		_elapsed += Time.deltaTime;
 		
-		if (Duration < 0)
+		if (_elapsed > Duration)
 		{
 			Done();
 		}

@@ -1,5 +1,6 @@
 // Missing game class: the city map window (MapScene's MapWindowPrefab). It holds the MapNarrative,
 // the MapLocations and the CommonGUI bar, registers itself as UI.MapWindow and shows tutorial tips.
+// It turns input back on, which AppGame.GoToCityMap cut off for the load.
 // On start it shows what the last missions left pending: the level-up popup (clearing
 // PlayerData.LevelUpState) with the new shop item and rate-me prompts of that level, and then the
 // animation controller that resumes the MapLocations' paused button animations.
@@ -19,6 +20,7 @@ public class MapWindow : UIWindow
 	protected override void Start()
 	{
 		base.Start();
+		GUIUtils.InputEnabled = true;
 
 		PopupManager popups = Singleton.UI.PopupManager;
 		if (Singleton.PlayerData.LevelUpState == (int)LevelUpStates.UpgradeInProgress)

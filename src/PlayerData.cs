@@ -1576,7 +1576,7 @@ public class PlayerData : MonoBehaviourAndLog
 	/// </summary>
 	public void ResetProgress()
 	{
-		File.Delete(Path.Combine(StorageManager.PersistentDataPath, Const.SaveFileName));
+		File.Delete(SaveDataPath);
 
 		Application.LoadLevel(0);
 	}

@@ -55,6 +55,7 @@ public class SpriteFader : MonoBehaviour
 
 	public void FadeOut(float duration, Color color)
 	{
+		gameObject.SetActive(true);
 		Begin(State.FadeOut, duration, color);
 	}
 

@@ -15,9 +15,7 @@ public class UIBorderSprite : UIPackable
 		Rebuild();
 	}
 
-	/// <summary>
-	/// Sets the width of the middle part; the caps are added around it.
-	/// </summary>
+	// Sets the width of the middle part; the caps are added around it.
 	public void SetInternalWidth(float width)
 	{
 		SetWidth(width + BorderLeft + BorderRight);

@@ -8,8 +8,9 @@ namespace UnityEngine
 		// Clips are not here: a clip name asked of any Animation gives one shared clip of that name.
 		private static readonly Dictionary<string, AnimationClip> s_Named = new Dictionary<string, AnimationClip>();
 
-		internal readonly List<AnimationEvent> m_Events = new List<AnimationEvent>();
-		internal float m_Length = 1f;
+		// A clip .asset file (JSON) gives these two.
+		[SerializeField] internal List<AnimationEvent> m_Events = new List<AnimationEvent>();
+		[SerializeField] internal float m_Length = 1f;
 
 		public AnimationClip()
 		{

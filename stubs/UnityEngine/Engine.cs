@@ -279,6 +279,7 @@ namespace UnityEngine
 				GameObject prefab;
 				if (!s_prefabs.TryGetValue(path, out prefab))
 				{
+					Debug.Log("[Engine] loading prefab " + path);
 					prefab = PrefabLoader.Load(full, path, s_prefabs);
 					s_prefabs[path] = prefab;
 				}
@@ -292,6 +293,7 @@ namespace UnityEngine
 			{
 				if (!exists || !type.IsAssignableFrom(typeof(TextAsset)))
 					return null;
+				Debug.Log("[Engine] loading text asset " + path);
 				return new TextAsset(Path.GetFileNameWithoutExtension(path), File.ReadAllBytes(full));
 			}
 			Type artType = type;
@@ -534,6 +536,8 @@ namespace UnityEngine
 			s_loadedLevelName = "";
 			s_prefabs.Clear();
 			s_placeholders.Clear();
+			s_sceneBuilders.Clear();
+			s_sceneNames.Clear();
 			s_frameIndex = 0;
 			QuitRequested = false;
 			Time.Reset();

@@ -1,6 +1,7 @@
 // Starts the game the way the program does: a fresh engine, a persistent folder of the test's own, scene _Start
 // from the host, and frames until Boot has handed over to the first level change.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -25,11 +26,18 @@ public static class GameHarness
 		Restart();
 	}
 
-	// Starts the program again on the same persistent folder, as a second launch does.
-	public static void Restart()
+	// Starts the program again on the same persistent folder, as a second launch does: the engine and the
+	// game's launch-wide statics start anew, and the given scenes are there beside _Start.
+	public static void Restart(Dictionary<string, Action> scenes = null)
 	{
 		Engine.Reset();
+		GUIUtils.InputEnabled = true;
+		Loading.IsReady = true;
+		Loader.State = Loader.LoaderState.Ready;
 		StartScene.Register();
+		if (scenes != null)
+			foreach (KeyValuePair<string, Action> scene in scenes)
+				Engine.RegisterScene(scene.Key, scene.Value);
 		Application.LoadLevel(StartScene.Name);
 		Assert.True(RunUntil(() => Singleton.Exists() && Singleton.Loader.LevelToLoad != null, 900), "boot did not reach the first level change");
 	}
@@ -41,5 +49,15 @@ public static class GameHarness
 			Engine.RunFrames(1);
 		}
 		return done();
+	}
+
+	// A finger's press and tap on a button, as the GUI add-on hands them on.
+	public static void Tap(UIButton button)
+	{
+		POINTER_INFO ptr = new POINTER_INFO();
+		ptr.evt = POINTER_INFO.INPUT_EVENT.PRESS;
+		button.OnInput(ref ptr);
+		ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
+		button.OnInput(ref ptr);
 	}
 }

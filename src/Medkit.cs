@@ -1,0 +1,18 @@
+// Missing game class: the medkit consumable (item "MedkitLarge"); using it starts a HumanHealer on its user
+// with the amount, duration and effect set on the item's prefab.
+using UnityEngine;
+
+public class Medkit : Consumable
+{
+	public float HealthToHeal = 100f;
+	public float Duration = 1f;
+	public ParticleSystem HealEffect;
+
+	protected override void Use(GameObject user)
+	{
+		HumanHealer healer = user.AddComponent<HumanHealer>();
+		healer.HealthToHeal = HealthToHeal;
+		healer.Duration = Duration;
+		healer.HealEffect = HealEffect;
+	}
+}
