@@ -541,6 +541,7 @@ namespace UnityEngine
 			s_frameIndex = 0;
 			QuitRequested = false;
 			Time.Reset();
+			Input.Reset();
 		}
 	}
 }

@@ -26,6 +26,11 @@ namespace UnityEngine
 			s_Pressed[key] = Time.frameCount;
 		}
 
+		internal static void Reset()
+		{
+			s_Pressed.Clear();
+		}
+
 		public static bool GetKey(KeyCode key) { return GetKeyDown(key); }
 
 		public static bool GetKeyDown(KeyCode key)
