@@ -1576,7 +1576,7 @@ public class PlayerData : MonoBehaviourAndLog
 	/// </summary>
 	public void ResetProgress()
 	{
-		File.Delete(SaveDataPath);
+		File.Delete(Path.Combine(StorageManager.PersistentDataPath, Const.SaveFileName));
 
 		Application.LoadLevel(0);
 	}

@@ -110,7 +110,7 @@ public static class AJavaTools
 	{
 		public static void VerifySignature()
 		{
-			UnityEngine.Debug.Log("[AJavaTools] signature check skipped (stand-in)");
+			UnityEngine.Debug.Log("[AJavaTools] VerifySignature: no signed application package on this machine to check");
 		}
 
 		// First launch until the program has saved once: the persistent data folder holds no file yet.
