@@ -39,7 +39,7 @@ public class SpriteFader : MonoBehaviour
 
 	public void FadeIn(float duration)
 	{
-		FadeIn(duration, GetColor());
+		FadeIn(duration, UISpriteBlinker.GetColor(gameObject));
 	}
 
 	public void FadeIn(float duration, Color color)
@@ -50,7 +50,7 @@ public class SpriteFader : MonoBehaviour
 
 	public void FadeOut(float duration)
 	{
-		FadeOut(duration, GetColor());
+		FadeOut(duration, UISpriteBlinker.GetColor(gameObject));
 	}
 
 	public void FadeOut(float duration, Color color)
@@ -82,7 +82,7 @@ public class SpriteFader : MonoBehaviour
 		float t = _duration > 0f ? Mathf.Clamp01((Time.realtimeSinceStartup - _startTime) / _duration) : 1f;
 		Color c = _color;
 		c.a = _state == State.FadeIn ? t : 1f - t;
-		SetColor(c);
+		UISpriteBlinker.SetColor(gameObject, c);
 		if (t < 1f)
 			return;
 		_fading = false;
@@ -94,32 +94,5 @@ public class SpriteFader : MonoBehaviour
 		{
 			OnFadeComplete(_state);
 		}
-	}
-
-	private Color GetColor()
-	{
-		SpriteRoot sprite = GetComponent<SpriteRoot>();
-		if (sprite != null)
-			return sprite.Color;
-		UIPackable packable = GetComponent<UIPackable>();
-		if (packable != null)
-			return packable.Color;
-		SpriteText text = GetComponent<SpriteText>();
-		if (text != null)
-			return text.Color;
-		return Color.white;
-	}
-
-	private void SetColor(Color c)
-	{
-		SpriteRoot sprite = GetComponent<SpriteRoot>();
-		if (sprite != null)
-			sprite.SetColor(c);
-		UIPackable packable = GetComponent<UIPackable>();
-		if (packable != null)
-			packable.Color = c;
-		SpriteText text = GetComponent<SpriteText>();
-		if (text != null)
-			text.Color = c;
 	}
 }

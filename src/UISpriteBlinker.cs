@@ -19,7 +19,7 @@ public class UISpriteBlinker : MonoBehaviour
 
 	private void Awake()
 	{
-		_originalColor = GetColor();
+		_originalColor = GetColor(gameObject);
 		_originalScale = transform.localScale;
 	}
 
@@ -28,7 +28,7 @@ public class UISpriteBlinker : MonoBehaviour
 		if (!_playing)
 			return;
 		float k = (Mathf.Sin(Time.realtimeSinceStartup * Freq) + 1f) * 0.5f;
-		SetColor(Color.Lerp(_originalColor, BlinkColor, k));
+		SetColor(gameObject, Color.Lerp(_originalColor, BlinkColor, k));
 		if (AnimateScale)
 		{
 			transform.localScale = _originalScale * (1f + ScalePulse * k);
@@ -45,7 +45,7 @@ public class UISpriteBlinker : MonoBehaviour
 		_originalColor = c;
 		if (!_playing)
 		{
-			SetColor(c);
+			SetColor(gameObject, c);
 		}
 	}
 
@@ -66,36 +66,37 @@ public class UISpriteBlinker : MonoBehaviour
 
 	private void Restore()
 	{
-		SetColor(_originalColor);
+		SetColor(gameObject, _originalColor);
 		if (AnimateScale)
 		{
 			transform.localScale = _originalScale;
 		}
 	}
 
-	private Color GetColor()
+	// The colour of whichever sprite or text the object carries; SpriteFader shares it.
+	public static Color GetColor(GameObject go)
 	{
-		SpriteRoot sprite = GetComponent<SpriteRoot>();
+		SpriteRoot sprite = go.GetComponent<SpriteRoot>();
 		if (sprite != null)
 			return sprite.Color;
-		UIPackable packable = GetComponent<UIPackable>();
+		UIPackable packable = go.GetComponent<UIPackable>();
 		if (packable != null)
 			return packable.Color;
-		SpriteText text = GetComponent<SpriteText>();
+		SpriteText text = go.GetComponent<SpriteText>();
 		if (text != null)
 			return text.Color;
 		return Color.white;
 	}
 
-	private void SetColor(Color c)
+	public static void SetColor(GameObject go, Color c)
 	{
-		SpriteRoot sprite = GetComponent<SpriteRoot>();
+		SpriteRoot sprite = go.GetComponent<SpriteRoot>();
 		if (sprite != null)
 			sprite.SetColor(c);
-		UIPackable packable = GetComponent<UIPackable>();
+		UIPackable packable = go.GetComponent<UIPackable>();
 		if (packable != null)
 			packable.Color = c;
-		SpriteText text = GetComponent<SpriteText>();
+		SpriteText text = go.GetComponent<SpriteText>();
 		if (text != null)
 			text.Color = c;
 	}

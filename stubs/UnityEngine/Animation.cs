@@ -226,23 +226,8 @@ namespace UnityEngine
 				state.time = 0f;
 		}
 
-		// Nothing is posed here.
-		public void Sample()
-		{
-		}
-
 		public void SyncLayer(int layer)
 		{
-		}
-
-		public void AddClip(AnimationClip clip, string newName)
-		{
-			if (clip == null || newName == null)
-				return;
-			AnimationState old;
-			if (m_States.TryGetValue(newName, out old))
-				m_Order.Remove(old);
-			AddState(clip, newName);
 		}
 
 		public AnimationClip GetClip(string name)

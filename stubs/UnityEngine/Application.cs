@@ -4,14 +4,10 @@ namespace UnityEngine
 	public sealed class Application
 	{
 		public static bool isPlaying { get { return true; } }
-		public static bool isEditor { get { return false; } }
 		public static string unityVersion { get { return "4.3.4f1"; } }
-		public static int loadedLevel { get { return Engine.s_loadedLevel; } }
 		public static string loadedLevelName { get { return Engine.s_loadedLevelName; } }
-		public static bool isLoadingLevel { get { return Engine.IsLoadingLevel; } }
 		public static string persistentDataPath { get { return Engine.PersistentDataPath; } }
 		public static string temporaryCachePath { get { return Engine.TemporaryCachePath; } }
-		public static string dataPath { get { return System.IO.Path.Combine(Engine.ProjectRoot, "Assets"); } }
 		public static NetworkReachability internetReachability { get { return Engine.InternetReachability; } }
 		public static ThreadPriority backgroundLoadingPriority { get; set; }
 

@@ -55,7 +55,6 @@ namespace UnityEngine
 		}
 
 		public int pixelWidth { get { return (int)pixelRect.width; } }
-		public int pixelHeight { get { return (int)pixelRect.height; } }
 
 		public float aspect
 		{

@@ -13,7 +13,6 @@ namespace UnityEngine
 		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
 		public float radius { get { return m_Radius; } set { m_Radius = value; } }
 		public float height { get { return m_Height; } set { m_Height = value; } }
-		public bool isGrounded { get { return (m_Flags & CollisionFlags.Below) != 0; } }
 
 		public CollisionFlags Move(Vector3 motion)
 		{

@@ -4,7 +4,6 @@ namespace UnityEngine
 {
 	public class Collision
 	{
-		public Vector3 relativeVelocity { get; set; }
 		public Collider collider { get; set; }
 		public ContactPoint[] contacts { get; set; }
 

@@ -33,10 +33,6 @@ namespace UnityEngine
 				Write("Assert: ", message);
 		}
 
-		public static void Break()
-		{
-		}
-
 		public static void DrawLine(Vector3 start, Vector3 end) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }

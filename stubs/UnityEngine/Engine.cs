@@ -106,11 +106,6 @@ namespace UnityEngine
 			s_sceneBuilders[name] = build;
 		}
 
-		internal static bool IsLoadingLevel
-		{
-			get { return s_pendingLevel != null || s_asyncLoads.Count > 0; }
-		}
-
 		internal static string SceneName(int index)
 		{
 			return index >= 0 && index < s_sceneNames.Count ? s_sceneNames[index] : null;

@@ -349,26 +349,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public static GameObject FindWithTag(string tag)
-		{
-			return FindGameObjectWithTag(tag);
-		}
-
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			GameObject[] all = FindGameObjectsWithTag(tag);
-			return all.Length > 0 ? all[0] : null;
-		}
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> list = new List<GameObject>();
-			foreach (GameObject go in Engine.s_objects)
-				if (!go.m_destroyed && go.m_tag == tag && go.activeInHierarchy)
-					list.Add(go);
-			return list.ToArray();
-		}
-
 		internal override void DestroyInternal()
 		{
 			base.DestroyInternal();

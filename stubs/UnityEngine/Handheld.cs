@@ -24,9 +24,5 @@ namespace UnityEngine
 		{
 			return PlayFullScreenMovie(path, Color.black, FullScreenMovieControlMode.Full, FullScreenMovieScalingMode.AspectFit);
 		}
-
-		public static void Vibrate()
-		{
-		}
 	}
 }

@@ -15,10 +15,8 @@ namespace UnityEngine
 			set { s_MultiTouchEnabled = value; }
 		}
 
-		public static Vector3 mousePosition { get { return Vector3.zero; } }
 		public static Vector3 acceleration { get { return new Vector3(0f, 0f, -1f); } }
 		public static Touch[] touches { get { return new Touch[0]; } }
-		public static int touchCount { get { return 0; } }
 
 		// Test hook (not in Unity): the key goes down for the next frame only, like a tap of the device's key.
 		public static void PressKey(KeyCode key)
@@ -38,14 +36,5 @@ namespace UnityEngine
 			int frame;
 			return s_Pressed.TryGetValue(key, out frame) && frame == Time.frameCount;
 		}
-
-		public static bool GetKeyUp(KeyCode key) { return false; }
-		public static bool GetButton(string buttonName) { return false; }
-		public static bool GetButtonDown(string buttonName) { return false; }
-		public static bool GetButtonUp(string buttonName) { return false; }
-		public static float GetAxis(string axisName) { return 0f; }
-		public static bool GetMouseButton(int button) { return false; }
-		public static bool GetMouseButtonDown(int button) { return false; }
-		public static bool GetMouseButtonUp(int button) { return false; }
 	}
 }

@@ -27,13 +27,6 @@ namespace UnityEngine
 			return mask;
 		}
 
-		public static string LayerToName(int layer)
-		{
-			if (layer < 0 || layer >= 32)
-				return "";
-			return s_Names[layer] ?? "";
-		}
-
 		// The project's user layers are not known here: an unknown name takes the next free user layer (8..31).
 		public static int NameToLayer(string layerName)
 		{

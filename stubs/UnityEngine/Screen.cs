@@ -7,12 +7,10 @@ namespace UnityEngine
 	{
 		private static int s_Width = 1024;
 		private static int s_Height = 600;
-		private static float s_Dpi = 160f;
 		private static int s_SleepTimeout = SleepTimeout.SystemSetting;
 
 		public static int width { get { return s_Width; } }
 		public static int height { get { return s_Height; } }
-		public static float dpi { get { return s_Dpi; } }
 
 		public static int sleepTimeout
 		{

@@ -274,6 +274,63 @@ public class MissionTests
 		Assert.Equal(ordered.FindAll(k => !first.Contains(k)).GetRange(0, 3), ArenaGoalKeys(player, "a"));
 	}
 
+	// The player as the level holds it under its [Init] node: controller, animation with the hip and
+	// thigh bones, inventory, and the ground and foot triggers its body ignores.
+	static void PlayerAt(GameObject init)
+	{
+		GameObject go = Node(init, "Player");
+		go.AddComponent<CharacterController>();
+		go.AddComponent<Animation>();
+		go.AddComponent<HumanInventory>();
+		go.AddComponent<HumanAnimation>();
+		GameObject hip = Node(go, "Bip01hip_Bone");
+		Node(hip, "Bip01spine_Bone");
+		Node(hip, "Bip01L_thigh_Bone");
+		Node(hip, "Bip01R_thigh_Bone");
+		Player player = go.AddComponent<Player>();
+		player.PainSound = new string[0];
+		player.DeathSound = new string[0];
+		player.groundTrigger = Node(go, "Ground");
+		player.leftFootCollider = Node(go, "FootL");
+		player.rightFootCollider = Node(go, "FootR");
+		foreach (GameObject trigger in new[] { player.groundTrigger, player.leftFootCollider, player.rightFootCollider })
+			trigger.AddComponent<SphereCollider>();
+	}
+
+	[Fact]
+	public void ArenaGoalsCountThePlayersKillsAndCompleteAtTheirLimit()
+	{
+		ArenaWaves arena = null;
+		Play("BlueLab", 3, m =>
+		{
+			// The Hud the loader puts up for a game scene, and the arena's combo counter on the mission.
+			Util.RemoveClonePostfix((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Hud")));
+			m.AddComponent<ComboCounter>();
+			PlayerAt(m.transform.Find("0) Start [Init]").gameObject);
+			arena = Node(WaitTask(m, "1) Waves [Task]", WaitForAction.Type.EnterZoomMode), "Arena").AddComponent<ArenaWaves>();
+		});
+		// The waves started with the player in the level, on the goals the briefing issued.
+		Assert.NotNull(Scene.Player);
+		Dictionary<string, PlayerData.ArenaGoalInfo> goals = Singleton.PlayerData.ArenaGoals;
+		PlayerData.ArenaGoalInfo kills = goals["kill_common"], headshots = goals["headshot"];
+		GameData.ArenaGoalsData headshot = Singleton.GameData.arenaGoals["headshot"];
+		int limit = PlayerData.ArenaGoalInfo.LimitForType(headshots.type, headshot);
+
+		Kill(3, 1);
+		Assert.Equal(3, kills.counter);
+		Assert.Equal(1, headshots.counter);
+
+		// The goal that reaches its limit completes on the next recheck and pays into the run.
+		Kill(limit - 1, limit - 1);
+		Engine.RunSeconds(0.6f);
+		Assert.False(goals.ContainsKey("headshot"));
+		Assert.Contains("headshot~" + headshots.type, Singleton.PlayerData.CompletedArenaGoals);
+		Assert.Equal(limit, Singleton.PlayerData.LastCompletedArenaGoals["headshot"].counter);
+		Assert.Equal(headshot.Xp, arena.xpTotal);
+		Assert.Same(kills, goals["kill_common"]);
+		Assert.Equal(limit + 2, kills.counter);
+	}
+
 	static List<string> ArenaGoalKeys(PlayerData player, string type)
 	{
 		List<string> keys = new List<string>();
