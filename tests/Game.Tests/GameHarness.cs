@@ -36,10 +36,16 @@ public static class GameHarness
 		Loader.State = Loader.LoaderState.Ready;
 		StartScene.Register();
 		if (scenes != null)
-			foreach (KeyValuePair<string, Action> scene in scenes)
-				Engine.RegisterScene(scene.Key, scene.Value);
+			RegisterScenes(scenes);
 		Application.LoadLevel(StartScene.Name);
 		Assert.True(RunUntil(() => Singleton.Exists() && Singleton.Loader.LevelToLoad != null, 900), "boot did not reach the first level change");
+	}
+
+	// Scenes built in code, beside _Start; the next engine reset drops them.
+	public static void RegisterScenes(Dictionary<string, Action> scenes)
+	{
+		foreach (KeyValuePair<string, Action> scene in scenes)
+			Engine.RegisterScene(scene.Key, scene.Value);
 	}
 
 	public static bool RunUntil(Func<bool> done, int maxFrames)

@@ -7,13 +7,6 @@ using Xunit;
 
 public class LoadingTests
 {
-	// Registers scenes built in code; the next engine reset drops them.
-	static void Register(Dictionary<string, Action> scenes)
-	{
-		foreach (KeyValuePair<string, Action> scene in scenes)
-			Engine.RegisterScene(scene.Key, scene.Value);
-	}
-
 	// Scene "Loading" as the Unity scene holds it: the Loading component and the sprites and texts it fills.
 	public static void BuildLoadingScene()
 	{
@@ -54,7 +47,7 @@ public class LoadingTests
 	static void TapLoadingScreen()
 	{
 		Engine.RunFrames(6);
-		((Loading)UnityEngine.Object.FindObjectOfType(typeof(Loading))).AllInputDelegate(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
+		Util.FindObjectOfType<Loading>().AllInputDelegate(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
 		Engine.RunFrames(2);
 	}
 
@@ -83,7 +76,7 @@ public class LoadingTests
 		Assert.True(Singleton.PlayerData.UpdateAllowed);
 		Assert.NotNull(GameObject.Find("CityMapRoot"));
 
-		Loading loading = (Loading)UnityEngine.Object.FindObjectOfType(typeof(Loading));
+		Loading loading = Util.FindObjectOfType<Loading>();
 		Assert.Equal("0/" + Singleton.GameData.GetStorylineLength(), loading.StoryProgressText.Text);
 		Assert.False(string.IsNullOrEmpty(loading.WhiteHeader.Text));
 		Assert.False(Loading.IsReady);
@@ -93,7 +86,7 @@ public class LoadingTests
 
 		Assert.True(Loading.IsReady);
 		Assert.False(TimeControl.IsPaused());
-		Assert.Null(UnityEngine.Object.FindObjectOfType(typeof(Loading)));
+		Assert.Null(Util.FindObjectOfType<Loading>());
 	}
 
 	[Fact]
@@ -106,7 +99,7 @@ public class LoadingTests
 		scenes["Loading"] = BuildLoadingScene;
 		scenes["CityMap"] = BuildCityMapScene;
 		scenes["Level1"] = () => new GameObject("LevelRoot");
-		Register(scenes);
+		GameHarness.RegisterScenes(scenes);
 		Singleton.Game.GoToGameLevel("Level1", Mission.Type.GetItems);
 		Assert.True(GameHarness.RunUntil(() => Singleton.Loader.LevelToLoad == null, 300), "the level was not loaded");
 
@@ -143,7 +136,7 @@ public class LoadingTests
 		scenes["Loading"] = BuildLoadingScene;
 		scenes["CityMap"] = BuildCityMapScene;
 		scenes["Level1_trimmed"] = () => new GameObject("TrimmedLevelRoot");
-		Register(scenes);
+		GameHarness.RegisterScenes(scenes);
 		Singleton.Game.GoToGameLevel("Level1", Mission.Type.GetItems);
 		Assert.True(GameHarness.RunUntil(() => Singleton.Loader.LevelToLoad == null, 300), "the level was not loaded");
 		Assert.Equal("Level1_trimmed", Application.loadedLevelName);
@@ -164,7 +157,7 @@ public class LoadingTests
 		StartScene.Register();
 		Dictionary<string, Action> scenes = new Dictionary<string, Action>();
 		scenes["_Intro"] = () => new GameObject("Intro").AddComponent<Intro>();
-		Register(scenes);
+		GameHarness.RegisterScenes(scenes);
 		Application.LoadLevel("_Intro");
 		string log = ServicesTests.CaptureLog(() => Engine.RunFrames(15));
 

@@ -9,11 +9,6 @@ using Xunit;
 
 public class ProgressionTests
 {
-	static T Find<T>() where T : UnityEngine.Object
-	{
-		return (T)UnityEngine.Object.FindObjectOfType(typeof(T));
-	}
-
 	static bool IsOpen<T>()
 	{
 		return Singleton.UI.OpenedWindows.OfType<T>().Any();
@@ -57,7 +52,7 @@ public class ProgressionTests
 		Assert.Equal((int)LevelUpStates.UpgradeInProgress, player.LevelUpState);
 
 		OpenMap();
-		LevelUpPopup popup = Find<LevelUpPopup>();
+		LevelUpPopup popup = Util.FindObjectOfType<LevelUpPopup>();
 		Assert.NotNull(popup);
 		Assert.Equal((int)LevelUpStates.None, player.LevelUpState);
 		Assert.True(GameHarness.RunUntil(() => popup.AllUI.activeSelf, 200), "the level-up animation did not show the popup's UI");
@@ -67,13 +62,13 @@ public class ProgressionTests
 		Assert.Equal(Singleton.GameData.Scenes.Count(s => s.UnlockLevel == 2), plates.Count(p => p.name.StartsWith("LocationUnlockPlate")));
 		Assert.Equal(Singleton.ShopData.GetItemsUnlockedOnLevel(2).Count, plates.Count(p => p.WeaponWidget != null));
 
-		for (int i = 0; i < plates.Length && Find<LevelUpPopup>() != null; i++)
+		for (int i = 0; i < plates.Length && Util.FindObjectOfType<LevelUpPopup>() != null; i++)
 		{
 			GameHarness.Tap(popup.CloseButton);
 			Engine.RunFrames(60);
 		}
-		Assert.Null(Find<LevelUpPopup>());
-		Assert.NotNull(Find<StoreScreen>());
+		Assert.Null(Util.FindObjectOfType<LevelUpPopup>());
+		Assert.NotNull(Util.FindObjectOfType<StoreScreen>());
 	}
 
 	[Fact]
@@ -166,12 +161,12 @@ public class ProgressionTests
 		Assert.True(GameHarness.RunUntil(() => !IsOpen<GoalAnimationPopup>(), 300));
 		Assert.True(player.IsAchievementCompleted(survivor));
 		Engine.RunFrames(2);
-		AchievementPlate toast = Find<AchievementPlate>();
+		AchievementPlate toast = Util.FindObjectOfType<AchievementPlate>();
 		Assert.NotNull(toast);
 		Assert.Equal(survivor.Name, toast.TitleText.Text);
 
 		GameHarness.Tap(commonGUI.AchievementsButton);
-		AchievementsWindow window = Find<AchievementsWindow>();
+		AchievementsWindow window = Util.FindObjectOfType<AchievementsWindow>();
 		Engine.RunFrames(1);
 		Assert.Equal(Singleton.GameData.Achievements.Length, window.List.Count);
 		AchievementPlate plate = window.List.GetComponentsInChildren<AchievementPlate>().First(p => p.TitleText.Text == survivor.Name);
@@ -182,7 +177,7 @@ public class ProgressionTests
 		Assert.Contains(window.List.GetComponentsInChildren<StatisticsPlate>(), p => p.ProgressText.Text == survivor.Count.ToString());
 		GameHarness.Tap(window.GetComponentInChildren<CommonGUI>().BackButton);
 		Engine.RunFrames(1);
-		Assert.Null(Find<AchievementsWindow>());
+		Assert.Null(Util.FindObjectOfType<AchievementsWindow>());
 	}
 
 	// Job 18
@@ -220,7 +215,7 @@ public class ProgressionTests
 		Singleton.UI.PopupManager.ShowDailyBonusPopup(day);
 
 		Assert.Equal(soft + bonus.SoftCurrency, Singleton.PlayerData.SoftCurrency);
-		DailyBonusPopup popup = Find<DailyBonusPopup>();
+		DailyBonusPopup popup = Util.FindObjectOfType<DailyBonusPopup>();
 		Assert.EndsWith(DailyBonusPopup.GetBonusText(bonus), popup.TodayBonusText.Text);
 		DailyBonusItemPlate[] plates = popup.GetComponentsInChildren<DailyBonusItemPlate>();
 		Assert.Equal(Singleton.GameData.DailyBonus.Length, plates.Length);
@@ -228,7 +223,7 @@ public class ProgressionTests
 		Engine.RunFrames(1);
 		GameHarness.Tap(popup.OkButton);
 		Engine.RunFrames(1);
-		Assert.Null(Find<DailyBonusPopup>());
+		Assert.Null(Util.FindObjectOfType<DailyBonusPopup>());
 	}
 
 	[Fact]
@@ -352,7 +347,7 @@ public class ProgressionTests
 		int soft = player.SoftCurrency;
 		int hard = player.HardCurrency;
 		Singleton.UI.ShowCheatsWindow();
-		CheatsWindow window = Find<CheatsWindow>();
+		CheatsWindow window = Util.FindObjectOfType<CheatsWindow>();
 
 		GameHarness.Tap(window.CheatsButton);
 		GameHarness.Tap(CheatButton(window, "Add 1kk cash"));

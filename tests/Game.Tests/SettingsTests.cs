@@ -16,21 +16,16 @@ public class SettingsTests
 		slider.OnInput(ref ptr);
 	}
 
-	static T Find<T>() where T : Object
-	{
-		return (T)Object.FindObjectOfType(typeof(T));
-	}
-
 	static SettingsWindow OpenSettingsFromPause()
 	{
 		Singleton.UI.ShowPauseWindow();
 		Engine.RunFrames(1);
-		PauseWindow pause = Find<PauseWindow>();
+		PauseWindow pause = Util.FindObjectOfType<PauseWindow>();
 		UIButton settings = pause.ButtonsGrid.GetComponentsInChildren<UIButton>().First(b => b.Text == "Settings");
 		GameHarness.Tap(settings);
 		Engine.RunFrames(1);
-		Assert.Null(Find<PauseWindow>());
-		return Find<SettingsWindow>();
+		Assert.Null(Util.FindObjectOfType<PauseWindow>());
+		return Util.FindObjectOfType<SettingsWindow>();
 	}
 
 	// Rows in order: Sound, Music, Sensitivity sliders; Notifications, Alternative fire, swipe, Invert Y toggles.
@@ -60,8 +55,8 @@ public class SettingsTests
 		GameHarness.Tap(window.AcceptButton);
 		Engine.RunFrames(1);
 
-		Assert.Null(Find<SettingsWindow>());
-		Assert.NotNull(Find<PauseWindow>());
+		Assert.Null(Util.FindObjectOfType<SettingsWindow>());
+		Assert.NotNull(Util.FindObjectOfType<PauseWindow>());
 		Assert.False(Singleton.Settings.Notifications);
 		Assert.False(ANotificationManager.IsEnabled());
 
@@ -88,7 +83,7 @@ public class SettingsTests
 		Engine.RunFrames(1);
 
 		Assert.True(Singleton.Settings.Notifications);
-		Assert.NotNull(Find<PauseWindow>());
+		Assert.NotNull(Util.FindObjectOfType<PauseWindow>());
 		Assert.Equal(saved, File.ReadAllText(file));
 	}
 
@@ -104,24 +99,24 @@ public class SettingsTests
 		GameHarness.Boot();
 		Singleton.UI.ShowPauseWindow();
 		Engine.RunFrames(1);
-		GameHarness.Tap(Find<PauseWindow>().ButtonsGrid.GetComponentsInChildren<UIButton>().First(b => b.Text == "About"));
+		GameHarness.Tap(Util.FindObjectOfType<PauseWindow>().ButtonsGrid.GetComponentsInChildren<UIButton>().First(b => b.Text == "About"));
 		Engine.RunFrames(1);
-		Assert.Equal("About", Find<TextWindow>().TitleText.Text);
+		Assert.Equal("About", Util.FindObjectOfType<TextWindow>().TitleText.Text);
 
 		Back();
 		Engine.RunFrames(1);
-		Assert.Null(Find<TextWindow>());
-		PauseWindow pause = Find<PauseWindow>();
+		Assert.Null(Util.FindObjectOfType<TextWindow>());
+		PauseWindow pause = Util.FindObjectOfType<PauseWindow>();
 		GameHarness.Tap(pause.ButtonsGrid.GetComponentsInChildren<UIButton>().First(b => b.Text == "Continue"));
 		Engine.RunFrames(1);
-		Assert.Null(Find<PauseWindow>());
+		Assert.Null(Util.FindObjectOfType<PauseWindow>());
 
 		// A mission's Hud and $Scene, as Loader.PreLoad makes them.
 		Object.Instantiate(Resources.Load("Hud"));
 		new GameObject("$Scene").AddComponent<Scene>();
 		Engine.RunFrames(1);
 		Back();
-		PopupControl prompt = Find<PopupControl>();
+		PopupControl prompt = Util.FindObjectOfType<PopupControl>();
 		Assert.Equal(AJavaTools.UI.GetString("game_are_you_sure_you_want_to_quit"), prompt._msgLabel.Text);
 		GameHarness.Tap(prompt.ButtonLayout.GetComponentsInChildren<UIButton>().First(b => b.Text == AJavaTools.UI.GetString("game_yes")));
 		Engine.RunSeconds(1f);

@@ -33,10 +33,7 @@ public class ShopTests
 
 	static List<PopupControl> InfoPopups()
 	{
-		List<PopupControl> popups = new List<PopupControl>();
-		foreach (Object o in Object.FindObjectsOfType(typeof(PopupControl)))
-			popups.Add((PopupControl)o);
-		return popups;
+		return new List<PopupControl>(Util.FindObjectsOfType<PopupControl>());
 	}
 
 	[Fact]

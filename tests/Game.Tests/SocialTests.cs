@@ -7,11 +7,6 @@ using Zenmetor.Plugins.ASocial;
 
 public class SocialTests
 {
-	static T Find<T>() where T : UnityEngine.Object
-	{
-		return (T)UnityEngine.Object.FindObjectOfType(typeof(T));
-	}
-
 	static CommonGUI BootToMapAtLevel3()
 	{
 		GameHarness.Boot();
@@ -66,7 +61,7 @@ public class SocialTests
 		PlayerData player = Singleton.PlayerData;
 		int hard = player.HardCurrency;
 		Singleton.UI.PopupManager.ShowRateMePopup();
-		RateMePopup popup = Find<RateMePopup>();
+		RateMePopup popup = Util.FindObjectOfType<RateMePopup>();
 		Engine.RunFrames(1);
 
 		GameHarness.Tap(popup.YesButton);
@@ -74,7 +69,7 @@ public class SocialTests
 		Assert.Equal(hard + 5, player.HardCurrency);
 		Assert.True(player.HasUserRatedGame);
 		Engine.RunFrames(1);
-		Assert.Null(Find<RateMePopup>());
+		Assert.Null(Util.FindObjectOfType<RateMePopup>());
 		GameHarness.Restart();
 		Assert.True(Singleton.PlayerData.HasUserRatedGame);
 	}
