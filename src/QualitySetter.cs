@@ -12,14 +12,14 @@ public class QualitySetter : MonoBehaviour
 	public static bool BootLogoEnabled = true;
 	public static bool FinalMissionEnabled = true;
 
-	// Quality setup; these defaults are the upper preset except for the level and shadow variants
-	// that need extra assets ("_trimmed" scenes, the "Shadow" prefab).
+	// Quality setup; these defaults are the upper preset except for the level variants that need
+	// extra assets ("_trimmed" scenes).
 	public bool AdvancedUIAnimations = true;
 	public bool AudioLowPassFilterEnabled = true;
 	public bool BloodSplashesOnScene = true;
 	public bool BloomEffect = true;
 	public bool ChromaticAberrations = true;
-	public bool ComplexShadows = false;
+	public bool ComplexShadows = true;
 	public CustomTextureQuality CustomTextureQuality = CustomTextureQuality.High;
 	public float DecalLayerCullDistance = 30f;
 	public bool DecalsOnScene = true;

@@ -78,8 +78,9 @@ namespace UnityEngine
 				go.m_activeSelf = (bool)node["active"];
 			if (node["tag"] != null)
 				go.tag = (string)node["tag"];
-			if (node["layer"] != null)
-				go.layer = (int)node["layer"];
+			JToken layer = node["layer"];
+			if (layer != null)
+				go.layer = layer.Type == JTokenType.String ? LayerMask.NameToLayer((string)layer) : (int)layer;
 			if ((object)parent != null)
 			{
 				go.m_transform.m_parent = parent;

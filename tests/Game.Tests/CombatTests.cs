@@ -19,41 +19,10 @@ public class CombatTests
 		return scene;
 	}
 
-	static GameObject Bone(GameObject root, string path)
+	// An armoured infected as the game loads it by name, with its head and armour hitzones.
+	static Zombie LoadZombie()
 	{
-		Transform parent = root.transform;
-		foreach (string name in path.Split('/'))
-		{
-			Transform child = parent.Find(name);
-			if (child == null)
-			{
-				child = new GameObject(name).transform;
-				child.parent = parent;
-			}
-			parent = child;
-		}
-		return parent.gameObject;
-	}
-
-	// A common zombie as its prefab holds it: controller, agent, animation and the head hitzone and bone.
-	static Zombie BuildZombie()
-	{
-		GameObject go = new GameObject("Zombie3");
-		go.SetActive(false);
-		go.AddComponent<CharacterController>();
-		go.AddComponent<NavMeshAgent>();
-		go.AddComponent<Animation>();
-		GameObject head = Bone(go, "Point01/HIP_locator/Bip01hip_Bone/Bip01spine_Bone/Bip01chest_Bone/Bip01head_Bone");
-		Bone(go, "Point01/HIP_locator/Bip01hip_Bone/Bip01L_thigh_Bone");
-		Bone(go, "Point01/HIP_locator/Bip01hip_Bone/Bip01R_thigh_Bone");
-		Zombie zombie = go.AddComponent<Zombie>();
-		zombie.PainSound = new string[0];
-		zombie.DeathSound = new string[0];
-		zombie.ChaseSound = new string[0];
-		zombie.HeadHitzone = head;
-		zombie.HeadBone = head;
-		go.SetActive(true);
-		return zombie;
+		return ((GameObject)Object.Instantiate(Resources.Load("Uncommon1"))).GetComponent<Zombie>();
 	}
 
 	// A human as its prefab holds it: controller, animation and inventory (no regeneration, to see the heal).
@@ -82,7 +51,7 @@ public class CombatTests
 	{
 		GameHarness.Boot();
 		BuildGameScene();
-		Zombie zombie = BuildZombie();
+		Zombie zombie = LoadZombie();
 		Engine.RunFrames(1);
 		List<string> events = new List<string>();
 		Singleton.GameEvents.OnEnemyHit += (source, unit, weapon, consumable, damage) => events.Add("hit " + damage);
@@ -93,12 +62,12 @@ public class CombatTests
 		Assert.Equal(zombie.healthTotal - 100f, zombie.Health);
 		Assert.False(zombie.IsDying());
 
-		// A bullet in the head hitzone counts double (criticalMod 2): 200 takes the last 400.
-		zombie.OnDamage(Bullet(200f, zombie.HeadHitzone));
+		// A bullet in the head hitzone counts double (criticalMod 2): 100 takes the last 200.
+		zombie.OnDamage(Bullet(100f, zombie.HeadHitzone));
 		Assert.True(zombie.IsDying());
 		Assert.Equal(0f, zombie.Health);
 		Assert.Null(zombie.HeadHitzone);
-		Assert.Equal(new[] { "hit 100", "hit 200", "kill", "headshot" }, events);
+		Assert.Equal(new[] { "hit 100", "hit 100", "kill", "headshot" }, events);
 
 		// The death animation plays out, then the zombie is dead.
 		Assert.True(GameHarness.RunUntil(() => zombie.IsDead(), 60));
@@ -137,9 +106,8 @@ public class CombatTests
 	{
 		GameHarness.Boot();
 		BuildGameScene();
-		Zombie zombie = BuildZombie();
-		GameObject armor = Bone(zombie.gameObject, "Point01/Armor");
-		zombie.ArmorHitzone1 = armor;
+		Zombie zombie = LoadZombie();
+		GameObject armor = zombie.ArmorHitzone1;
 		Engine.RunFrames(1);
 		int kills = 0;
 		Singleton.GameEvents.OnEnemyKill += (source, unit, weapon, consumable) => kills++;

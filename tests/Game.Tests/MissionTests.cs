@@ -276,7 +276,7 @@ public class MissionTests
 
 	// The player as the level holds it under its [Init] node: controller, animation with the hip and
 	// thigh bones, inventory, and the ground and foot triggers its body ignores.
-	static void PlayerAt(GameObject init)
+	public static void PlayerAt(GameObject init)
 	{
 		GameObject go = Node(init, "Player");
 		go.AddComponent<CharacterController>();
