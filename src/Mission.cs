@@ -1024,11 +1024,13 @@ public class Mission : MonoBehaviourAndLog
 
         if (IsTask(node))
         {
-            // Characters keep their state. ActivateItem objects play Disappear instead of being
-            // switched off. Neither has its subtree visited.
+            // Characters keep their state: they move up to the task's parent, out of the switched
+            // off task. ActivateItem objects play Disappear instead of being switched off. Neither
+            // has its subtree visited.
             Util.DoForHierarchy(node, true, delegate (GameObject subNode) {
                 if (subNode.GetComponent<Character>())
                 {
+                    subNode.transform.parent = node.transform.parent;
                     return false;
                 }
                 if (subNode.GetComponent<ActivateItem>())
