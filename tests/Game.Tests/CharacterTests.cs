@@ -7,13 +7,13 @@ using Xunit;
 public class CharacterTests
 {
 	// What every level holds: its Hud, the player under [Init] and a spawn point of the level's own,
-	// 25 m ahead.
+	// 15 m ahead.
 	static SmartSpawnPoint Level(GameObject mission)
 	{
 		Util.RemoveClonePostfix((GameObject)Object.Instantiate(Resources.Load("Hud")));
 		MissionTests.PlayerAt(mission.transform.Find("0) Start [Init]").gameObject);
 		GameObject point = new GameObject("SpawnPoint");
-		point.transform.position = new Vector3(0f, 0f, 25f);
+		point.transform.position = new Vector3(0f, 0f, 15f);
 		return point.AddComponent<SmartSpawnPoint>();
 	}
 
