@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's CapsuleCollider (engine not available here).
+// Stand-in for the Unity engine's CapsuleCollider (engine not available here): a capsule along its local Y axis for
+// Physics.
 
 namespace UnityEngine
 {
@@ -15,6 +16,11 @@ namespace UnityEngine
 		internal override Bounds LocalBounds()
 		{
 			return new Bounds(m_Center, new Vector3(m_Radius * 2f, Mathf.Max(m_Height, m_Radius * 2f), m_Radius * 2f));
+		}
+
+		internal override Shape WorldShape()
+		{
+			return CapsuleShape(m_Center, m_Radius, m_Height);
 		}
 	}
 }

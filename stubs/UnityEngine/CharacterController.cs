@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine's CharacterController (engine not available here). There is no level geometry:
-// Move slides the transform over a flat floor at its current height (downward motion is stopped by the floor).
+// Stand-in for the Unity engine's CharacterController (engine not available here). For Physics it is its capsule,
+// and like a rigidbody it makes trigger messages. Move slides the transform over a flat floor at its current height
+// (downward motion is stopped by the floor) and passes through other colliders.
 
 namespace UnityEngine
 {
@@ -29,6 +30,11 @@ namespace UnityEngine
 		internal override Bounds LocalBounds()
 		{
 			return new Bounds(m_Center, new Vector3(m_Radius * 2f, Mathf.Max(m_Height, m_Radius * 2f), m_Radius * 2f));
+		}
+
+		internal override Shape WorldShape()
+		{
+			return CapsuleShape(m_Center, m_Radius, m_Height);
 		}
 	}
 }

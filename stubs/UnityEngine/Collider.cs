@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's Collider (engine not available here): holds its values, collides with nothing.
+// Stand-in for the Unity engine's Collider (engine not available here): holds its values and gives Physics its shape
+// in world space (a collider kind without a shape of its own counts as its bounds).
 
 namespace UnityEngine
 {
@@ -9,6 +10,11 @@ namespace UnityEngine
 		[SerializeField] private PhysicMaterial m_Material;
 		// Instance id of the collider that made its own copy of the material (Unity's collider.material).
 		private int m_InstancedFor;
+
+		public Collider()
+		{
+			Physics.s_colliders.Add(this);
+		}
 
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 		public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
@@ -75,16 +81,44 @@ namespace UnityEngine
 			}
 		}
 
-		// There is no collision world: a ray hits no collider.
+		// A ray against this collider alone (enabled, on an active object), whatever its layer.
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float distance)
 		{
 			hitInfo = new RaycastHit();
-			return false;
+			return IsLive && Physics.RayHit(this, WorldShape(), ray.origin, ray.direction, distance, ref hitInfo);
+		}
+
+		// Enabled, on an active object of the scene.
+		internal bool IsLive
+		{
+			get
+			{
+				GameObject go = m_gameObject;
+				return m_Enabled && !m_destroyed && (object)go != null && go.m_inScene && !go.m_destroyed && go.activeInHierarchy;
+			}
 		}
 
 		internal virtual Bounds LocalBounds()
 		{
 			return new Bounds(Vector3.zero, Vector3.zero);
+		}
+
+		internal virtual Shape WorldShape()
+		{
+			Bounds b = bounds;
+			return Shape.Box(b.center, Quaternion.identity, b.extents);
+		}
+
+		// The capsule of a Y-axis capsule collider or character controller.
+		internal Shape CapsuleShape(Vector3 center, float radius, float height)
+		{
+			Transform t = transform;
+			Vector3 scale = t.lossyScale;
+			float r = radius * Mathf.Max(Mathf.Abs(scale.x), Mathf.Abs(scale.z));
+			float half = Mathf.Max(0f, height * Mathf.Abs(scale.y) * 0.5f - r);
+			Vector3 c = t.TransformPoint(center);
+			Vector3 up = t.rotation * Vector3.up;
+			return Shape.Capsule(c - up * half, c + up * half, r);
 		}
 	}
 }

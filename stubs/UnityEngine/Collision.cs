@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's Collision (engine not available here); nothing collides, so only code makes these.
+// Stand-in for the Unity engine's Collision (engine not available here): what Physics.Simulate hands to
+// OnCollisionEnter.
 
 namespace UnityEngine
 {

@@ -1,4 +1,8 @@
 // Stand-in for the Unity player's part (engine not available here): scene registry, asset loading, frame loop.
+// A frame runs, in Unity's order: Start of new behaviours; the fixed steps due (Time.fixedDeltaTime each, as game
+// time allows): FixedUpdate, then Physics.Simulate (rigidbodies fly, trigger and collision messages); Update;
+// Invoke; coroutines; NavMeshAgents walk (Physics.MoveAgents); animation; LateUpdate; end-of-frame coroutines;
+// pending destroys and level loads.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,6 +22,8 @@ namespace UnityEngine
 		internal static bool s_inFrame;
 		static bool s_loading;
 		internal static int s_frameIndex;
+		// Game time not yet covered by fixed steps.
+		static float s_fixedPending;
 
 		sealed class PendingDestroy
 		{
@@ -413,10 +419,11 @@ namespace UnityEngine
 				Time.s_time += Time.s_deltaTime;
 				Time.s_realtime += FrameTime;
 				RunStarts();
-				CallAll("FixedUpdate");
+				RunFixedSteps();
 				CallAll("Update");
 				Invokes.Run();
 				Coroutines.Run(false);
+				Physics.MoveAgents(Time.s_deltaTime);
 				try
 				{
 					Animation.TickAll();
@@ -435,6 +442,29 @@ namespace UnityEngine
 				s_inFrame = false;
 			}
 			Time.s_frameCount++;
+		}
+
+		// The fixed steps due, one per Time.fixedDeltaTime of game time (Time.deltaTime reads the step meanwhile); like
+		// Unity's maximumDeltaTime, a frame runs at most a third of a second of them.
+		static void RunFixedSteps()
+		{
+			float frameDelta = Time.s_deltaTime;
+			s_fixedPending = Mathf.Min(s_fixedPending + frameDelta, 1f / 3f);
+			float step = Time.s_fixedDeltaTime;
+			try
+			{
+				while (step > 0f && s_fixedPending >= step - 1e-6f)
+				{
+					s_fixedPending -= step;
+					Time.s_deltaTime = step;
+					CallAll("FixedUpdate");
+					Physics.Simulate(step);
+				}
+			}
+			finally
+			{
+				Time.s_deltaTime = frameDelta;
+			}
 		}
 
 		static void RunStarts()
@@ -534,6 +564,8 @@ namespace UnityEngine
 			s_sceneBuilders.Clear();
 			s_sceneNames.Clear();
 			s_frameIndex = 0;
+			s_fixedPending = 0f;
+			Physics.Reset();
 			QuitRequested = false;
 			Time.Reset();
 			Input.Reset();

@@ -12,6 +12,11 @@ namespace UnityEngine
 			s_Names[1] = "TransparentFX";
 			s_Names[2] = "Ignore Raycast";
 			s_Names[4] = "Water";
+			// The project's user layers, numbered in the order the game's Const asks for them, so that a prefab's
+			// layer number means the same layer in every run.
+			string[] user = { "AntiHitable", "Hitable", "SubHitable", "Ragdoll", "Decal", "Gui", "Gui3d", "DynamicObstacle", "EyeCandy", "AppearingRagdoll" };
+			for (int i = 0; i < user.Length; i++)
+				s_Names[8 + i] = user[i];
 		}
 
 		private int m_Mask;
@@ -27,7 +32,7 @@ namespace UnityEngine
 			return mask;
 		}
 
-		// The project's user layers are not known here: an unknown name takes the next free user layer (8..31).
+		// A name the project does not list takes the next free user layer (8..31).
 		public static int NameToLayer(string layerName)
 		{
 			lock (s_Names)

@@ -1,5 +1,7 @@
-// Stand-in for the Unity engine's NavMeshAgent (engine not available here): holds its values and its destination;
-// the path is a straight line and the agent itself does not move its object.
+// Stand-in for the Unity engine's NavMeshAgent (engine not available here): there is no navigation mesh, so the path
+// is the straight line to the destination. Each frame (Physics.MoveAgents, after Update) an agent that has a path and
+// is not stopped walks its object along it at its speed until it is stoppingDistance from the destination, turning
+// it to face the way it walks at angularSpeed; velocity is what it walked.
 
 namespace UnityEngine
 {
@@ -14,11 +16,17 @@ namespace UnityEngine
 		[SerializeField] private bool m_UpdatePosition = true;
 		[SerializeField] private bool m_UpdateRotation = true;
 		[SerializeField] private bool m_AutoRepath = true;
+		[SerializeField] private float m_StoppingDistance;
 		[SerializeField] private ObstacleAvoidanceType m_ObstacleAvoidanceType = ObstacleAvoidanceType.HighQualityObstacleAvoidance;
 		private bool m_HasPath;
 		private bool m_Stopped;
 		private Vector3 m_Destination;
 		private Vector3 m_Velocity;
+
+		public NavMeshAgent()
+		{
+			Physics.s_agents.Add(this);
+		}
 
 		public float speed { get { return m_Speed; } set { m_Speed = value; } }
 		public float angularSpeed { get { return m_AngularSpeed; } set { m_AngularSpeed = value; } }
@@ -61,6 +69,28 @@ namespace UnityEngine
 		public void Resume()
 		{
 			m_Stopped = false;
+		}
+
+		internal void Advance(float dt)
+		{
+			GameObject go = gameObject;
+			if (!m_enabled || m_destroyed || (object)go == null || !go.m_inScene || go.m_destroyed || !go.activeInHierarchy || dt <= 0f)
+				return;
+			Vector3 to = m_Destination - transform.position;
+			float left = to.magnitude - m_StoppingDistance;
+			if (!m_HasPath || m_Stopped || left <= 0f || m_Speed <= 0f)
+			{
+				m_Velocity = Vector3.zero;
+				return;
+			}
+			Vector3 dir = to.normalized;
+			float step = Mathf.Min(m_Speed * dt, left);
+			m_Velocity = dir * (step / dt);
+			if (m_UpdatePosition)
+				transform.position += dir * step;
+			Vector3 flat = new Vector3(dir.x, 0f, dir.z);
+			if (m_UpdateRotation && flat.sqrMagnitude > 1e-8f)
+				transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(flat), m_AngularSpeed * dt);
 		}
 
 		public void Move(Vector3 offset)

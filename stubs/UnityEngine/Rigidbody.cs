@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's Rigidbody (engine not available here): holds its values; forces change velocity only.
+// Stand-in for the Unity engine's Rigidbody (engine not available here): forces change its velocity; when it is not
+// kinematic, Physics.Simulate moves it by that velocity, with gravity and drag, each fixed step.
 
 namespace UnityEngine
 {
@@ -50,6 +51,29 @@ namespace UnityEngine
 			detectCollisions = true;
 			sleepVelocity = 0.14f;
 			sleepAngularVelocity = 0.14f;
+			Physics.s_bodies.Add(this);
+		}
+
+		// Not kinematic, awake, on an active object of the scene.
+		internal bool IsSimulated
+		{
+			get
+			{
+				GameObject go = gameObject;
+				return !m_IsKinematic && !m_Sleeping && !m_destroyed && (object)go != null && go.m_inScene && !go.m_destroyed && go.activeInHierarchy;
+			}
+		}
+
+		// One fixed step of flight; returns the displacement.
+		internal Vector3 Advance(float dt)
+		{
+			if (m_UseGravity)
+				m_Velocity += Physics.gravity * dt;
+			if (m_Drag > 0f)
+				m_Velocity *= Mathf.Clamp01(1f - m_Drag * dt);
+			Vector3 step = m_Velocity * dt;
+			transform.position += step;
+			return step;
 		}
 
 		public void SetMaxAngularVelocity(float a)

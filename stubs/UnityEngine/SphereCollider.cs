@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's SphereCollider (engine not available here).
+// Stand-in for the Unity engine's SphereCollider (engine not available here): a sphere for Physics.
 
 namespace UnityEngine
 {
@@ -13,6 +13,14 @@ namespace UnityEngine
 		internal override Bounds LocalBounds()
 		{
 			return new Bounds(m_Center, Vector3.one * (m_Radius * 2f));
+		}
+
+		internal override Shape WorldShape()
+		{
+			Transform t = transform;
+			Vector3 scale = t.lossyScale;
+			Vector3 c = t.TransformPoint(m_Center);
+			return Shape.Capsule(c, c, m_Radius * Mathf.Max(Mathf.Abs(scale.x), Mathf.Max(Mathf.Abs(scale.y), Mathf.Abs(scale.z))));
 		}
 	}
 }
