@@ -337,7 +337,7 @@ public class App : MonoBehaviour
         //This should always be executed before setBadgeNumber
         if( Singleton.GameData.InfectionLevel.Enabled && Singleton.GameData.InfectionLevel.InfectionAffectsDifficulty && PlayerData.Instance.IsInfectionLevelCritical() )
         {
-            var timeToLowlevel = PlayerData.Instance.MinutesLeftTillInfectionLevel(PlayerData.Instance.InfectionLevel);
+            var timeToLowlevel = PlayerData.Instance.MinutesLeftTillInfectionLevel(Singleton.GameData.InfectionLevel.Max - Singleton.GameData.GetCurrentPlayerLevelData().InfectionLevelPerMission);
             var notification = PushNotifications.GetInstance().CreateLocalNotification();
             // Minutes turn into seconds; 90 minutes left fires 5400 seconds from now.
             notification.fireDate = System.DateTime.Now.AddSeconds(timeToLowlevel*60);

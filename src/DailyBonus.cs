@@ -71,6 +71,13 @@ public static class DailyBonus
 		return total;
 	}
 
+	// Records today's bonus as given.
+	public static void SetRewarded()
+	{
+		_days.LastRewarded = DateTime.Now;
+		StorageManager.WriteXmlToLocation(FilePath, FilePath, _days);
+	}
+
 	public static DateTime GetLastRewardedLocalTime()
 	{
 		return _days.LastRewarded;

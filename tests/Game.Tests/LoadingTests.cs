@@ -44,7 +44,7 @@ public class LoadingTests
 	}
 
 	// The tap that dismisses the loading screen once the level is in.
-	static void TapLoadingScreen()
+	public static void TapLoadingScreen()
 	{
 		Engine.RunFrames(6);
 		Util.FindObjectOfType<Loading>().AllInputDelegate(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });

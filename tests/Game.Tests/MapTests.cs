@@ -1,20 +1,54 @@
 // Area B: the city map board, the mission briefing and the infection level (jobs 4, 5, 6).
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml.Linq;
 using UnityEngine;
 using Xunit;
 
 public class MapTests
 {
+	// The CityMap scene's MapScene object, as the scene holds it; it opens the map window.
+	static void BuildCityMap()
+	{
+		MapScene mapScene = new GameObject("MapScene").AddComponent<MapScene>();
+		mapScene.MapWindowPrefab = Resources.Load("MapWindow") as GameObject;
+	}
+
 	// Builds the CityMap scene's MapScene object as the scene would and lets the map window start.
 	public static MapNarrative OpenMap()
 	{
-		GameObject scene = new GameObject("MapScene");
-		MapScene mapScene = scene.AddComponent<MapScene>();
-		mapScene.MapWindowPrefab = Resources.Load("MapWindow") as GameObject;
+		BuildCityMap();
 		Engine.RunFrames(2);
 		return MapNarrative.Instance;
+	}
+
+	// The game saves and starts again on a save whose tutorial state leads to the map: from the program's
+	// start through Loader and the loading screen to the city map.
+	public static MapWindow LaunchToMap()
+	{
+		Singleton.PlayerData.ForceSave();
+		Dictionary<string, Action> scenes = new Dictionary<string, Action>();
+		scenes["Loading"] = LoadingTests.BuildLoadingScene;
+		scenes["CityMap"] = BuildCityMap;
+		GameHarness.Restart(scenes);
+		return WaitForMap();
+	}
+
+	// Back to the city map in the running game, as after a mission.
+	public static MapWindow ReturnToMap()
+	{
+		Singleton.Game.GoToCityMap();
+		return WaitForMap();
+	}
+
+	static MapWindow WaitForMap()
+	{
+		Assert.True(GameHarness.RunUntil(() => Singleton.Loader.LevelToLoad == null, 300), "the city map was not loaded");
+		LoadingTests.TapLoadingScreen();
+		Assert.True(GameHarness.RunUntil(() => !Singleton.UI.Fader.IsFading(), 100));
+		return Singleton.UI.MapWindow;
 	}
 
 	static MapNarrative BootToMap()
@@ -98,6 +132,7 @@ public class MapTests
 		Singleton.PlayerData.InfectionLevel = max;
 		Singleton.PlayerData.AddConsumable("ZombieBomb", 1);
 		MapNarrative map = OpenMap();
+		GameHarness.Tap(Util.FindObjectOfType<DailyBonusPopup>().OkButton);
 		GameHarness.Tap(Location(map, "YellowArea").Button.GetComponent<UIButton>());
 		Assert.True(GameHarness.RunUntil(() => Util.FindObjectOfType<InfectionLevelPopup>() != null, 300));
 		InfectionLevelPopup popup = Util.FindObjectOfType<InfectionLevelPopup>();
@@ -158,5 +193,48 @@ public class MapTests
 		GameHarness.Tap(briefing.StartButton);
 		Assert.Equal(Singleton.GameData.GetCurrentPlayerLevelData().InfectionLevelPerMission, Singleton.PlayerData.InfectionLevel);
 		Assert.Equal("RedLab", Singleton.PlayerData.CurrentLocation);
+	}
+
+	[Fact]
+	public void CriticalInfectionShowsTheWarningAndThePauseRemindsWhenAMissionIsPossibleAgain()
+	{
+		GameHarness.Boot();
+		Singleton.Tutorial.Finish();
+		Engine.RunFrames(1);
+		Singleton.PlayerData.InfectionLevel = Singleton.GameData.InfectionLevel.Max;
+		MapWindow map = LaunchToMap();
+
+		InfectionLevelIndicator meter = map.GetComponentInChildren<InfectionLevelIndicator>();
+		Assert.True(map.GetComponentInChildren<InfectionLevelWarning>().gameObject.activeInHierarchy);
+		Assert.True(meter.ProgressBar.Value > 0.9f);
+
+		App.Instance.gameObject.SendMessage("OnApplicationPause", true);
+		float minutes = Singleton.GameData.GetCurrentPlayerLevelData().InfectionLevelPerMission / Singleton.GameData.InfectionLevel.DecreasePerMin;
+		ANotificationManager.Notification reminder = ANotificationManager.Notifications.First(n => n.Message.StartsWith("Infection level is low again!"));
+		Assert.InRange((reminder.FireTime - DateTime.Now).TotalMinutes, minutes - 1, minutes);
+	}
+
+	[Fact]
+	public void MapShowsTheCityMapPopupOfTheTutorialsState()
+	{
+		GameHarness.Boot();
+		Singleton.PlayerData.TutorialState = 3;
+		LaunchToMap();
+
+		Assert.True(Singleton.Tutorial.TutorialStateIs<Tutorial.SurvivalModeIntroduction>());
+		Assert.Contains(Singleton.UI.OpenedWindows.OfType<WeaponSellPopup>(), p => p.TitleText.Text == "GET A SHOTGUN");
+	}
+
+	[Fact]
+	public void MainThemePlaysWhileTheMapIsOpen()
+	{
+		GameHarness.Boot();
+		Singleton.Tutorial.Finish();
+		LaunchToMap();
+		Assert.True(Singleton.MainTheme.MainThemeIsPlaying);
+
+		Singleton.Game.GoToGameLevel("Level1", Mission.Type.GetItems);
+		Assert.True(GameHarness.RunUntil(() => Singleton.UI.MapWindow == null, 100));
+		Assert.False(Singleton.MainTheme.MainThemeIsPlaying);
 	}
 }

@@ -95,7 +95,9 @@ public class ProgressionTests
 	[Fact]
 	public void CompletedGoalStampsThePunchCardAndAFullCardPaysHardCurrency()
 	{
-		MapWindow map = BootToMap();
+		GameHarness.Boot();
+		Singleton.Tutorial.Finish();
+		MapWindow map = MapTests.LaunchToMap();
 		PlayerData player = Singleton.PlayerData;
 		Goal.Type type = player.GetGoals()[0];
 		Goal goal = player.GetGoal(type);
@@ -109,7 +111,7 @@ public class ProgressionTests
 		player.CompleteMission("RedLab");
 		Assert.Equal(goal.Target, player.GetGoal(type).Progress);
 
-		Singleton.UI.PopupManager.ShowGoalAnimationPopup(map.GetComponentInChildren<CommonGUI>());
+		map = MapTests.ReturnToMap();
 		Assert.True(GameHarness.RunUntil(() => !IsOpen<GoalAnimationPopup>(), 1500), "the goal animation did not finish");
 
 		Assert.False(player.HasGoal(type));
@@ -146,19 +148,18 @@ public class ProgressionTests
 	[Fact]
 	public void StatisticsCompleteAnAchievementWhichTheAchievementsWindowShows()
 	{
-		MapWindow map = BootToMap();
+		GameHarness.Boot();
+		Singleton.Tutorial.Finish();
+		MapTests.LaunchToMap();
 		PlayerData player = Singleton.PlayerData;
 		GameData.AchievementData survivor = Singleton.GameData.Achievements.First(a => a.Id == (int)GameData.AchievementData.AchievementId.character_save_survivors);
 		player.PlayerStatistics.NumMissionsCompleted = survivor.Count - 1;
-		CommonGUI commonGUI = map.GetComponentInChildren<CommonGUI>();
-
-		Singleton.UI.PopupManager.ShowGoalAnimationPopup(commonGUI);
-		Assert.True(GameHarness.RunUntil(() => !IsOpen<GoalAnimationPopup>(), 300));
+		MapTests.ReturnToMap();
 		Assert.False(player.IsAchievementCompleted(survivor));
 
 		player.PlayerStatistics.NumMissionsCompleted = survivor.Count;
-		Singleton.UI.PopupManager.ShowGoalAnimationPopup(commonGUI);
-		Assert.True(GameHarness.RunUntil(() => !IsOpen<GoalAnimationPopup>(), 300));
+		MapWindow map = MapTests.ReturnToMap();
+		CommonGUI commonGUI = map.GetComponentInChildren<CommonGUI>();
 		Assert.True(player.IsAchievementCompleted(survivor));
 		Engine.RunFrames(2);
 		AchievementPlate toast = Util.FindObjectOfType<AchievementPlate>();
@@ -186,12 +187,13 @@ public class ProgressionTests
 		get { return Path.Combine(Application.persistentDataPath, "DailyBonus.xml"); }
 	}
 
-	// Rewrites the streak file as if the game had been played from streakStart to lastDay.
-	static void SetPlayedDays(DateTime streakStart, DateTime lastDay)
+	// Rewrites the streak file as if the game had been played from streakStart to lastDay, each day's bonus taken.
+	static void SetPlayedDays(int streakStart, int lastDay)
 	{
 		XDocument doc = XDocument.Load(DailyBonusPath);
-		doc.Root.Element("StreakStart").Value = XmlDate(streakStart);
-		doc.Root.Element("LastDay").Value = XmlDate(lastDay);
+		doc.Root.Element("StreakStart").Value = XmlDate(DateTime.Now.Date.AddDays(streakStart));
+		doc.Root.Element("LastDay").Value = XmlDate(DateTime.Now.Date.AddDays(lastDay));
+		doc.Root.Element("LastRewarded").Value = XmlDate(DateTime.Now.Date.AddDays(lastDay));
 		doc.Save(DailyBonusPath);
 	}
 
@@ -201,18 +203,15 @@ public class ProgressionTests
 	}
 
 	[Fact]
-	public void DailyBonusKeepsTheStreakAndGrantsTheDaysRewardWhenItOpens()
+	public void TheFirstMapOfANewStreakDayGrantsThatDaysBonusOnce()
 	{
 		GameHarness.Boot();
-		Assert.Equal(1, DailyBonus.GetTotalConsecutiveDays());
-		SetPlayedDays(DateTime.Now.Date.AddDays(-1), DateTime.Now.Date.AddDays(-1));
-		GameHarness.Restart();
-		int day = DailyBonus.GetTotalConsecutiveDays() - 1;
-		Assert.Equal(1, day);
-		GameData.DailyBonusData bonus = Singleton.GameData.DailyBonus[day];
+		Singleton.Tutorial.Finish();
+		SetPlayedDays(-1, -1);
+		GameData.DailyBonusData bonus = Singleton.GameData.DailyBonus[1];
 		int soft = Singleton.PlayerData.SoftCurrency;
 
-		Singleton.UI.PopupManager.ShowDailyBonusPopup(day);
+		MapTests.LaunchToMap();
 
 		Assert.Equal(soft + bonus.SoftCurrency, Singleton.PlayerData.SoftCurrency);
 		DailyBonusPopup popup = Util.FindObjectOfType<DailyBonusPopup>();
@@ -220,28 +219,40 @@ public class ProgressionTests
 		DailyBonusItemPlate[] plates = popup.GetComponentsInChildren<DailyBonusItemPlate>();
 		Assert.Equal(Singleton.GameData.DailyBonus.Length, plates.Length);
 		Assert.Single(plates, p => p.IsToday);
-		Engine.RunFrames(1);
 		GameHarness.Tap(popup.OkButton);
 		Engine.RunFrames(1);
 		Assert.Null(Util.FindObjectOfType<DailyBonusPopup>());
+		Assert.Equal(DateTime.Now.Date, DailyBonus.GetLastRewardedLocalTime().Date);
+		Assert.Equal(0, DailyBonus.GetUnclaimedConsecutiveDays());
+
+		// Claimed today: the next map and the next launch give nothing, and the reminder waits for tomorrow.
+		MapTests.ReturnToMap();
+		MapTests.LaunchToMap();
+		Assert.Null(Util.FindObjectOfType<DailyBonusPopup>());
+		Assert.Equal(soft + bonus.SoftCurrency, Singleton.PlayerData.SoftCurrency);
+		App.Instance.gameObject.SendMessage("OnApplicationPause", true);
+		Assert.Contains(ANotificationManager.Notifications, n => n.Message.StartsWith("New daily bonus available!") && n.FireTime.Date == DateTime.Now.Date.AddDays(1));
 	}
 
 	[Fact]
 	public void AMissedDayRestartsTheStreakAndAnOwnedWeaponBonusGivesItsAlternative()
 	{
 		GameHarness.Boot();
-		SetPlayedDays(DateTime.Now.Date.AddDays(-5), DateTime.Now.Date.AddDays(-2));
-		GameHarness.Restart();
+		Singleton.Tutorial.Finish();
+		SetPlayedDays(-5, -2);
+		int soft = Singleton.PlayerData.SoftCurrency;
+		MapTests.LaunchToMap();
 		Assert.Equal(1, DailyBonus.GetTotalConsecutiveDays());
+		Assert.Equal(soft + Singleton.GameData.DailyBonus[0].SoftCurrency, Singleton.PlayerData.SoftCurrency);
 
-		int last = Singleton.GameData.DailyBonus.Length - 1;
-		GameData.DailyBonusData bonus = Singleton.GameData.DailyBonus[last];
+		// The tenth day in a row wraps round to the last day's weapon.
+		GameData.DailyBonusData bonus = Singleton.GameData.DailyBonus[Singleton.GameData.DailyBonus.Length - 1];
 		string weapon = Singleton.ShopData.GetCommonShopItemByItem(bonus.Item).item;
 		string alternative = Singleton.ShopData.GetCommonShopItemByItem(bonus.AlternativeItem).item;
 		Singleton.PlayerData.AddWeapon(weapon);
 		int count = Singleton.PlayerData.GetConsumableCount(alternative);
-
-		Singleton.UI.PopupManager.ShowDailyBonusPopup(last + Singleton.GameData.DailyBonus.Length);
+		SetPlayedDays(-9, -1);
+		MapTests.LaunchToMap();
 
 		Assert.Equal(count + 1, Singleton.PlayerData.GetConsumableCount(alternative));
 	}

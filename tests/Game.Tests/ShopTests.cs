@@ -251,22 +251,28 @@ public class ShopTests
 		Assert.Equal(1, player.GetConsumableCount("Mercenary"));
 	}
 
+	// From minXP the map starts the offer and shows its countdown, whose tap opens the offer.
 	[Fact]
 	public void LimitedTimeOfferRunsFromMinXPAndAnyInAppPurchaseGrantsItsBundleOnce()
 	{
 		GameHarness.Boot();
-		PlayerData player = Singleton.PlayerData;
+		Singleton.Tutorial.Finish();
+		MapWindow map = MapTests.LaunchToMap();
 		OffersConfig.LimitedTimeOffer offer = Singleton.ShopData.LimitedTimeOffer;
-
-		offer.UpdateState();
+		LimitedTimeOfferIndicator countdown = map.GetComponentInChildren<LimitedTimeOfferIndicator>();
 		Assert.False(offer.IsRunning());
+		Assert.False(countdown.Root.activeSelf);
 
+		PlayerData player = Singleton.PlayerData;
 		player.XP = offer.minXP;
-		offer.UpdateState();
+		player.LevelUpState = (int)LevelUpStates.None; // its level-up popup seen
+		countdown = MapTests.ReturnToMap().GetComponentInChildren<LimitedTimeOfferIndicator>();
+		Engine.RunFrames(40);
 		Assert.True(offer.IsRunning());
-		Assert.InRange(offer.GetTimeLeft().TotalHours, offer.hours - 0.1, offer.hours);
+		Assert.True(countdown.Root.activeSelf);
+		Assert.StartsWith((offer.hours - 1) + ":59:", countdown.TimerText.Text);
 
-		Singleton.UI.PopupManager.ShowLimitedTimeOfferWelcomePopup();
+		GameHarness.Tap(countdown.OpenButton);
 		Engine.RunFrames(40);
 		LimitedTimeOfferPopup welcome = Opened<LimitedTimeOfferPopup>();
 		Assert.True(player.IsLimitedTimeOfferPopupShown);
@@ -287,30 +293,28 @@ public class ShopTests
 		Assert.NotNull(Opened<LimitedTimeOfferPopup>());
 
 		AInAppPurchase.TestReportPurchase("cash_pack_1");
-		offer.UpdateState();
-		Engine.RunFrames(2);
-		Assert.Equal(medkits + 3, player.GetConsumableCount("MedkitLarge"));
+		MapTests.LaunchToMap();
+		Assert.Equal(medkits + 3, Singleton.PlayerData.GetConsumableCount("MedkitLarge"));
 		Assert.False(offer.IsRunning());
 	}
 
+	// From minXP the map places the hunt on a location, whose briefing starts it; once its weapon is owned the
+	// location goes.
 	[Fact]
 	public void SpecialHuntStartsStopsAndItsPopupStartsTheMission()
 	{
 		GameHarness.Boot();
-		PlayerData player = Singleton.PlayerData;
+		Singleton.Tutorial.Finish();
 		OffersConfig.SpecialHunt hunt = Singleton.ShopData.SpecialHunt;
-		Assert.Equal(OffersConfig.SpecialHunt.UpdateStateResult.HuntContinued, hunt.UpdateState());
-		Assert.True(player.IsSpecialHuntReceived);
-
-		player.XP = hunt.minXP;
-
-		Assert.Equal(OffersConfig.SpecialHunt.UpdateStateResult.HuntStarted, hunt.UpdateState());
-		Assert.Equal(OffersConfig.SpecialHunt.UpdateStateResult.HuntContinued, hunt.UpdateState());
+		Singleton.PlayerData.XP = hunt.minXP;
+		Singleton.PlayerData.LevelUpState = (int)LevelUpStates.None; // its level-up popup seen
+		MapTests.LaunchToMap();
+		PlayerData player = Singleton.PlayerData;
 		Assert.False(player.IsSpecialHuntReceived);
+		MapLocation spot = HuntLocation();
+		Assert.NotNull(spot);
 
-		GameObject map = new GameObject("Map");
-		map.SetActive(false);
-		Singleton.UI.PopupManager.ShowSpecialHuntPopup(map.AddComponent<MapNarrative>(), null);
+		GameHarness.Tap(spot.Button.GetComponent<UIButton>());
 		Engine.RunFrames(2);
 		SpecialHuntPopup popup = Opened<SpecialHuntPopup>();
 		Assert.Contains("XP", popup.RewardXP.Text);
@@ -323,7 +327,18 @@ public class ShopTests
 		Assert.Equal(Singleton.GameData.Missions[hunt.missionIndex].Scene, Singleton.Loader.LevelToLoad.sceneName);
 
 		player.AddWeapon(hunt.saleWeapon);
-		Assert.Equal(OffersConfig.SpecialHunt.UpdateStateResult.HuntStopped, hunt.UpdateState());
-		Assert.True(player.IsSpecialHuntReceived);
+		string location = spot.name;
+		MapTests.LaunchToMap();
+		Assert.True(Singleton.PlayerData.IsSpecialHuntReceived);
+		Assert.False(Singleton.PlayerData.HasMission(hunt.missionIndex));
+		Assert.Null(MapTests.Location(MapNarrative.Instance, location));
+	}
+
+	static MapLocation HuntLocation()
+	{
+		foreach (MapLocation location in MapNarrative.Instance.GetComponentsInChildren<MapLocation>())
+			if (location.MissionIndex == Singleton.ShopData.SpecialHunt.missionIndex)
+				return location;
+		return null;
 	}
 }
