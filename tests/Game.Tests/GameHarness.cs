@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -34,6 +35,7 @@ public static class GameHarness
 		GUIUtils.InputEnabled = true;
 		Loading.IsReady = true;
 		Loader.State = Loader.LoaderState.Ready;
+		typeof(Loader).GetField("_currentScene", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		StartScene.Register();
 		if (scenes != null)
 			RegisterScenes(scenes);

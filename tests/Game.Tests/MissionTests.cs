@@ -3,64 +3,10 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
+using static Level;
 
 public class MissionTests
 {
-	// Boots (with the tutorial done and the player at the level), opens the city map, picks the
-	// mission at the location and starts it from its briefing; then loads the level, built in code
-	// as the level scene holds it ($Scene, the main camera, the Mission tree with its [Init] path), and runs
-	// Scene.Init as the level's AutoLoader does.
-	public static Mission Play(string location, int level, Action<GameObject> route)
-	{
-		GameHarness.Boot();
-		Singleton.Tutorial.Finish();
-		while (Singleton.PlayerData.Level < level)
-			Singleton.PlayerData.XP = Singleton.PlayerData.NextLevelXP;
-		MapNarrative map = MapTests.OpenMap();
-		MapLocation spot = MapTests.Location(map, location);
-		string scene = spot.MissionData.Scene;
-		GameHarness.Tap(spot.Button.GetComponent<UIButton>());
-		GameHarness.Tap(Util.FindObjectOfType<MissionInfoPopup>().StartButton);
-		Assert.True(GameHarness.RunUntil(() => !Singleton.UI.Fader.IsFading(), 300));
-
-		Mission mission = null;
-		Engine.RegisterScene(scene, () =>
-		{
-			new GameObject("$Scene").AddComponent<Scene>();
-			GameObject camera = new GameObject("Main Camera");
-			camera.tag = "MainCamera";
-			camera.AddComponent<Camera>();
-			camera.AddComponent<MiniZombieCamera>();
-			GameObject missionGo = new GameObject("Mission");
-			mission = missionGo.AddComponent<Mission>();
-			GameObject path = Node(Node(missionGo, "0) Start [Init]"), "Path");
-			path.AddComponent<Path_>();
-			Node(path, "P1");
-			Node(path, "P2").transform.position = new Vector3(0f, 0f, 20f);
-			route(missionGo);
-		});
-		Application.LoadLevel(scene);
-		Scene.inst.Init();
-		Engine.RunFrames(1);
-		return mission;
-	}
-
-	public static GameObject Node(GameObject parent, string name)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		return go;
-	}
-
-	// A task that waits for the player's action, as the tutorial-style levels use.
-	public static GameObject WaitTask(GameObject parent, string name, WaitForAction.Type action)
-	{
-		GameObject node = Node(parent, name);
-		node.AddComponent<Task>().type = Task.Type.WaitForAction;
-		Node(node, "Wait").AddComponent<WaitForAction>().action = action;
-		return node;
-	}
-
 	// The player's kills as the game reports them: a shot, then the kill (and a headshot).
 	public static void Kill(int zombies, int headshots)
 	{
@@ -97,13 +43,13 @@ public class MissionTests
 		Mission mission = Play("YellowArea", 1, m =>
 		{
 			GameObject route = Node(m, "1) Route [Selector]");
-			sweep = WaitTask(route, "1) Sweep {Type:KillAll} [Task]", WaitForAction.Type.ChangeWeapon);
+			sweep = WaitTask(route, "1) Sweep {Type:KillAll} [Task]", WaitForAction.Type.CollectAmmo);
 			for (int i = 1; i <= 3; i++)
 				Node(sweep, "AmmoBox " + i);
 			Node(sweep, "BonusBox 1");
 			Node(sweep, "BonusBox 2");
-			supplies = WaitTask(route, "2) Supplies {Type:GetItems} [Task]", WaitForAction.Type.ChangeWeapon);
-			plain = WaitTask(route, "3) Plain [Task]", WaitForAction.Type.ChangeWeapon);
+			supplies = WaitTask(route, "2) Supplies {Type:GetItems} [Task]", WaitForAction.Type.CollectAmmo);
+			plain = WaitTask(route, "3) Plain [Task]", WaitForAction.Type.CollectAmmo);
 			WaitTask(m, "2) Exit [Task]", WaitForAction.Type.EnterZoomMode);
 		});
 
@@ -115,7 +61,7 @@ public class MissionTests
 		mission.ReportAction(WaitForAction.Type.EnterZoomMode);
 		Engine.RunFrames(1);
 		Assert.Same(sweep, mission.GetCurrentTask().gameObject);
-		mission.ReportAction(WaitForAction.Type.ChangeWeapon, "shotgun");
+		mission.ReportAction(WaitForAction.Type.CollectAmmo);
 		Engine.RunFrames(1);
 		Assert.Contains("Exit", mission.GetCurrentTask().name);
 		mission.ReportAction(WaitForAction.Type.EnterZoomMode);
@@ -193,7 +139,7 @@ public class MissionTests
 			// Only its repair count and health are read here: it takes no part in the fight.
 			component.enabled = false;
 			gate.SetActive(true);
-			WaitTask(m, "1) Wave 1 [Task]", WaitForAction.Type.ChangeWeapon);
+			WaitTask(m, "1) Wave 1 [Task]", WaitForAction.Type.CollectAmmo);
 			Node(m, "2) Stats [Action]").AddComponent<ShowPopup>();
 			WaitTask(m, "3) Wave 2 [Task]", WaitForAction.Type.EnterZoomMode);
 		});
@@ -201,7 +147,7 @@ public class MissionTests
 		GameData.RewardInfo rates = Singleton.GameData.RewardSurvivalGates;
 		int experience = 3 * rates.XPPerZombie + rates.XPPerHeadshot, softCurrency = rates.SCPerHeadshot;
 		Kill(3, 1);
-		mission.ReportAction(WaitForAction.Type.ChangeWeapon);
+		mission.ReportAction(WaitForAction.Type.CollectAmmo);
 		Engine.RunFrames(1);
 		SurvivalModeBetweenPopup between = Util.FindObjectOfType<SurvivalModeBetweenPopup>();
 		Assert.Equal(experience.ToString(), between.RewardXP.Text);
@@ -274,39 +220,14 @@ public class MissionTests
 		Assert.Equal(ordered.FindAll(k => !first.Contains(k)).GetRange(0, 3), ArenaGoalKeys(player, "a"));
 	}
 
-	// The player as the level holds it under its [Init] node: controller, animation with the hip and
-	// thigh bones, inventory, and the ground and foot triggers its body ignores.
-	static void PlayerAt(GameObject init)
-	{
-		GameObject go = Node(init, "Player");
-		go.AddComponent<CharacterController>();
-		go.AddComponent<Animation>();
-		go.AddComponent<HumanInventory>();
-		go.AddComponent<HumanAnimation>();
-		GameObject hip = Node(go, "Bip01hip_Bone");
-		Node(hip, "Bip01spine_Bone");
-		Node(hip, "Bip01L_thigh_Bone");
-		Node(hip, "Bip01R_thigh_Bone");
-		Player player = go.AddComponent<Player>();
-		player.PainSound = new string[0];
-		player.DeathSound = new string[0];
-		player.groundTrigger = Node(go, "Ground");
-		player.leftFootCollider = Node(go, "FootL");
-		player.rightFootCollider = Node(go, "FootR");
-		foreach (GameObject trigger in new[] { player.groundTrigger, player.leftFootCollider, player.rightFootCollider })
-			trigger.AddComponent<SphereCollider>();
-	}
-
 	[Fact]
 	public void ArenaGoalsCountThePlayersKillsAndCompleteAtTheirLimit()
 	{
 		ArenaWaves arena = null;
 		Play("BlueLab", 3, m =>
 		{
-			// The Hud the loader puts up for a game scene, and the arena's combo counter on the mission.
-			Util.RemoveClonePostfix((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Hud")));
+			// The arena's combo counter on the mission.
 			m.AddComponent<ComboCounter>();
-			PlayerAt(m.transform.Find("0) Start [Init]").gameObject);
 			arena = Node(WaitTask(m, "1) Waves [Task]", WaitForAction.Type.EnterZoomMode), "Arena").AddComponent<ArenaWaves>();
 		});
 		// The waves started with the player in the level, on the goals the briefing issued.

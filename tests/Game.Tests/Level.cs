@@ -1,0 +1,169 @@
+// A mission level reached the game's own way: a saved game started again, scene Loading to the city map, the
+// location's briefing Start, Loader and scene Loading again, then the level scene, whose AutoLoader runs Scene.Init.
+// The engine scenes (Loading, CityMap, the level) are built here as their plain objects; all else comes from Assets/.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public static class Level
+{
+	// Plays the mission at the location with the player at the given level: route fills the level's Mission
+	// object (and may add other scene objects); prepare runs on the saved game before the program starts again.
+	public static Mission Play(string location, int playerLevel, Action<GameObject> route, Action prepare = null)
+	{
+		GameHarness.Boot();
+		Singleton.Tutorial.Finish();
+		while (Singleton.PlayerData.Level < playerLevel)
+			Singleton.PlayerData.XP = Singleton.PlayerData.NextLevelXP;
+		if (prepare != null)
+			prepare();
+		Singleton.PlayerData.ForceSave();
+		Dictionary<string, Action> scenes = new Dictionary<string, Action>();
+		scenes["Loading"] = BuildLoadingScene;
+		scenes["CityMap"] = BuildCityMapScene;
+		GameHarness.Restart(scenes);
+		EndLoading();
+
+		MapLocation spot = MapTests.Location(MapNarrative.Instance, location);
+		Mission mission = null;
+		Engine.RegisterScene(spot.MissionData.Scene, () => mission = BuildLevelScene(route));
+		GameHarness.Tap(spot.Button.GetComponent<UIButton>());
+		GameHarness.Tap(Util.FindObjectOfType<MissionInfoPopup>().StartButton);
+		EndLoading();
+		Assert.Same(mission, Scene.Mission);
+		return mission;
+	}
+
+	// Runs the level change that Loader started, then taps the loading screen away.
+	public static void EndLoading()
+	{
+		Assert.True(GameHarness.RunUntil(() => Singleton.Loader.LevelToLoad == null, 300), "the level was not loaded");
+		TapLoadingScreen();
+		Assert.True(GameHarness.RunUntil(() => !Singleton.UI.Fader.IsFading(), 300));
+	}
+
+	// The tap that dismisses the loading screen once the level is in.
+	public static void TapLoadingScreen()
+	{
+		Engine.RunFrames(6);
+		Util.FindObjectOfType<Loading>().AllInputDelegate(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
+		Engine.RunFrames(2);
+	}
+
+	// Scene "Loading" as the Unity scene holds it: the Loading component and the sprites and texts it fills.
+	public static void BuildLoadingScene()
+	{
+		GameObject root = new GameObject("Loading");
+		root.SetActive(false);
+		Loading loading = root.AddComponent<Loading>();
+		loading.ImageLeftTextureName = "loading_back_1";
+		loading.ImageRightTextureName = "loading_back_r";
+		loading.ImageLeft = Child<UISingleSprite>(root, "ImageLeft");
+		loading.ImageRight = Child<UISingleSprite>(root, "ImageRight");
+		loading.ImageConsumable = Child<UISingleSprite>(root, "ImageConsumable");
+		loading.ImageLeftArrow = Child<UISingleSprite>(root, "ImageLeftArrow");
+		loading.ImageRightArrow = Child<UISingleSprite>(root, "ImageRightArrow");
+		loading.ImageCharacter = Child<UISingleSprite>(root, "ImageCharacter");
+		loading.ImageLoadingLogo1 = Child<UISingleSprite>(root, "ImageLoadingLogo1");
+		loading.ImageLoadingLogo2 = Child<UISingleSprite>(root, "ImageLoadingLogo2");
+		loading.ImageLoadingGlow = Child<UISingleSprite>(root, "ImageLoadingGlow");
+		loading.TipLabel = Child<SpriteText>(root, "TipLabel");
+		loading.RedHeader = Child<SpriteText>(root, "RedHeader");
+		loading.RedText = Child<SpriteText>(root, "RedText");
+		loading.WhiteHeader = Child<SpriteText>(root, "WhiteHeader");
+		loading.WhiteText = Child<SpriteText>(root, "WhiteText");
+		loading.LoadingText = Child<SpriteText>(root, "LoadingText");
+		loading.StoryProgressText = Child<SpriteText>(root, "StoryProgressText");
+		loading.StoryProgressTitle = Child<SpriteText>(root, "StoryProgressTitle");
+		root.SetActive(true);
+	}
+
+	static T Child<T>(GameObject parent, string name) where T : Component
+	{
+		GameObject child = Node(parent, name);
+		child.AddComponent<UIAlign>();
+		return child.AddComponent<T>();
+	}
+
+	// Scene "CityMap": the object that puts up the map window.
+	public static void BuildCityMapScene()
+	{
+		new GameObject("MapScene").AddComponent<MapScene>().MapWindowPrefab = Resources.Load("MapWindow") as GameObject;
+	}
+
+	// A level scene: the AutoLoader (first, as it starts the scene before the level's other scripts), the main
+	// camera with its post effects, the Mission tree with its [Init] node holding the path and the Player, and the route ($Scene and
+	// the Hud are Loader's, made before the level loads).
+	static Mission BuildLevelScene(Action<GameObject> route)
+	{
+		new GameObject("AutoLoader").AddComponent<AutoLoader>();
+		GameObject camera = new GameObject("Main Camera");
+		camera.tag = "MainCamera";
+		camera.AddComponent<Camera>();
+		camera.AddComponent<AudioListener>();
+		camera.AddComponent<AudioLowPassFilter>();
+		camera.AddComponent<ChromaticAberrationWithVignetting>();
+		camera.AddComponent<LowHealth>();
+		camera.AddComponent<MobileBloom>();
+		camera.AddComponent<PostEffectManager>();
+		camera.AddComponent<MiniZombieCamera>();
+		GameObject missionGo = new GameObject("Mission");
+		Mission mission = missionGo.AddComponent<Mission>();
+		GameObject init = Node(missionGo, "0) Start [Init]");
+		GameObject path = Node(init, "Path");
+		path.AddComponent<Path_>();
+		Node(path, "P1");
+		Node(path, "P2").transform.position = new Vector3(0f, 0f, 20f);
+		BuildPlayer(init);
+		route(missionGo);
+		return mission;
+	}
+
+	// The player as the level holds it: controller, animation with its bones (hip, spine, thighs, and the hands
+	// with the dummies that weapon models attach to), inventory, weapon holder, and the ground and foot triggers.
+	static void BuildPlayer(GameObject init)
+	{
+		GameObject go = Node(init, "Player");
+		go.tag = "Player";
+		GameObject hip = Node(go, "Bip01hip_Bone");
+		GameObject chest = Node(Node(hip, "Bip01spine_Bone"), "Bip01chest_Bone");
+		Node(hip, "Bip01L_thigh_Bone");
+		Node(hip, "Bip01R_thigh_Bone");
+		foreach (string side in new[] { "R", "L" })
+		{
+			GameObject hand = Node(chest, "Bip01" + side + "_hand_Bone");
+			Node(hand, side == "R" ? "weapon1" : "weapon2");
+			Node(hand, side == "R" ? "magazine1" : "magazine2");
+		}
+		go.AddComponent<CharacterController>();
+		go.AddComponent<Animation>();
+		go.AddComponent<HumanInventory>();
+		go.AddComponent<HumanWeapon>();
+		go.AddComponent<HumanAnimation>();
+		Player player = go.AddComponent<Player>();
+		player.PainSound = new string[0];
+		player.DeathSound = new string[0];
+		player.groundTrigger = Node(go, "Ground");
+		player.leftFootCollider = Node(go, "FootL");
+		player.rightFootCollider = Node(go, "FootR");
+		foreach (GameObject trigger in new[] { player.groundTrigger, player.leftFootCollider, player.rightFootCollider })
+			trigger.AddComponent<SphereCollider>().isTrigger = true;
+	}
+
+	public static GameObject Node(GameObject parent, string name)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.parent = parent.transform;
+		return go;
+	}
+
+	// A task that waits for the player's action, as the tutorial-style levels use.
+	public static GameObject WaitTask(GameObject parent, string name, WaitForAction.Type action)
+	{
+		GameObject node = Node(parent, name);
+		node.AddComponent<Task>().type = Task.Type.WaitForAction;
+		Node(node, "Wait").AddComponent<WaitForAction>().action = action;
+		return node;
+	}
+}
