@@ -133,11 +133,9 @@ namespace UnityEngine
 			if (state == null)
 				return;
 			state.weight = targetWeight;
+			// Fading a state out leaves it playing at weight 0; only Stop and Play stop it.
 			if (targetWeight <= 0f)
-			{
-				state.Halt();
 				return;
-			}
 			if (!state.enabled)
 				state.Start();
 			s_Ticking.Add(this);

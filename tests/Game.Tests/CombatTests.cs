@@ -1,5 +1,5 @@
-// Area D, combat: damage, headshot and death of a Character (job 8), consumables (job 9), waves for the
-// player's level (job 10), in a game scene built in code.
+// Area D, combat: damage, headshot and death of a Character (job 8), waves for the player's level (job 10), in a
+// game scene built in code.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -56,22 +56,6 @@ public class CombatTests
 		return zombie;
 	}
 
-	// A human as its prefab holds it: controller, animation and inventory (no regeneration, to see the heal).
-	static Human BuildHuman()
-	{
-		GameObject go = new GameObject("Human");
-		go.SetActive(false);
-		go.AddComponent<CharacterController>();
-		go.AddComponent<Animation>();
-		go.AddComponent<HumanInventory>();
-		Human human = go.AddComponent<Human>();
-		human.PainSound = new string[0];
-		human.DeathSound = new string[0];
-		human.regenerationPerSecond = 0f;
-		go.SetActive(true);
-		return human;
-	}
-
 	static HitInfo Bullet(float damage, GameObject hit)
 	{
 		return new HitInfo(damage, DamageInfo.Type.Bullet, null, Vector3.forward, 0, 0, 0, 2f, Vector3.zero, hit);
@@ -106,33 +90,6 @@ public class CombatTests
 	}
 
 	[Fact]
-	public void MedkitHealsAndGrenadeIsUsedUp()
-	{
-		GameHarness.Boot();
-		BuildGameScene();
-		Human human = BuildHuman();
-		Engine.RunFrames(1);
-		human.Health = 100f;
-		human.Inventory.AddConsumable("MedkitLarge", 2, false);
-		human.Inventory.AddConsumable("GrenadeExplosive", 1, false);
-
-		Consumable medkit = human.Inventory.TryConsume("MedkitLarge");
-		Assert.Equal(1, medkit.Count);
-		Engine.RunSeconds(1.2f);
-		float heal = ((Medkit)medkit).HealthToHeal;
-		Assert.InRange(human.Health, 100f + heal, 100f + heal * 1.05f);
-		Assert.Null(human.GetComponent<HumanHealer>());
-
-		Grenade grenade = (Grenade)human.Inventory.TryConsume("GrenadeExplosive");
-		Assert.Equal(0, grenade.Count);
-		Assert.Same(grenade.ProjectilePrefab, human.ObjectToThrow);
-		Assert.False(human.IsReadyToThrow());
-		Engine.RunFrames(1);
-		Assert.Null(human.Inventory.GetConsumableByItemName("GrenadeExplosive"));
-		Assert.Null(human.Inventory.TryConsume("GrenadeExplosive"));
-	}
-
-	[Fact]
 	public void OnlyBulletsCritOnTheHeadArmorHalvesAndTheDeadTakeNoDamage()
 	{
 		GameHarness.Boot();
@@ -156,29 +113,6 @@ public class CombatTests
 		zombie.OnDamage(Bullet(100f, zombie.HeadHitzone));
 		Assert.Equal(0f, zombie.Health);
 		Assert.Equal(1, kills);
-	}
-
-	[Fact]
-	public void ConsumableCountFollowsPlayerDataAndCooldownBlocksReuse()
-	{
-		GameHarness.Boot();
-		BuildGameScene();
-		Human human = BuildHuman();
-		Engine.RunFrames(1);
-		PlayerData player = Singleton.PlayerData;
-		player.SetConsumableCount("MedkitLarge", 2);
-		human.Inventory.AddConsumable("MedkitLarge", player.GetConsumableCount("MedkitLarge"), true);
-
-		Assert.NotNull(human.Inventory.TryConsume("MedkitLarge"));
-		Assert.Equal(1, player.GetConsumableCount("MedkitLarge"));
-		Assert.Null(human.Inventory.TryConsume("MedkitLarge"));
-		Assert.Equal(1, player.GetConsumableCount("MedkitLarge"));
-
-		Engine.RunSeconds(1.1f);
-		Assert.NotNull(human.Inventory.TryConsume("MedkitLarge"));
-		Assert.Equal(0, player.GetConsumableCount("MedkitLarge"));
-		Engine.RunFrames(1);
-		Assert.Null(human.Inventory.GetConsumableByItemName("MedkitLarge"));
 	}
 
 	// A level whose mission route is one wave of the given size.

@@ -7,50 +7,6 @@ using Xunit;
 
 public class LoadingTests
 {
-	// Scene "Loading" as the Unity scene holds it: the Loading component and the sprites and texts it fills.
-	public static void BuildLoadingScene()
-	{
-		GameObject root = new GameObject("Loading");
-		root.SetActive(false);
-		Loading loading = root.AddComponent<Loading>();
-		loading.ImageLeftTextureName = "loading_back_1";
-		loading.ImageRightTextureName = "loading_back_r";
-		loading.ImageLeft = Child<UISingleSprite>(root, "ImageLeft");
-		loading.ImageRight = Child<UISingleSprite>(root, "ImageRight");
-		loading.ImageConsumable = Child<UISingleSprite>(root, "ImageConsumable");
-		loading.ImageLeftArrow = Child<UISingleSprite>(root, "ImageLeftArrow");
-		loading.ImageRightArrow = Child<UISingleSprite>(root, "ImageRightArrow");
-		loading.ImageCharacter = Child<UISingleSprite>(root, "ImageCharacter");
-		loading.ImageLoadingLogo1 = Child<UISingleSprite>(root, "ImageLoadingLogo1");
-		loading.ImageLoadingLogo2 = Child<UISingleSprite>(root, "ImageLoadingLogo2");
-		loading.ImageLoadingGlow = Child<UISingleSprite>(root, "ImageLoadingGlow");
-		loading.TipLabel = Child<SpriteText>(root, "TipLabel");
-		loading.RedHeader = Child<SpriteText>(root, "RedHeader");
-		loading.RedText = Child<SpriteText>(root, "RedText");
-		loading.WhiteHeader = Child<SpriteText>(root, "WhiteHeader");
-		loading.WhiteText = Child<SpriteText>(root, "WhiteText");
-		loading.LoadingText = Child<SpriteText>(root, "LoadingText");
-		loading.StoryProgressText = Child<SpriteText>(root, "StoryProgressText");
-		loading.StoryProgressTitle = Child<SpriteText>(root, "StoryProgressTitle");
-		root.SetActive(true);
-	}
-
-	static T Child<T>(GameObject parent, string name) where T : Component
-	{
-		GameObject child = new GameObject(name);
-		child.transform.parent = parent.transform;
-		child.AddComponent<UIAlign>();
-		return child.AddComponent<T>();
-	}
-
-	// The tap that dismisses the loading screen once the level is in.
-	static void TapLoadingScreen()
-	{
-		Engine.RunFrames(6);
-		Util.FindObjectOfType<Loading>().AllInputDelegate(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
-		Engine.RunFrames(2);
-	}
-
 	static void BuildCityMapScene()
 	{
 		new GameObject("CityMapRoot");
@@ -64,7 +20,7 @@ public class LoadingTests
 		Singleton.PlayerData.ForceSave();
 
 		Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-		scenes["Loading"] = BuildLoadingScene;
+		scenes["Loading"] = Level.BuildLoadingScene;
 		scenes["CityMap"] = BuildCityMapScene;
 		GameHarness.Restart(scenes);
 		Assert.Equal("CityMap", Singleton.Loader.LevelToLoad.sceneName);
@@ -82,7 +38,7 @@ public class LoadingTests
 		Assert.False(Loading.IsReady);
 		Assert.True(TimeControl.IsPaused());
 
-		TapLoadingScreen();
+		Level.TapLoadingScreen();
 
 		Assert.True(Loading.IsReady);
 		Assert.False(TimeControl.IsPaused());
@@ -96,7 +52,7 @@ public class LoadingTests
 		Singleton.Tutorial.Finish();
 
 		Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-		scenes["Loading"] = BuildLoadingScene;
+		scenes["Loading"] = Level.BuildLoadingScene;
 		scenes["CityMap"] = BuildCityMapScene;
 		scenes["Level1"] = () => new GameObject("LevelRoot");
 		GameHarness.RegisterScenes(scenes);
@@ -112,7 +68,7 @@ public class LoadingTests
 		Assert.False(Singleton.PlayerData.UpdateAllowed);
 		Assert.Equal(Mission.Type.GetItems, Singleton.MetaMission.missionType);
 
-		TapLoadingScreen();
+		Level.TapLoadingScreen();
 		Assert.True(GameHarness.RunUntil(() => !Singleton.UI.Fader.IsFading(), 100));
 		Singleton.Game.GoToCityMap();
 		Assert.True(GameHarness.RunUntil(() => Singleton.Loader.LevelToLoad == null, 300), "the city map was not loaded");
@@ -121,7 +77,7 @@ public class LoadingTests
 		Assert.Null(GameObject.Find("Hud"));
 		Assert.False(Scene.Exists());
 		Assert.True(Singleton.PlayerData.UpdateAllowed);
-		TapLoadingScreen();
+		Level.TapLoadingScreen();
 		Assert.True(Loading.IsReady);
 	}
 
@@ -133,7 +89,7 @@ public class LoadingTests
 		Singleton.Quality.TrimmedLevels = true;
 
 		Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-		scenes["Loading"] = BuildLoadingScene;
+		scenes["Loading"] = Level.BuildLoadingScene;
 		scenes["CityMap"] = BuildCityMapScene;
 		scenes["Level1_trimmed"] = () => new GameObject("TrimmedLevelRoot");
 		GameHarness.RegisterScenes(scenes);
@@ -141,13 +97,13 @@ public class LoadingTests
 		Assert.True(GameHarness.RunUntil(() => Singleton.Loader.LevelToLoad == null, 300), "the level was not loaded");
 		Assert.Equal("Level1_trimmed", Application.loadedLevelName);
 		Assert.True(Loader.IsGameScene());
-		TapLoadingScreen();
+		Level.TapLoadingScreen();
 		Assert.True(GameHarness.RunUntil(() => !Singleton.UI.Fader.IsFading(), 100));
 
 		Singleton.Game.GoToCityMap();
 		Assert.True(GameHarness.RunUntil(() => Singleton.Loader.LevelToLoad == null, 300), "the city map was not loaded");
 		Assert.Equal("CityMap", Application.loadedLevelName);
-		TapLoadingScreen();
+		Level.TapLoadingScreen();
 	}
 
 	[Fact]

@@ -7,11 +7,11 @@ using static Level;
 
 public class MissionTests
 {
-	// The player's kills as the game reports them: a shot, then the kill (and a headshot).
+	// The player's kills as the game reports them: a shot of the weapon in hand, then the kill (and a headshot).
 	public static void Kill(int zombies, int headshots)
 	{
-		Player player = Inactive("Player").AddComponent<Player>();
-		Weapon weapon = Inactive("Uzi1").AddComponent<Firearm>();
+		Player player = Scene.Player;
+		Weapon weapon = player.Inventory.Weapon;
 		for (int i = 0; i < zombies; i++)
 		{
 			Zombie zombie = Inactive("Zombie1").AddComponent<Zombie>();
@@ -22,11 +22,14 @@ public class MissionTests
 		}
 	}
 
-	// The player's death as Character reports it upwards to the mission.
-	public static void PlayerDies()
+	// The player's death from a lethal hit: once the death has played out, the mission puts up its popup.
+	public static T PlayerDies<T>() where T : Component
 	{
-		Scene.Mission.SendMessage("OnCharacterDead", Inactive("Player").AddComponent<Player>().gameObject);
-		Engine.RunFrames(1);
+		Player player = Scene.Player;
+		Assert.True(GameHarness.RunUntil(() => player.CanBeHurt(), 300));
+		player.OnDamage(new HitInfo(float.PositiveInfinity, DamageInfo.Type.Melee, null, Vector3.forward, 0, 0, 0, 1f, player.transform.position, player.gameObject));
+		Assert.True(GameHarness.RunUntil(() => Util.FindObjectOfType<T>() != null, 300));
+		return Util.FindObjectOfType<T>();
 	}
 
 	static GameObject Inactive(string name)
@@ -82,25 +85,32 @@ public class MissionTests
 	[Fact]
 	public void CompletedMissionPaysItsRewardAndReturnsToTheMap()
 	{
-		Mission mission = Play("YellowArea", 1, m => WaitTask(m, "1) Exit [Task]", WaitForAction.Type.EnterZoomMode));
-		int xp = Singleton.PlayerData.XP, soft = Singleton.PlayerData.SoftCurrency;
-		GameData.RewardInfo rates = Singleton.GameData.RewardUsual;
-		Kill(3, 1);
-		mission.ReportAction(WaitForAction.Type.EnterZoomMode);
-		Engine.RunFrames(1);
+		NoExceptionLogged(() =>
+		{
+			Mission mission = Play("YellowArea", 1, m => WaitTask(m, "1) Exit [Task]", WaitForAction.Type.EnterZoomMode));
+			int xp = Singleton.PlayerData.XP, soft = Singleton.PlayerData.SoftCurrency;
+			GameData.RewardInfo rates = Singleton.GameData.RewardUsual;
+			Kill(3, 1);
+			mission.ReportAction(WaitForAction.Type.EnterZoomMode);
+			Engine.RunFrames(1);
 
-		int level = Singleton.GameData.GetPlayerLevelData(1).KillAllXP;
-		int experience = level + 3 * rates.XPPerZombie + rates.XPPerHeadshot;
-		// Kills add to the experience only; the soft bonus counts headshots, not kills.
-		int softCurrency = Singleton.GameData.GetPlayerLevelData(1).KillAllSC + rates.SCPerHeadshot;
-		Assert.Equal(xp + experience, Singleton.PlayerData.XP);
-		Assert.Equal(soft + softCurrency, Singleton.PlayerData.SoftCurrency);
-		MissionCompletePopup popup = Util.FindObjectOfType<MissionCompletePopup>();
-		Assert.EndsWith(experience.ToString(), popup.RewardXP.Text);
-		Assert.EndsWith(softCurrency.ToString(), popup.RewardCash.Text);
+			int level = Singleton.GameData.GetPlayerLevelData(1).KillAllXP;
+			int experience = level + 3 * rates.XPPerZombie + rates.XPPerHeadshot;
+			// Kills add to the experience only; the soft bonus counts headshots, not kills.
+			int softCurrency = Singleton.GameData.GetPlayerLevelData(1).KillAllSC + rates.SCPerHeadshot;
+			Assert.Equal(xp + experience, Singleton.PlayerData.XP);
+			Assert.Equal(soft + softCurrency, Singleton.PlayerData.SoftCurrency);
+			MissionCompletePopup popup = Util.FindObjectOfType<MissionCompletePopup>();
+			Assert.EndsWith(experience.ToString(), popup.RewardXP.Text);
+			Assert.EndsWith(softCurrency.ToString(), popup.RewardCash.Text);
 
-		Tap(popup.OkButton);
-		Assert.Equal("CityMap", Singleton.Loader.LevelToLoad.sceneName);
+			// OK takes the player through Loader and the loading screen back to the city map.
+			Tap(popup.OkButton);
+			EndLoading();
+			Assert.Equal("CityMap", Application.loadedLevelName);
+			Assert.False(Scene.Exists());
+			Assert.NotNull(MapNarrative.Instance);
+		});
 	}
 
 	[Fact]
@@ -110,15 +120,13 @@ public class MissionTests
 		int xp = Singleton.PlayerData.XP, soft = Singleton.PlayerData.SoftCurrency;
 		int defibrillators = Singleton.PlayerData.GetConsumableCount("Defibrillator");
 
-		PlayerDies();
-		MissionFailPopup popup = Util.FindObjectOfType<MissionFailPopup>();
+		MissionFailPopup popup = PlayerDies<MissionFailPopup>();
 		Tap(popup.ReviveWidget.GetComponentInChildren<ConsumableStoreFrontItemPlate>().UseButton);
 		Assert.True(popup == null);
 		Assert.Equal(defibrillators - 1, Singleton.PlayerData.GetConsumableCount("Defibrillator"));
 		Assert.NotNull(mission.GetCurrentTask());
 
-		PlayerDies();
-		Tap(Util.FindObjectOfType<MissionFailPopup>().CloseButton);
+		Tap(PlayerDies<MissionFailPopup>().CloseButton);
 		Assert.Equal(xp, Singleton.PlayerData.XP);
 		Assert.Equal(soft, Singleton.PlayerData.SoftCurrency);
 		Assert.True(Singleton.PlayerData.HasMission("YellowArea"));
@@ -154,8 +162,7 @@ public class MissionTests
 		Tap(between.NextButton);
 
 		// The first repair costs 1, bought with hard currency, and the defence goes on.
-		PlayerDies();
-		SurvivalModeFailPopup fail = Util.FindObjectOfType<SurvivalModeFailPopup>();
+		SurvivalModeFailPopup fail = PlayerDies<SurvivalModeFailPopup>();
 		ConsumableShopItem toolbox = Singleton.ShopData.GetConsumableShopItemByItem("Toolbox");
 		Assert.Equal(1, toolbox.Price);
 		Tap(fail.ReviveWidget.GetComponentInChildren<ConsumableStoreFrontItemPlate>().BuyButton);
@@ -164,9 +171,9 @@ public class MissionTests
 		Assert.Equal(xp, Singleton.PlayerData.XP);
 
 		// The next repair costs more; declining it pays the waves' rewards and ends the mission.
-		PlayerDies();
+		SurvivalModeFailPopup declined = PlayerDies<SurvivalModeFailPopup>();
 		Assert.Equal(2, toolbox.Price);
-		Tap(Util.FindObjectOfType<SurvivalModeFailPopup>().CloseButton);
+		Tap(declined.CloseButton);
 		Assert.Equal(xp + experience, Singleton.PlayerData.XP);
 		Assert.Equal(soft + softCurrency, Singleton.PlayerData.SoftCurrency);
 		Assert.False(Singleton.PlayerData.HasMission("GreenLab"));
@@ -190,8 +197,7 @@ public class MissionTests
 		PlayerData player = Singleton.PlayerData;
 		int xp = player.XP, soft = player.SoftCurrency, hard = player.HardCurrency;
 
-		PlayerDies();
-		ArenaRevivePopup revive = Util.FindObjectOfType<ArenaRevivePopup>();
+		ArenaRevivePopup revive = PlayerDies<ArenaRevivePopup>();
 		Assert.Equal("900", revive.ScoreText.Text);
 		Tap(revive.CloseButton);
 		ArenaModeFinishPopup finish = Util.FindObjectOfType<ArenaModeFinishPopup>();
@@ -226,8 +232,9 @@ public class MissionTests
 		ArenaWaves arena = null;
 		Play("BlueLab", 3, m =>
 		{
-			// The arena's combo counter on the mission.
+			// The arena's combo counter and its bonus box on the mission.
 			m.AddComponent<ComboCounter>();
+			Node(m, "BonusBox_");
 			arena = Node(WaitTask(m, "1) Waves [Task]", WaitForAction.Type.EnterZoomMode), "Arena").AddComponent<ArenaWaves>();
 		});
 		// The waves started with the player in the level, on the goals the briefing issued.

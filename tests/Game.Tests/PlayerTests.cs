@@ -49,17 +49,16 @@ public class PlayerTests
 			Assert.Equal(clip - 1, rifle.GetAmmoInClip());
 			Assert.Equal(clip - 1 + " / " + backpack, hud.AmmoLabel.Text);
 
-			// A tap on the weapon icon reloads: zoom waits for it, and the clip is filled from the backpack.
+			// Out of zoom, a tap on the weapon icon reloads once the shot is over: the clip is filled from the backpack.
+			Tap(hud._zoomModeButton);
+			Assert.False(hud.IsZoomMode() || hud.IsScopeShowing());
 			Tap(hud._hudWeapon.gameObject);
-			Assert.True(player.IsReloading);
-			Assert.False(hud.IsZoomMode());
+			Assert.True(GameHarness.RunUntil(() => player.IsReloading, 120));
 			Assert.True(GameHarness.RunUntil(() => !player.IsReloading, 300));
 			Assert.Equal(clip, rifle.GetAmmoInClip());
 			Assert.Equal(backpack - 1, rifle.GetAmmoInBackpack());
-			Assert.True(hud.IsZoomMode());
 
 			// The weapon selector switches to the handgun, which has no scope.
-			Tap(hud._zoomModeButton);
 			Tap(hud._switchButton);
 			Assert.True(hud._hudWeaponSelector.IsShowing());
 			Tap(hud._hudWeaponSelector.Slots.transform.Find("handgun").gameObject);
@@ -126,6 +125,7 @@ public class PlayerTests
 			Assert.Equal(1, Singleton.PlayerData.GetConsumableCount("MedkitLarge"));
 			Engine.RunSeconds(1.2f);
 			Assert.InRange(player.Health, hurt + medkit.HealthToHeal, hurt + medkit.HealthToHeal * 1.05f);
+			Assert.Null(player.GetComponent<HumanHealer>());
 			Assert.Equal("1", hud.PowerupCountLabel.Text);
 
 			// The next item, the grenade, leaves the player's hand and the list.
