@@ -26,7 +26,7 @@ public static class Level
 		GameHarness.Restart(scenes);
 		EndLoading();
 
-		MapLocation spot = MapTests.Location(MapNarrative.Instance, location);
+		MapLocation spot = Array.Find(MapNarrative.Instance.GetComponentsInChildren<MapLocation>(), l => l.name == location);
 		Mission mission = null;
 		Engine.RegisterScene(spot.MissionData.Scene, () => mission = BuildLevelScene(route));
 		GameHarness.Tap(spot.Button.GetComponent<UIButton>());
