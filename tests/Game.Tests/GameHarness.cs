@@ -15,7 +15,7 @@ public static class GameHarness
 
 	public static void Fresh()
 	{
-		Engine.Reset();
+		NewLaunch();
 		Folder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Engine.PersistentDataPath = Path.Combine(Folder, "persistent");
 		Engine.TemporaryCachePath = Path.Combine(Folder, "cache");
@@ -31,16 +31,22 @@ public static class GameHarness
 	// game's launch-wide statics start anew, and the given scenes are there beside _Start.
 	public static void Restart(Dictionary<string, Action> scenes = null)
 	{
-		Engine.Reset();
-		GUIUtils.InputEnabled = true;
-		Loading.IsReady = true;
-		Loader.State = Loader.LoaderState.Ready;
-		typeof(Loader).GetField("_currentScene", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		NewLaunch();
 		StartScene.Register();
 		if (scenes != null)
 			RegisterScenes(scenes);
 		Application.LoadLevel(StartScene.Name);
 		Assert.True(RunUntil(() => Singleton.Exists() && Singleton.Loader.LevelToLoad != null, 900), "boot did not reach the first level change");
+	}
+
+	// A fresh engine, and the game's launch-wide statics as a new launch has them.
+	static void NewLaunch()
+	{
+		Engine.Reset();
+		GUIUtils.InputEnabled = true;
+		Loading.IsReady = true;
+		Loader.State = Loader.LoaderState.Ready;
+		typeof(Loader).GetField("_currentScene", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 	}
 
 	// Scenes built in code, beside _Start; the next engine reset drops them.
