@@ -9,17 +9,10 @@ using Xunit;
 
 public class MapTests
 {
-	// The CityMap scene's MapScene object, as the scene holds it; it opens the map window.
-	static void BuildCityMap()
-	{
-		MapScene mapScene = new GameObject("MapScene").AddComponent<MapScene>();
-		mapScene.MapWindowPrefab = Resources.Load("MapWindow") as GameObject;
-	}
-
 	// Builds the CityMap scene's MapScene object as the scene would and lets the map window start.
 	public static MapNarrative OpenMap()
 	{
-		BuildCityMap();
+		Level.BuildCityMapScene();
 		Engine.RunFrames(2);
 		return MapNarrative.Instance;
 	}
@@ -30,8 +23,8 @@ public class MapTests
 	{
 		Singleton.PlayerData.ForceSave();
 		Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-		scenes["Loading"] = LoadingTests.BuildLoadingScene;
-		scenes["CityMap"] = BuildCityMap;
+		scenes["Loading"] = Level.BuildLoadingScene;
+		scenes["CityMap"] = Level.BuildCityMapScene;
 		GameHarness.Restart(scenes);
 		return WaitForMap();
 	}
@@ -45,9 +38,7 @@ public class MapTests
 
 	static MapWindow WaitForMap()
 	{
-		Assert.True(GameHarness.RunUntil(() => Singleton.Loader.LevelToLoad == null, 300), "the city map was not loaded");
-		LoadingTests.TapLoadingScreen();
-		Assert.True(GameHarness.RunUntil(() => !Singleton.UI.Fader.IsFading(), 100));
+		Level.EndLoading();
 		return Singleton.UI.MapWindow;
 	}
 

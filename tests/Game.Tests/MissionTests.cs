@@ -3,69 +3,15 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
+using static Level;
 
 public class MissionTests
 {
-	// Boots (with the tutorial done and the player at the level), opens the city map, picks the
-	// mission at the location and starts it from its briefing; then loads the level, built in code
-	// as the level scene holds it ($Scene, the main camera, the Mission tree with its [Init] path), and runs
-	// Scene.Init as the level's AutoLoader does.
-	public static Mission Play(string location, int level, Action<GameObject> route)
-	{
-		GameHarness.Boot();
-		Singleton.Tutorial.Finish();
-		while (Singleton.PlayerData.Level < level)
-			Singleton.PlayerData.XP = Singleton.PlayerData.NextLevelXP;
-		MapNarrative map = MapTests.OpenMap();
-		MapLocation spot = MapTests.Location(map, location);
-		string scene = spot.MissionData.Scene;
-		GameHarness.Tap(spot.Button.GetComponent<UIButton>());
-		GameHarness.Tap(Util.FindObjectOfType<MissionInfoPopup>().StartButton);
-		Assert.True(GameHarness.RunUntil(() => !Singleton.UI.Fader.IsFading(), 300));
-
-		Mission mission = null;
-		Engine.RegisterScene(scene, () =>
-		{
-			new GameObject("$Scene").AddComponent<Scene>();
-			GameObject camera = new GameObject("Main Camera");
-			camera.tag = "MainCamera";
-			camera.AddComponent<Camera>();
-			camera.AddComponent<MiniZombieCamera>();
-			GameObject missionGo = new GameObject("Mission");
-			mission = missionGo.AddComponent<Mission>();
-			GameObject path = Node(Node(missionGo, "0) Start [Init]"), "Path");
-			path.AddComponent<Path_>();
-			Node(path, "P1");
-			Node(path, "P2").transform.position = new Vector3(0f, 0f, 20f);
-			route(missionGo);
-		});
-		Application.LoadLevel(scene);
-		Scene.inst.Init();
-		Engine.RunFrames(1);
-		return mission;
-	}
-
-	public static GameObject Node(GameObject parent, string name)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		return go;
-	}
-
-	// A task that waits for the player's action, as the tutorial-style levels use.
-	public static GameObject WaitTask(GameObject parent, string name, WaitForAction.Type action)
-	{
-		GameObject node = Node(parent, name);
-		node.AddComponent<Task>().type = Task.Type.WaitForAction;
-		Node(node, "Wait").AddComponent<WaitForAction>().action = action;
-		return node;
-	}
-
-	// The player's kills as the game reports them: a shot, then the kill (and a headshot).
+	// The player's kills as the game reports them: a shot of the weapon in hand, then the kill (and a headshot).
 	public static void Kill(int zombies, int headshots)
 	{
-		Player player = Inactive("Player").AddComponent<Player>();
-		Weapon weapon = Inactive("Uzi1").AddComponent<Firearm>();
+		Player player = Scene.Player;
+		Weapon weapon = player.Inventory.Weapon;
 		for (int i = 0; i < zombies; i++)
 		{
 			Zombie zombie = Inactive("Zombie1").AddComponent<Zombie>();
@@ -76,11 +22,14 @@ public class MissionTests
 		}
 	}
 
-	// The player's death as Character reports it upwards to the mission.
-	public static void PlayerDies()
+	// The player's death from a lethal hit: once the death has played out, the mission puts up its popup.
+	public static T PlayerDies<T>() where T : Component
 	{
-		Scene.Mission.SendMessage("OnCharacterDead", Inactive("Player").AddComponent<Player>().gameObject);
-		Engine.RunFrames(1);
+		Player player = Scene.Player;
+		Assert.True(GameHarness.RunUntil(() => player.CanBeHurt(), 300));
+		player.OnDamage(new HitInfo(float.PositiveInfinity, DamageInfo.Type.Melee, null, Vector3.forward, 0, 0, 0, 1f, player.transform.position, player.gameObject));
+		Assert.True(GameHarness.RunUntil(() => Util.FindObjectOfType<T>() != null, 300));
+		return Util.FindObjectOfType<T>();
 	}
 
 	static GameObject Inactive(string name)
@@ -97,13 +46,13 @@ public class MissionTests
 		Mission mission = Play("YellowArea", 1, m =>
 		{
 			GameObject route = Node(m, "1) Route [Selector]");
-			sweep = WaitTask(route, "1) Sweep {Type:KillAll} [Task]", WaitForAction.Type.ChangeWeapon);
+			sweep = WaitTask(route, "1) Sweep {Type:KillAll} [Task]", WaitForAction.Type.CollectAmmo);
 			for (int i = 1; i <= 3; i++)
 				Node(sweep, "AmmoBox " + i);
 			Node(sweep, "BonusBox 1");
 			Node(sweep, "BonusBox 2");
-			supplies = WaitTask(route, "2) Supplies {Type:GetItems} [Task]", WaitForAction.Type.ChangeWeapon);
-			plain = WaitTask(route, "3) Plain [Task]", WaitForAction.Type.ChangeWeapon);
+			supplies = WaitTask(route, "2) Supplies {Type:GetItems} [Task]", WaitForAction.Type.CollectAmmo);
+			plain = WaitTask(route, "3) Plain [Task]", WaitForAction.Type.CollectAmmo);
 			WaitTask(m, "2) Exit [Task]", WaitForAction.Type.EnterZoomMode);
 		});
 
@@ -115,7 +64,7 @@ public class MissionTests
 		mission.ReportAction(WaitForAction.Type.EnterZoomMode);
 		Engine.RunFrames(1);
 		Assert.Same(sweep, mission.GetCurrentTask().gameObject);
-		mission.ReportAction(WaitForAction.Type.ChangeWeapon, "shotgun");
+		mission.ReportAction(WaitForAction.Type.CollectAmmo);
 		Engine.RunFrames(1);
 		Assert.Contains("Exit", mission.GetCurrentTask().name);
 		mission.ReportAction(WaitForAction.Type.EnterZoomMode);
@@ -136,25 +85,32 @@ public class MissionTests
 	[Fact]
 	public void CompletedMissionPaysItsRewardAndReturnsToTheMap()
 	{
-		Mission mission = Play("YellowArea", 1, m => WaitTask(m, "1) Exit [Task]", WaitForAction.Type.EnterZoomMode));
-		int xp = Singleton.PlayerData.XP, soft = Singleton.PlayerData.SoftCurrency;
-		GameData.RewardInfo rates = Singleton.GameData.RewardUsual;
-		Kill(3, 1);
-		mission.ReportAction(WaitForAction.Type.EnterZoomMode);
-		Engine.RunFrames(1);
+		NoExceptionLogged(() =>
+		{
+			Mission mission = Play("YellowArea", 1, m => WaitTask(m, "1) Exit [Task]", WaitForAction.Type.EnterZoomMode));
+			int xp = Singleton.PlayerData.XP, soft = Singleton.PlayerData.SoftCurrency;
+			GameData.RewardInfo rates = Singleton.GameData.RewardUsual;
+			Kill(3, 1);
+			mission.ReportAction(WaitForAction.Type.EnterZoomMode);
+			Engine.RunFrames(1);
 
-		int level = Singleton.GameData.GetPlayerLevelData(1).KillAllXP;
-		int experience = level + 3 * rates.XPPerZombie + rates.XPPerHeadshot;
-		// Kills add to the experience only; the soft bonus counts headshots, not kills.
-		int softCurrency = Singleton.GameData.GetPlayerLevelData(1).KillAllSC + rates.SCPerHeadshot;
-		Assert.Equal(xp + experience, Singleton.PlayerData.XP);
-		Assert.Equal(soft + softCurrency, Singleton.PlayerData.SoftCurrency);
-		MissionCompletePopup popup = Util.FindObjectOfType<MissionCompletePopup>();
-		Assert.EndsWith(experience.ToString(), popup.RewardXP.Text);
-		Assert.EndsWith(softCurrency.ToString(), popup.RewardCash.Text);
+			int level = Singleton.GameData.GetPlayerLevelData(1).KillAllXP;
+			int experience = level + 3 * rates.XPPerZombie + rates.XPPerHeadshot;
+			// Kills add to the experience only; the soft bonus counts headshots, not kills.
+			int softCurrency = Singleton.GameData.GetPlayerLevelData(1).KillAllSC + rates.SCPerHeadshot;
+			Assert.Equal(xp + experience, Singleton.PlayerData.XP);
+			Assert.Equal(soft + softCurrency, Singleton.PlayerData.SoftCurrency);
+			MissionCompletePopup popup = Util.FindObjectOfType<MissionCompletePopup>();
+			Assert.EndsWith(experience.ToString(), popup.RewardXP.Text);
+			Assert.EndsWith(softCurrency.ToString(), popup.RewardCash.Text);
 
-		Tap(popup.OkButton);
-		Assert.Equal("CityMap", Singleton.Loader.LevelToLoad.sceneName);
+			// OK takes the player through Loader and the loading screen back to the city map.
+			Tap(popup.OkButton);
+			EndLoading();
+			Assert.Equal("CityMap", Application.loadedLevelName);
+			Assert.False(Scene.Exists());
+			Assert.NotNull(MapNarrative.Instance);
+		});
 	}
 
 	[Fact]
@@ -164,15 +120,13 @@ public class MissionTests
 		int xp = Singleton.PlayerData.XP, soft = Singleton.PlayerData.SoftCurrency;
 		int defibrillators = Singleton.PlayerData.GetConsumableCount("Defibrillator");
 
-		PlayerDies();
-		MissionFailPopup popup = Util.FindObjectOfType<MissionFailPopup>();
+		MissionFailPopup popup = PlayerDies<MissionFailPopup>();
 		Tap(popup.ReviveWidget.GetComponentInChildren<ConsumableStoreFrontItemPlate>().UseButton);
 		Assert.True(popup == null);
 		Assert.Equal(defibrillators - 1, Singleton.PlayerData.GetConsumableCount("Defibrillator"));
 		Assert.NotNull(mission.GetCurrentTask());
 
-		PlayerDies();
-		Tap(Util.FindObjectOfType<MissionFailPopup>().CloseButton);
+		Tap(PlayerDies<MissionFailPopup>().CloseButton);
 		Assert.Equal(xp, Singleton.PlayerData.XP);
 		Assert.Equal(soft, Singleton.PlayerData.SoftCurrency);
 		Assert.True(Singleton.PlayerData.HasMission("YellowArea"));
@@ -193,7 +147,7 @@ public class MissionTests
 			// Only its repair count and health are read here: it takes no part in the fight.
 			component.enabled = false;
 			gate.SetActive(true);
-			WaitTask(m, "1) Wave 1 [Task]", WaitForAction.Type.ChangeWeapon);
+			WaitTask(m, "1) Wave 1 [Task]", WaitForAction.Type.CollectAmmo);
 			Node(m, "2) Stats [Action]").AddComponent<ShowPopup>();
 			WaitTask(m, "3) Wave 2 [Task]", WaitForAction.Type.EnterZoomMode);
 		});
@@ -201,15 +155,14 @@ public class MissionTests
 		GameData.RewardInfo rates = Singleton.GameData.RewardSurvivalGates;
 		int experience = 3 * rates.XPPerZombie + rates.XPPerHeadshot, softCurrency = rates.SCPerHeadshot;
 		Kill(3, 1);
-		mission.ReportAction(WaitForAction.Type.ChangeWeapon);
+		mission.ReportAction(WaitForAction.Type.CollectAmmo);
 		Engine.RunFrames(1);
 		SurvivalModeBetweenPopup between = Util.FindObjectOfType<SurvivalModeBetweenPopup>();
 		Assert.Equal(experience.ToString(), between.RewardXP.Text);
 		Tap(between.NextButton);
 
 		// The first repair costs 1, bought with hard currency, and the defence goes on.
-		PlayerDies();
-		SurvivalModeFailPopup fail = Util.FindObjectOfType<SurvivalModeFailPopup>();
+		SurvivalModeFailPopup fail = PlayerDies<SurvivalModeFailPopup>();
 		ConsumableShopItem toolbox = Singleton.ShopData.GetConsumableShopItemByItem("Toolbox");
 		Assert.Equal(1, toolbox.Price);
 		Tap(fail.ReviveWidget.GetComponentInChildren<ConsumableStoreFrontItemPlate>().BuyButton);
@@ -218,9 +171,9 @@ public class MissionTests
 		Assert.Equal(xp, Singleton.PlayerData.XP);
 
 		// The next repair costs more; declining it pays the waves' rewards and ends the mission.
-		PlayerDies();
+		SurvivalModeFailPopup declined = PlayerDies<SurvivalModeFailPopup>();
 		Assert.Equal(2, toolbox.Price);
-		Tap(Util.FindObjectOfType<SurvivalModeFailPopup>().CloseButton);
+		Tap(declined.CloseButton);
 		Assert.Equal(xp + experience, Singleton.PlayerData.XP);
 		Assert.Equal(soft + softCurrency, Singleton.PlayerData.SoftCurrency);
 		Assert.False(Singleton.PlayerData.HasMission("GreenLab"));
@@ -244,8 +197,7 @@ public class MissionTests
 		PlayerData player = Singleton.PlayerData;
 		int xp = player.XP, soft = player.SoftCurrency, hard = player.HardCurrency;
 
-		PlayerDies();
-		ArenaRevivePopup revive = Util.FindObjectOfType<ArenaRevivePopup>();
+		ArenaRevivePopup revive = PlayerDies<ArenaRevivePopup>();
 		Assert.Equal("900", revive.ScoreText.Text);
 		Tap(revive.CloseButton);
 		ArenaModeFinishPopup finish = Util.FindObjectOfType<ArenaModeFinishPopup>();
@@ -274,39 +226,15 @@ public class MissionTests
 		Assert.Equal(ordered.FindAll(k => !first.Contains(k)).GetRange(0, 3), ArenaGoalKeys(player, "a"));
 	}
 
-	// The player as the level holds it under its [Init] node: controller, animation with the hip and
-	// thigh bones, inventory, and the ground and foot triggers its body ignores.
-	static void PlayerAt(GameObject init)
-	{
-		GameObject go = Node(init, "Player");
-		go.AddComponent<CharacterController>();
-		go.AddComponent<Animation>();
-		go.AddComponent<HumanInventory>();
-		go.AddComponent<HumanAnimation>();
-		GameObject hip = Node(go, "Bip01hip_Bone");
-		Node(hip, "Bip01spine_Bone");
-		Node(hip, "Bip01L_thigh_Bone");
-		Node(hip, "Bip01R_thigh_Bone");
-		Player player = go.AddComponent<Player>();
-		player.PainSound = new string[0];
-		player.DeathSound = new string[0];
-		player.groundTrigger = Node(go, "Ground");
-		player.leftFootCollider = Node(go, "FootL");
-		player.rightFootCollider = Node(go, "FootR");
-		foreach (GameObject trigger in new[] { player.groundTrigger, player.leftFootCollider, player.rightFootCollider })
-			trigger.AddComponent<SphereCollider>();
-	}
-
 	[Fact]
 	public void ArenaGoalsCountThePlayersKillsAndCompleteAtTheirLimit()
 	{
 		ArenaWaves arena = null;
 		Play("BlueLab", 3, m =>
 		{
-			// The Hud the loader puts up for a game scene, and the arena's combo counter on the mission.
-			Util.RemoveClonePostfix((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Hud")));
+			// The arena's combo counter and its bonus box on the mission.
 			m.AddComponent<ComboCounter>();
-			PlayerAt(m.transform.Find("0) Start [Init]").gameObject);
+			Node(m, "BonusBox_");
 			arena = Node(WaitTask(m, "1) Waves [Task]", WaitForAction.Type.EnterZoomMode), "Arena").AddComponent<ArenaWaves>();
 		});
 		// The waves started with the player in the level, on the goals the briefing issued.
