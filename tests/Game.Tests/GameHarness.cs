@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Reflection.Emit;
 using UnityEngine;
 using Xunit;
 
@@ -39,14 +40,26 @@ public static class GameHarness
 		Assert.True(RunUntil(() => Singleton.Exists() && Singleton.Loader.LevelToLoad != null, 900), "boot did not reach the first level change");
 	}
 
-	// A fresh engine, and the game's launch-wide statics as a new launch has them.
+	// A fresh engine, and every static of the game as a new launch has it: cleared, then set by its type's initializer.
 	static void NewLaunch()
 	{
 		Engine.Reset();
-		GUIUtils.InputEnabled = true;
-		Loading.IsReady = true;
-		Loader.State = Loader.LoaderState.Ready;
-		typeof(Loader).GetField("_currentScene", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		foreach (Type type in typeof(Loader).Assembly.GetTypes())
+		{
+			if (type.ContainsGenericParameters)
+				continue;
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.DeclaredOnly))
+				if (!field.IsLiteral && !field.IsInitOnly)
+					field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+			if (type.TypeInitializer == null)
+				continue;
+			// The runtime runs a type initializer once a process; a call of its own runs it again.
+			DynamicMethod rerun = new DynamicMethod("Rerun", null, Type.EmptyTypes, type.Module, true);
+			ILGenerator il = rerun.GetILGenerator();
+			il.Emit(OpCodes.Call, type.TypeInitializer);
+			il.Emit(OpCodes.Ret);
+			rerun.Invoke(null, null);
+		}
 	}
 
 	// Scenes built in code, beside _Start; the next engine reset drops them.

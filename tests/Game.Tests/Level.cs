@@ -139,12 +139,14 @@ public static class Level
 		return mission;
 	}
 
-	// The player as the level holds it: controller, animation with its bones (hip, spine, thighs, and the hands
-	// with the dummies that weapon models attach to), inventory, weapon holder, and the ground and foot triggers.
+	// The player as the level holds it: controller on layer Hitable, animation with its bones (hip, spine, thighs,
+	// and the hands with the dummies that weapon models attach to), inventory, weapon holder, and the ground and foot
+	// triggers on layer Ignore Raycast, the ground's kinematic body giving their footsteps.
 	static void BuildPlayer(GameObject init)
 	{
 		GameObject go = Node(init, "Player");
 		go.tag = "Player";
+		go.layer = 9;
 		GameObject hip = Node(go, "Bip01hip_Bone");
 		GameObject chest = Node(Node(hip, "Bip01spine_Bone"), "Bip01chest_Bone");
 		Node(hip, "Bip01L_thigh_Bone");
@@ -167,7 +169,14 @@ public static class Level
 		player.leftFootCollider = Node(go, "FootL");
 		player.rightFootCollider = Node(go, "FootR");
 		foreach (GameObject trigger in new[] { player.groundTrigger, player.leftFootCollider, player.rightFootCollider })
+		{
+			trigger.layer = 2;
 			trigger.AddComponent<SphereCollider>().isTrigger = true;
+		}
+		player.groundTrigger.AddComponent<Rigidbody>().isKinematic = true;
+		PlayerGround ground = player.groundTrigger.AddComponent<PlayerGround>();
+		ground.LeftFoot = player.leftFootCollider.collider;
+		ground.RightFoot = player.rightFootCollider.collider;
 	}
 
 	public static GameObject Node(GameObject parent, string name)

@@ -139,6 +139,7 @@ public class MissionTests
 		Mission mission = Play("GreenLab", 2, m =>
 		{
 			GameObject gate = Inactive("Gate");
+			gate.layer = 9; // Hitable, as a character's root
 			Node(gate, "Fence");
 			gate.AddComponent<CharacterController>();
 			Gate component = gate.AddComponent<Gate>();
