@@ -1024,13 +1024,14 @@ public class Mission : MonoBehaviourAndLog
 
         if (IsTask(node))
         {
-            // Characters keep their state: they move up to the task's parent, out of the switched
-            // off task. ActivateItem objects play Disappear instead of being switched off. Neither
-            // has its subtree visited.
+            // Characters keep their state: once the walk is done they move up to the task's parent,
+            // out of the switched off task. ActivateItem objects play Disappear instead of being
+            // switched off. Neither has its subtree visited.
+            List<GameObject> characters = new List<GameObject>();
             Util.DoForHierarchy(node, true, delegate (GameObject subNode) {
                 if (subNode.GetComponent<Character>())
                 {
-                    subNode.transform.parent = node.transform.parent;
+                    characters.Add(subNode);
                     return false;
                 }
                 if (subNode.GetComponent<ActivateItem>())
@@ -1044,6 +1045,8 @@ public class Mission : MonoBehaviourAndLog
                     return true;
                 }
             });
+            foreach (GameObject character in characters)
+                character.transform.parent = node.transform.parent;
         }
 
     }

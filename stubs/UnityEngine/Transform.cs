@@ -27,6 +27,9 @@ namespace UnityEngine
 
 		public void SetParent(Transform parent, bool worldPositionStays)
 		{
+			// A destroyed transform reaches the engine as none: the object goes to the root.
+			if (!parent)
+				parent = null;
 			if (ReferenceEquals(parent, m_parent))
 				return;
 			for (Transform p = parent; (object)p != null; p = p.m_parent)
