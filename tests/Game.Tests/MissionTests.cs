@@ -303,9 +303,11 @@ public class MissionTests
 		ArenaWaves arena = null;
 		Play("BlueLab", 3, m =>
 		{
-			// The Hud the loader puts up for a game scene, and the arena's combo counter on the mission.
+			// The Hud the loader puts up for a game scene, the arena's combo counter on the mission, and the
+			// bonus crate that a wave's bonus roll copies.
 			Util.RemoveClonePostfix((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Hud")));
 			m.AddComponent<ComboCounter>();
+			Node(m, "BonusBox_");
 			PlayerAt(m.transform.Find("0) Start [Init]").gameObject);
 			arena = Node(WaitTask(m, "1) Waves [Task]", WaitForAction.Type.EnterZoomMode), "Arena").AddComponent<ArenaWaves>();
 		});
