@@ -504,7 +504,7 @@ public class SoundManager : MonoBehaviourAndLog
 		return _instance?_instance._Play(soundName, priority, volume, pan, loop, fadeIn, fadeOut):null;
 	}
 
-	public static AudioClip Play(string soundName, int priority, float volume, float pan, bool loop = false) // Screen
+	public static AudioClip Play(string soundName, int priority, float volume, float pan, bool loop) // Screen
 	{
 		return _instance?_instance._Play(soundName, priority, volume, pan, loop, 0.0f, 0.0f):null;
 	}
@@ -529,7 +529,7 @@ public class SoundManager : MonoBehaviourAndLog
 		return _instance?_instance._PlayExclusive(soundName, priority, volume, pan, loop, 0.0f, 0.0f):null;
 	}
 
-	public static AudioClip PlayExclusive(string soundName, int priority, bool loop = false) // Screen
+	public static AudioClip PlayExclusive(string soundName, int priority, bool loop) // Screen
 	{
 		return _instance?_instance._PlayExclusive(soundName, priority, 1.0f, 0.0f, loop, 0.0f, 0.0f):null;
 	}
@@ -554,7 +554,7 @@ public class SoundManager : MonoBehaviourAndLog
 		return _instance?_instance._Play(soundName, Vector2.zero, transform, minDistance, maxDistance, loop):null;
 	}
 
-	public static AudioClip PlayExclusive(string soundName, Transform transform, float minDistance, float maxDistance, bool loop = false) // Dynamic 3D
+	public static AudioClip PlayExclusive(string soundName, Transform transform, float minDistance, float maxDistance, bool loop) // Dynamic 3D
 	{
 		return _instance?_instance._PlayExclusive(soundName, Vector3.zero, transform, minDistance, maxDistance, loop):null;
 	}

@@ -6,7 +6,7 @@ public class Special : Unit
 	{
 		// Only kills credited to a Human source advance goals; environmental or enemy-caused
 		// deaths skip all goal progress.
-		if (info != null && info.source is Human)
+		if (info is {source: Human})
 		{
 			PlayerData.Instance.ProgressGoal(Goal.Type.KillSpecialInfected);
 			

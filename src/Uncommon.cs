@@ -6,7 +6,7 @@ public class Uncommon : Zombie
 	{
 		// Only Human-sourced kills count toward the uncommon goal; the base dying logic runs
 		// regardless.
-		if (info != null && info.source is Human)
+		if (info is {source: Human})
 		{
 			PlayerData.Instance.ProgressGoal(Goal.Type.KillUncommonInfected);
 		}
