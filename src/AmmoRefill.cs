@@ -1,6 +1,8 @@
-// Missing game class: the consumable that fills the ammo of every weapon its user carries.
 using UnityEngine;
 
+/// <summary>
+/// The consumable that fills the ammo of every weapon its user carries.
+/// </summary>
 public class AmmoRefill : Consumable
 {
 	protected override void Use(GameObject user)

@@ -1,7 +1,9 @@
-// Missing game class: the widget over a character's head (Resources "CharInfo"): health bar, status
-// icon and the texts Character reports with. The fields are set in the prefab.
 using UnityEngine;
 
+/// <summary>
+/// The widget over a character's head: health bar, status icon and the texts the character reports
+/// with.
+/// </summary>
 public class CharInfo : MonoBehaviour
 {
 	public UIProgressBar HealthBar;

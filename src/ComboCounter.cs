@@ -1,7 +1,9 @@
-// Missing game class: counts the player's kills made in quick succession (each within comboTime of
-// the last); Ratio multiplies arena scores, and the HUD combo bar and text show the running combo.
 using UnityEngine;
 
+/// <summary>
+/// Counts the player's kills made in quick succession, each within comboTime of the last; Ratio
+/// multiplies arena scores, and the HUD shows the running combo.
+/// </summary>
 public class ComboCounter : MonoBehaviour
 {
 	public float comboTime = 3f;

@@ -1,7 +1,9 @@
-// Missing game class: a stack of one consumable item in a human's inventory (medkits, grenades, boosts...).
 using System;
 using UnityEngine;
 
+/// <summary>
+/// A stack of one consumable item in a human's inventory (medkits, grenades, boosts...).
+/// </summary>
 public class Consumable : Item
 {
 	// Seconds after a use before the next one.

@@ -1,6 +1,8 @@
-// Missing game class: a countdown on game time (Time.time); running from Run until its time is used up.
 using UnityEngine;
 
+/// <summary>
+/// A countdown on game time, running from Run until its time is used up.
+/// </summary>
 public class CountdownTimer
 {
 	private float _totalTime;

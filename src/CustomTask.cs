@@ -1,7 +1,9 @@
-// Missing game class: a task completed by its own scenarios rather than by its type's condition:
-// once every Scenario under it has completed (and, for a KillAll task, no enemy is left alive).
 using UnityEngine;
 
+/// <summary>
+/// A task completed by its own scenarios: once every Scenario under it has completed (and, for a
+/// KillAll task, no enemy is left alive).
+/// </summary>
 public class CustomTask : Task
 {
 	protected override bool IsConditionMet()

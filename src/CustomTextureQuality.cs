@@ -1,4 +1,6 @@
-// Missing game enum: the texture quality levels TexturesReplacer picks textures for.
+/// <summary>
+/// The texture quality levels TexturesReplacer picks textures for.
+/// </summary>
 public enum CustomTextureQuality
 {
 	Medium,

@@ -1,9 +1,11 @@
-// Missing game class: the daily bonus streak: consecutive calendar days the game was played, and when the
-// last bonus was given; kept in its own file in the persistent data folder.
 using System;
 using System.IO;
 using UnityEngine;
 
+/// <summary>
+/// The daily bonus streak: the consecutive calendar days the game was played and when the last
+/// bonus was given, kept in its own file in the persistent data folder.
+/// </summary>
 public static class DailyBonus
 {
 	public class Days

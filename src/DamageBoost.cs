@@ -1,6 +1,8 @@
-// Missing game class: the damage boost consumable; its duration configures the DamageBooster it puts on its user.
 using UnityEngine;
 
+/// <summary>
+/// The damage boost consumable; its duration configures the DamageBooster it puts on its user.
+/// </summary>
 public class DamageBoost : Consumable
 {
 	// Seconds the boost lasts.

@@ -1,6 +1,8 @@
-// Missing game class: a hinged door that swings open and shut around its local Y axis.
 using UnityEngine;
 
+/// <summary>
+/// A hinged door that swings open and shut around its local Y axis.
+/// </summary>
 public class Door : MonoBehaviour
 {
 	public float openAngle = 90f;

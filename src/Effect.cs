@@ -1,7 +1,9 @@
-// Missing game class: a scripted visual effect object (dust, sparks...). When its node is activated
-// it sends OnEffect to its own object, where handlers such as ShakeCamera react.
 using UnityEngine;
 
+/// <summary>
+/// A scripted visual effect (dust, sparks...). When its node is activated it sends OnEffect to its
+/// own object, where handlers such as ShakeCamera react.
+/// </summary>
 public class Effect : MonoBehaviour
 {
 	void OnActivate()

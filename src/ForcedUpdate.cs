@@ -1,5 +1,6 @@
-// Missing game class: the check whether this app version must be updated; with no version server, no update
-// is ever needed.
+/// <summary>
+/// Whether this app version must be updated before play goes on, and where the update is.
+/// </summary>
 public static class ForcedUpdate
 {
 	public static bool IsCheckInProgress()

@@ -1,10 +1,12 @@
-// Missing game class: the frame-rate counter on the UI object; it measures frames per second every
-// half second of real time (with min/avg/max since Reset) and shows them, plus the lines of the
-// debugInfo callbacks when showDebugInfo is on, in its Text while enabled.
 using System;
 using System.Text;
 using UnityEngine;
 
+/// <summary>
+/// The frame-rate counter: measures frames per second every half second of real time (with
+/// min/avg/max since Reset) and shows them in its Text, with the debugInfo lines when showDebugInfo
+/// is on.
+/// </summary>
 public class FpsCounter : MonoBehaviour
 {
 	const float Interval = 0.5f;

@@ -1,6 +1,8 @@
-// Missing game class: a consumable that its user throws (explosive or beacon grenade).
 using UnityEngine;
 
+/// <summary>
+/// A consumable that its user throws (explosive or beacon grenade).
+/// </summary>
 public class Grenade : Consumable
 {
 	// The projectile thrown (an AbstractProjectile prefab).

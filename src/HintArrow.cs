@@ -1,7 +1,9 @@
-// Missing game class: the arrow bobbing over a mission item. The HUD reads OriginalPosition (its rest
-// point) to point at the item from the screen edge while the arrow's object is active.
 using UnityEngine;
 
+/// <summary>
+/// The arrow bobbing over a mission item; while it is active the HUD points at the item from
+/// OriginalPosition, the arrow's rest point.
+/// </summary>
 public class HintArrow : MonoBehaviour
 {
 	const float Height = 1.0f;

@@ -1,8 +1,10 @@
-// Missing game class: the weapon selector's ammo refill button; a tap uses one "AmmoRefill"
-// consumable from the player's inventory and raises OnRefill.
 using System;
 using UnityEngine;
 
+/// <summary>
+/// The weapon selector's ammo refill button: a tap uses one AmmoRefill consumable from the player's
+/// inventory and raises OnRefill.
+/// </summary>
 public class HudAmmoRefill : MonoBehaviour
 {
 	const string ItemName = "AmmoRefill";

@@ -1,7 +1,9 @@
-// Missing game class: the radar's mission arrow; it sits on a circle of Radius around the radar
-// centre and points at the target in the camera's frame (like HudRadar's points), hidden without one.
 using UnityEngine;
 
+/// <summary>
+/// The radar's mission arrow: it sits on a circle of Radius around the radar centre and points at
+/// the target in the camera's frame.
+/// </summary>
 public class HudArrow : MonoBehaviour
 {
 	public float Radius = 20f;

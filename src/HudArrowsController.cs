@@ -1,8 +1,10 @@
-// Missing game class: on the HUD, keeps one danger arrow (HudController.CreateDamageArrow) for each
-// attacking zombie within MinDistanceToDanger of the player that is off screen.
 using System.Collections.Generic;
 using UnityEngine;
 
+/// <summary>
+/// Keeps a danger arrow on the HUD for each attacking zombie off screen within MinDistanceToDanger
+/// of the player.
+/// </summary>
 public class HudArrowsController : MonoBehaviour
 {
 	Player _player;

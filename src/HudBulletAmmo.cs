@@ -1,6 +1,8 @@
-// Missing game class: the ammo count ("clip/backpack") shown on a weapon selector slot.
 using UnityEngine;
 
+/// <summary>
+/// The ammo count (clip/backpack) shown on a weapon selector slot.
+/// </summary>
 public class HudBulletAmmo : MonoBehaviour
 {
 	Weapon _weapon;

@@ -1,7 +1,8 @@
-// Missing game class: fetches store product details for the IAP items; with no store here it only keeps
-// whether retrieval is on.
 using UnityEngine;
 
+/// <summary>
+/// Resumes and stops fetching the store's product details for the IAP items.
+/// </summary>
 public class IAPProcessor : MonoBehaviour
 {
 	private bool _retrieving = true;

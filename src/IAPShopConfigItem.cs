@@ -1,6 +1,8 @@
-// Missing game class: the shop config entry of a real-money product (store product id, default price).
 using System.Xml.Serialization;
 
+/// <summary>
+/// The shop config entry of a real-money product: its store product id and default price.
+/// </summary>
 public abstract class IAPShopConfigItem : ShopConfigItem
 {
 	public enum State

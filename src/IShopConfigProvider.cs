@@ -1,4 +1,6 @@
-// Missing game interface: what provides the loaded shop config (ShopData implements it).
+/// <summary>
+/// Provides the loaded shop config (ShopData implements it).
+/// </summary>
 public interface IShopConfigProvider
 {
 	ShopConfig shopConfig { get; }

@@ -1,6 +1,8 @@
-// Missing game class: base of the things a human carries in its inventory (weapons, consumables).
 using UnityEngine;
 
+/// <summary>
+/// Base of the things a human carries in its inventory (weapons, consumables).
+/// </summary>
 public class Item : MonoBehaviour
 {
 	private HumanAnimation _ownerAnimationCache;

@@ -1,7 +1,9 @@
-// Missing game class: marks a spawned unit as the boss of the task that spawned it. Spawner moves
-// such a unit under that task and sends OnSpawnedKillBoss upwards; the task is done when it dies.
 using UnityEngine;
 
+/// <summary>
+/// Marks a spawned unit as the boss of the task that spawned it; the task is done when the boss
+/// dies.
+/// </summary>
 public class KillBoss : MonoBehaviour
 {
 }

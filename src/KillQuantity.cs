@@ -1,9 +1,11 @@
-// Missing game class: a kill condition under a mission task; it counts enemy kills, while its task
-// runs, up to the number of zombies its waves will spawn.
 using UnityEngine;
 
 namespace Assets.Scripts.Common
 {
+	/// <summary>
+	/// A kill condition under a mission task: counts the enemies killed while its task runs, up to the
+	/// number its waves will spawn.
+	/// </summary>
 	public class KillQuantity : MonoBehaviour
 	{
 		int _quantity = -1;

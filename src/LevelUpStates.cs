@@ -1,4 +1,6 @@
-// Missing game enum: where the player's level-up stands (PlayerData saves it as an int).
+/// <summary>
+/// Where the player's level-up stands (PlayerData saves it as an int).
+/// </summary>
 public enum LevelUpStates
 {
 	None,

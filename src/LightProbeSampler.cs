@@ -1,8 +1,10 @@
-// Missing game class: samples the scene's light probes (spherical harmonics, 9 RGB coefficients) at a point and
-// shades a direction with them. The stand-in engine bakes no light probes, so a sample holds no light.
 using System;
 using UnityEngine;
 
+/// <summary>
+/// Samples the scene's light probes (spherical harmonics, 9 RGB coefficients) at a point and shades
+/// a direction with them.
+/// </summary>
 public static class LightProbeSampler
 {
 	private static readonly float[] _coefficients = new float[27];

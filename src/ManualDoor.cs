@@ -1,5 +1,6 @@
-// Missing game class: a door opened and closed only by explicit commands (OpenDoor action,
-// CutSceneCommandOpenDoor), never on its own.
+/// <summary>
+/// A door opened and closed only by commands (the OpenDoor action, CutSceneCommandOpenDoor).
+/// </summary>
 public class ManualDoor : Door
 {
 }

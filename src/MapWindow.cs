@@ -1,4 +1,4 @@
-// Missing game class: the city map window (MapScene's MapWindowPrefab). It holds the MapNarrative,
+// The city map window (MapScene's MapWindowPrefab). It holds the MapNarrative,
 // the MapLocations and the CommonGUI bar, registers itself as UI.MapWindow and shows tutorial tips.
 // It turns input back on, which AppGame.GoToCityMap cut off for the load.
 // On start it shows what the last missions left pending: the level-up popup (clearing

@@ -1,7 +1,9 @@
-// Missing game class: the medkit consumable (item "MedkitLarge"); using it starts a HumanHealer on its user
-// with the amount, duration and effect set on the item's prefab.
 using UnityEngine;
 
+/// <summary>
+/// The medkit consumable: using it starts a HumanHealer on its user with the amount, duration and
+/// effect set on the item.
+/// </summary>
 public class Medkit : Consumable
 {
 	public float HealthToHeal = 100f;

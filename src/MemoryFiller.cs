@@ -1,8 +1,10 @@
-// Missing game class: debug tool (cheats window "Fill memory"); while it exists it allocates and
-// keeps another block of memory every frame, to test the game under memory pressure.
 using System.Collections.Generic;
 using UnityEngine;
 
+/// <summary>
+/// Debug tool (the cheats window's "Fill memory"): while it exists it allocates and keeps another
+/// block of memory every frame, to test the game under memory pressure.
+/// </summary>
 public class MemoryFiller : MonoBehaviour
 {
 	const int BlockSize = 1024 * 1024;

@@ -1,8 +1,10 @@
-// Missing game class: a one-shot timed behaviour: calls onStart when charged, onUpdate each frame while its
-// timer runs, onFinish when it is up, then removes itself.
 using System;
 using UnityEngine;
 
+/// <summary>
+/// A one-shot timed behaviour: calls onStart when charged, onUpdate each frame while its timer runs
+/// and onFinish when it is up, then removes itself.
+/// </summary>
 public class MiniScript : MonoBehaviour
 {
 	private CountdownTimer _timer;

@@ -1,6 +1,8 @@
-// Missing game class: records how its object moves each frame, so a released object keeps that motion.
 using UnityEngine;
 
+/// <summary>
+/// Records how its object moves each frame, so a released object keeps that motion.
+/// </summary>
 public class MotionCapture : MonoBehaviour
 {
 	private Vector3 _position;

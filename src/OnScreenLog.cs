@@ -1,6 +1,8 @@
-// Missing game class: the on-screen log component; Singleton only declares a field of this type.
 using UnityEngine;
 
+/// <summary>
+/// The on-screen log.
+/// </summary>
 public class OnScreenLog : MonoBehaviour
 {
 }

@@ -1,6 +1,8 @@
-// Missing game class: length of a navigation path along its corners.
 using UnityEngine;
 
+/// <summary>
+/// Length of a navigation path along its corners.
+/// </summary>
 public static class PathHelper
 {
 	public static float GetPathLength(NavMeshPath path)

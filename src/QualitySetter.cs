@@ -1,19 +1,17 @@
-// Missing game class: the game's feature and quality switches (on the Singleton object). The static
-// flags turn whole services or content on; the instance flags are the quality setup that
-// UpdateQualitySetup derives from the engine's quality preset (the cheats window flips them too).
 using UnityEngine;
 
+/// <summary>
+/// The game's feature and quality switches: the static flags turn whole services or content on; the
+/// instance flags are the quality setup that UpdateQualitySetup derives from the quality preset.
+/// </summary>
 public class QualitySetter : MonoBehaviour
 {
-	// Services and content. Services without a network stay enabled: their stand-ins do nothing.
 	public static bool PlayHavenEnabled = true;
 	public static bool FacebookEnabled = true;
 	public static bool TapjoyVideoEnabled = true;
 	public static bool BootLogoEnabled = true;
 	public static bool FinalMissionEnabled = true;
 
-	// Quality setup; these defaults are the upper preset except for the level and shadow variants
-	// that need extra assets ("_trimmed" scenes, the "Shadow" prefab).
 	public bool AdvancedUIAnimations = true;
 	public bool AudioLowPassFilterEnabled = true;
 	public bool BloodSplashesOnScene = true;

@@ -1,6 +1,9 @@
-// Missing game class: a CountdownTimer on real time (Time.realtimeSinceStartup), so pauses and time scale don't stop it.
 using UnityEngine;
 
+/// <summary>
+/// A CountdownTimer on real time (Time.realtimeSinceStartup), which runs on through pauses and time
+/// scale.
+/// </summary>
 public class RTCountdownTimer : CountdownTimer
 {
 	public RTCountdownTimer(float time) : base(time)

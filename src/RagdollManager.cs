@@ -1,9 +1,10 @@
-// Missing game class: the scene's ragdoll and severed-limb keeper (Resources "RagdollManager").
-// It pre-instantiates prefabs, keeps at most MaxRagdolls managed bodies (the oldest go first) and
-// puts stump prefabs on dismembered joints.
 using System.Collections.Generic;
 using UnityEngine;
 
+/// <summary>
+/// The scene's keeper of ragdolls and severed limbs: it pre-instantiates prefabs, keeps at most
+/// MaxRagdolls bodies (the oldest go first) and puts stump prefabs on dismembered joints.
+/// </summary>
 public class RagdollManager : MonoBehaviour
 {
 	public enum LimbType

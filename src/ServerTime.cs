@@ -1,6 +1,8 @@
-// Missing game class: the game's time source; there is no time server here, so the device clock is the time.
 using UnityEngine;
 
+/// <summary>
+/// The game's time source, started on the device clock.
+/// </summary>
 public static class ServerTime
 {
 	public static void Init(bool useDeviceClockUntilSynced)

@@ -1,5 +1,3 @@
-// Missing game class: the shop config read from Stores.xml (items and the store groups that list them).
-// XmlSerializer cannot read the items' nullable attributes, so Load reads the same [Xml...] attributes itself.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -9,6 +7,10 @@ using System.Xml;
 using System.Xml.Serialization;
 using UnityEngine;
 
+/// <summary>
+/// The shop config read from Stores.xml: the items and the store groups that list them. Load reads
+/// the items' [Xml...] attributes itself, as XmlSerializer cannot read their nullable ones.
+/// </summary>
 [XmlRoot("shopConfig")]
 public class ShopConfig
 {

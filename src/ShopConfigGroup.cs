@@ -1,7 +1,9 @@
-// Missing game class: a shop group (a store tab) of Stores.xml, holding references to shop items by id.
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
+/// <summary>
+/// A shop group (a store tab) of Stores.xml, listing shop items by id.
+/// </summary>
 [XmlType("group")]
 public class ShopConfigGroup
 {

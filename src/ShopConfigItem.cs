@@ -1,7 +1,9 @@
-// Missing game class: the base entry of the shop config (Stores.xml), with the fields every shop item has.
 using System;
 using System.Xml.Serialization;
 
+/// <summary>
+/// The base entry of the shop config (Stores.xml), with the fields every shop item has.
+/// </summary>
 public class ShopConfigItem
 {
 	[XmlAttribute("id")]

@@ -1,9 +1,11 @@
-// Missing game class: StoresOverride.xml, entries that change fields of Stores.xml items by id (sales, prices).
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
 
+/// <summary>
+/// StoresOverride.xml: entries that change fields of Stores.xml items by id (sales, prices).
+/// </summary>
 [XmlRoot("shopOverride")]
 public class ShopOverride
 {

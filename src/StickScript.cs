@@ -1,8 +1,10 @@
-// Missing game class: an on-screen touch stick on a UIButton. It follows the button's pointer
-// events: GetVector is the offset from the stick centre (1 at Radius), GetDelta the drag since the
-// last ResetDelta. A dynamic stick is centred where the finger goes down, a fixed one on itself.
 using UnityEngine;
 
+/// <summary>
+/// An on-screen touch stick on a UIButton: GetVector is the offset from the stick centre (1 at
+/// Radius), GetDelta the drag since the last ResetDelta. A dynamic stick is centred where the
+/// finger goes down, a fixed one on itself.
+/// </summary>
 public class StickScript : MonoBehaviour
 {
 	public float Radius = 40f;

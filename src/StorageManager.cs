@@ -1,11 +1,13 @@
-// Missing game class: reads and writes the game's files (XML through XmlSerializer, or raw bytes) in the
-// persistent data and temporary cache folders.
 using System;
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
 using UnityEngine;
 
+/// <summary>
+/// Reads and writes the game's files (XML through XmlSerializer, or raw bytes) in the persistent
+/// data and temporary cache folders.
+/// </summary>
 public static class StorageManager
 {
 	public static string PersistentDataPath

@@ -1,11 +1,12 @@
-// Missing game class: a mission task, the component on a "[Task]" node of the mission tree.
-// Mission activates it (OnActivate, OnStarted), it watches its own condition and, once met, reports
-// GameEvents.OnTaskCompleted and sends OnTaskCompleted upwards to the Mission.
 using System.Collections.Generic;
 using Assets.Scripts.Common;
 using Zenmetor.Localization;
 using UnityEngine;
 
+/// <summary>
+/// A mission task, the component on a "[Task]" node of the mission tree: once its condition is met
+/// it reports GameEvents.OnTaskCompleted and sends OnTaskCompleted up to the Mission.
+/// </summary>
 public class Task : MonoBehaviour
 {
 	public enum Type

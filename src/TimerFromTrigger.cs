@@ -1,7 +1,9 @@
-// Missing game class: put on an item under a recharging Trigger; the item stays in place after use
-// and ActivateItem shows this countdown until the trigger is charged again.
 using UnityEngine;
 
+/// <summary>
+/// On an item under a recharging Trigger: the item stays in place after use and shows this
+/// countdown until the trigger is charged again.
+/// </summary>
 public class TimerFromTrigger : MonoBehaviour
 {
 	Trigger _trigger;

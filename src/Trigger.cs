@@ -1,8 +1,10 @@
-// Missing game class: the component of a "[Trigger]" mission node. Mission only enables it; it
-// fires when the player enters its area or uses an item under it, sending OnActivate to its
-// children, then stays spent or recharges after rechargeTime seconds.
 using UnityEngine;
 
+/// <summary>
+/// The component of a "[Trigger]" mission node: it fires when the player enters its area or uses an
+/// item under it, sending OnActivate to its children, then stays spent or recharges after
+/// rechargeTime seconds.
+/// </summary>
 public class Trigger : MonoBehaviour
 {
 	/// <summary>

@@ -1,9 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// A horizontal bar sprite with fixed end caps (BorderLeft, BorderRight) around a stretched middle;
-/// Width is the whole width, caps included.
-/// </summary>
 public class UIBorderSprite : UIPackable
 {
 	public float BorderLeft;

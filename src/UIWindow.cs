@@ -120,7 +120,7 @@ public class UIWindow : MonoBehaviour
 		gameObject.SetActive(false);
 	}
 
-	// Shows the window at once over the others, with no fade and no pause.
+	// Shows the window at once over the others.
 	public void Overlay()
 	{
 		Show();

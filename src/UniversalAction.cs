@@ -1,7 +1,9 @@
-// Missing game class: base of mission actions (such as PlaySound) that do their one thing when
-// their node is activated.
 using UnityEngine;
 
+/// <summary>
+/// Base of mission actions (such as PlaySound) that do their one thing when their node is
+/// activated.
+/// </summary>
 public class UniversalAction : MonoBehaviour
 {
 	protected virtual void OnActivate()

@@ -1,7 +1,9 @@
-// Missing game class: draws outlines around objects (on the Singleton object) by setting the outline
-// colour and width of every material under the object; width 0 hides the outline.
 using UnityEngine;
 
+/// <summary>
+/// Draws outlines around objects by setting the outline colour and width of every material under
+/// the object; width 0 hides the outline.
+/// </summary>
 public class Visual : MonoBehaviour
 {
 	const string OutlineColorProperty = "_OutlineColor";

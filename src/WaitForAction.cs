@@ -1,7 +1,9 @@
-// Missing game class: a wait condition under a mission task; it is met when the player does the
-// reported action (Mission.ReportAction, forwarded by the current Task).
 using UnityEngine;
 
+/// <summary>
+/// A wait condition under a mission task, met when the player does the reported action
+/// (Mission.ReportAction, handed on by the current Task).
+/// </summary>
 public class WaitForAction : MonoBehaviour
 {
 	public enum Type

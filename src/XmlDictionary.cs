@@ -1,4 +1,3 @@
-// Missing game class: a Dictionary that XmlSerializer can save and load (as <item><key/><value/></item> lists).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -8,6 +7,10 @@ using System.Xml.Linq;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 
+/// <summary>
+/// A Dictionary that XmlSerializer can save and load, as a list of items each holding a key and a
+/// value.
+/// </summary>
 public class XmlDictionary<K, V> : Dictionary<K, V>, IXmlSerializable
 {
 	public XmlSchema GetSchema()
