@@ -5,17 +5,13 @@ using UnityEngine;
 /// </summary>
 public class IAPProcessor : MonoBehaviour
 {
-	private bool _retrieving = true;
-
 	public void ResumeProductRetrival()
 	{
-		_retrieving = true;
 		Debug.Log("IAPProcessor: product retrieval resumed (no store to ask)");
 	}
 
 	public void StopProductRetrival()
 	{
-		_retrieving = false;
 		Debug.Log("IAPProcessor: product retrieval stopped");
 	}
 }

@@ -1,7 +1,6 @@
 /// <summary>
-/// Provides the loaded shop config (ShopData implements it).
+/// Marks the source of the loaded shop config (ShopData implements it).
 /// </summary>
 public interface IShopConfigProvider
 {
-	ShopConfig shopConfig { get; }
 }

@@ -11,10 +11,8 @@ using UnityEngine;
 /// The shop config read from Stores.xml: the items and the store groups that list them. Load reads
 /// the items' [Xml...] attributes itself, as XmlSerializer cannot read their nullable ones.
 /// </summary>
-[XmlRoot("shopConfig")]
 public class ShopConfig
 {
-	[XmlArray("items")]
 	[XmlArrayItem(typeof(CommonShopItem))]
 	[XmlArrayItem(typeof(InventoryShopItem))]
 	[XmlArrayItem(typeof(WeaponShopItem))]
@@ -24,7 +22,6 @@ public class ShopConfig
 	[XmlArrayItem(typeof(GetMoreShopItem))]
 	public List<ShopConfigItem> items = new List<ShopConfigItem>();
 
-	[XmlArray("groups")]
 	public List<ShopConfigGroup> groups = new List<ShopConfigGroup>();
 
 	public static ShopConfig Load(Stream stream)

@@ -4,10 +4,8 @@ using System.Xml.Serialization;
 /// <summary>
 /// A shop group (a store tab) of Stores.xml, listing shop items by id.
 /// </summary>
-[XmlType("group")]
 public class ShopConfigGroup
 {
-	[XmlType("itemRef")]
 	public class Reference
 	{
 		[XmlAttribute("item")]
@@ -16,7 +14,6 @@ public class ShopConfigGroup
 		private ShopConfigItem _item;
 
 		// The shop item this reference names; ShopConfig resolves it by id when the config is built.
-		[XmlIgnore]
 		public ShopConfigItem item
 		{
 			get { return _item; }
@@ -42,6 +39,5 @@ public class ShopConfigGroup
 	[XmlAttribute("prefab")]
 	public string prefab;
 
-	[XmlElement("itemRef")]
 	public List<Reference> itemRefs = new List<Reference>();
 }

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
-using System.Xml.Serialization;
 
 /// <summary>
 /// StoresOverride.xml: entries that change fields of Stores.xml items by id (sales, prices).
 /// </summary>
-[XmlRoot("shopOverride")]
 public class ShopOverride
 {
 	// Item elements as in Stores.xml; only the attributes an entry sets are laid over the item.

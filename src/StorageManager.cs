@@ -43,21 +43,12 @@ public static class StorageManager
 		}
 	}
 
-	// Writes the file at tempLocation; when location is another path, the finished file is then copied there
-	// (so a failed write leaves the old file at location whole).
 	public static void WriteXmlToLocation(string tempLocation, string location, object data)
 	{
-		byte[] bytes;
 		using (MemoryStream stream = new MemoryStream())
 		{
 			new XmlSerializer(data.GetType()).Serialize(stream, data);
-			bytes = stream.ToArray();
-		}
-		WriteToLocation(tempLocation, bytes);
-		if (Path.GetFullPath(tempLocation) != Path.GetFullPath(location))
-		{
-			File.Copy(tempLocation, location, true);
-			File.Delete(tempLocation);
+			WriteToLocation(location, stream.ToArray());
 		}
 	}
 

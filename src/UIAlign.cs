@@ -2,8 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// Keeps its object at a side or corner of the screen (the UI camera's view, ScreenWidth x
-/// ScreenHeight GUI units), or of its parent's position, plus m_margin. Realigns every frame and on
-/// UpdateAlignment; depth is left as it is.
+/// ScreenHeight GUI units), plus m_margin. Realigns every frame and on UpdateAlignment; depth is left
+/// as it is.
 /// </summary>
 public class UIAlign : MonoBehaviour
 {
@@ -23,8 +23,7 @@ public class UIAlign : MonoBehaviour
 
 	public enum Mode
 	{
-		Screen,
-		Parent
+		Screen
 	}
 
 	public Horizontal m_horizontal = Horizontal.Center;
@@ -45,22 +44,13 @@ public class UIAlign : MonoBehaviour
 	public void UpdateAlignment()
 	{
 		Vector3 center = Vector3.zero;
-		float halfWidth = 0f;
-		float halfHeight = 0f;
-		if (m_mode == Mode.Screen)
+		Camera cam = UIManager.Exists() ? GUIUtils.UICamera() : null;
+		if (cam != null)
 		{
-			Camera cam = UIManager.Exists() ? GUIUtils.UICamera() : null;
-			if (cam != null)
-			{
-				center = cam.transform.position;
-			}
-			halfWidth = GUIUtils.ScreenWidth() * 0.5f;
-			halfHeight = GUIUtils.ScreenHeight() * 0.5f;
+			center = cam.transform.position;
 		}
-		else if (transform.parent != null)
-		{
-			center = transform.parent.position;
-		}
+		float halfWidth = GUIUtils.ScreenWidth() * 0.5f;
+		float halfHeight = GUIUtils.ScreenHeight() * 0.5f;
 
 		float x = center.x + m_margin.x;
 		if (m_horizontal == Horizontal.Left)

@@ -10,8 +10,6 @@ public class UISimpleSlider : MonoBehaviour, IUIObject
 	public float Width = 60f;
 
 	private float _value;
-	private bool _controlIsEnabled = true;
-	private EZInputDelegate _inputDelegate;
 	private EZValueChangedDelegate _changeDelegate;
 
 	public float Value
@@ -20,43 +18,10 @@ public class UISimpleSlider : MonoBehaviour, IUIObject
 		set { _value = Mathf.Clamp01(value); }
 	}
 
-	public object Data { get; set; }
-	public bool DetargetOnDisable { get; set; }
-	public IUIContainer Container { get; set; }
-
-	public bool controlIsEnabled
-	{
-		get { return _controlIsEnabled; }
-		set { _controlIsEnabled = value; }
-	}
-
-	public IUIObject GetControl(ref POINTER_INFO ptr)
-	{
-		return this;
-	}
-
-	public bool RequestContainership(IUIContainer cont)
-	{
-		Container = cont;
-		return true;
-	}
-
-	public bool GotFocus()
-	{
-		return false;
-	}
-
-	public void OnInput(POINTER_INFO ptr)
-	{
-		OnInput(ref ptr);
-	}
-
 	public void OnInput(ref POINTER_INFO ptr)
 	{
-		if (!enabled || !_controlIsEnabled)
+		if (!enabled)
 			return;
-		if (_inputDelegate != null)
-			_inputDelegate(ref ptr);
 		if (ptr.evt != POINTER_INFO.INPUT_EVENT.PRESS && ptr.evt != POINTER_INFO.INPUT_EVENT.DRAG)
 			return;
 		float left = transform.position.x - Width * 0.5f;
@@ -69,33 +34,8 @@ public class UISimpleSlider : MonoBehaviour, IUIObject
 		}
 	}
 
-	public void SetInputDelegate(EZInputDelegate del)
-	{
-		_inputDelegate = del;
-	}
-
-	public void AddInputDelegate(EZInputDelegate del)
-	{
-		_inputDelegate += del;
-	}
-
-	public void RemoveInputDelegate(EZInputDelegate del)
-	{
-		_inputDelegate -= del;
-	}
-
-	public void SetValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		_changeDelegate = del;
-	}
-
 	public void AddValueChangedDelegate(EZValueChangedDelegate del)
 	{
 		_changeDelegate += del;
-	}
-
-	public void RemoveValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		_changeDelegate -= del;
 	}
 }

@@ -7,5 +7,4 @@ public interface IUIListObject
 	Transform transform { get; }
 	Vector2 TopLeftEdge { get; }
 	Vector2 BottomRightEdge { get; }
-	void FindOuterEdges();
 }

@@ -23,7 +23,6 @@ public abstract class SpriteRoot : MonoBehaviour
 	public Color color = Color.white;
 	public bool hideAtStart;
 
-	bool m_hidden;
 	bool m_clipped;
 	Rect3D m_clippingRect;
 
@@ -70,15 +69,9 @@ public abstract class SpriteRoot : MonoBehaviour
 
 	public void Hide(bool tf)
 	{
-		m_hidden = tf;
 		Renderer r = GetComponent<Renderer>();
 		if (r != null)
 			r.enabled = !tf;
-	}
-
-	public bool IsHidden()
-	{
-		return m_hidden;
 	}
 
 	// Local offset of the sprite's centre from its transform, given the anchor.

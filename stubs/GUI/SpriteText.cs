@@ -44,8 +44,6 @@ public class SpriteText : MonoBehaviour
 	public Color color = Color.white;
 	public bool isClone;
 
-	bool m_hidden;
-
 	public string Text
 	{
 		get { return text; }
@@ -76,15 +74,9 @@ public class SpriteText : MonoBehaviour
 
 	public void Hide(bool tf)
 	{
-		m_hidden = tf;
 		Renderer r = GetComponent<Renderer>();
 		if (r != null)
 			r.enabled = !tf;
-	}
-
-	public bool IsHidden()
-	{
-		return m_hidden;
 	}
 
 	// The text as laid out: wrapped at maxWidth (when set), colour tags kept.

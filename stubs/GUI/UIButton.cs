@@ -1,6 +1,6 @@
 // Stand-in for the GUI add-on's UIButton (add-on not available here): a sprite control that passes pointer events
-// (OnInput) to its input delegates and, on its whenToInvoke event, calls methodToInvoke on scriptWithMethodToInvoke
-// and its value-changed delegates. Ignores input while disabled.
+// (OnInput) to its input delegates and, on its whenToInvoke event, calls methodToInvoke on scriptWithMethodToInvoke.
+// Ignores input while disabled.
 using System;
 using System.Reflection;
 using UnityEngine;
@@ -15,7 +15,6 @@ public class UIButton : SpriteRoot, IUIObject
 	[SerializeField]
 	bool m_controlIsEnabled = true;
 	EZInputDelegate m_inputDelegate;
-	EZValueChangedDelegate m_changeDelegate;
 
 	public bool controlIsEnabled
 	{
@@ -41,31 +40,6 @@ public class UIButton : SpriteRoot, IUIObject
 		}
 	}
 
-	public object Data { get; set; }
-	public bool DetargetOnDisable { get; set; }
-	public IUIContainer Container { get; set; }
-
-	public IUIObject GetControl(ref POINTER_INFO ptr)
-	{
-		return this;
-	}
-
-	public bool RequestContainership(IUIContainer cont)
-	{
-		Container = cont;
-		return true;
-	}
-
-	public bool GotFocus()
-	{
-		return false;
-	}
-
-	public void OnInput(POINTER_INFO ptr)
-	{
-		OnInput(ref ptr);
-	}
-
 	public virtual void OnInput(ref POINTER_INFO ptr)
 	{
 		if (!enabled || !m_controlIsEnabled)
@@ -76,8 +50,6 @@ public class UIButton : SpriteRoot, IUIObject
 			return;
 		if (scriptWithMethodToInvoke != null && !string.IsNullOrEmpty(methodToInvoke))
 			InvokeByName(scriptWithMethodToInvoke, methodToInvoke);
-		if (m_changeDelegate != null)
-			m_changeDelegate(this);
 	}
 
 	static void InvokeByName(MonoBehaviour target, string name)
@@ -102,25 +74,5 @@ public class UIButton : SpriteRoot, IUIObject
 	public void AddInputDelegate(EZInputDelegate del)
 	{
 		m_inputDelegate += del;
-	}
-
-	public void RemoveInputDelegate(EZInputDelegate del)
-	{
-		m_inputDelegate -= del;
-	}
-
-	public void SetValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		m_changeDelegate = del;
-	}
-
-	public void AddValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		m_changeDelegate += del;
-	}
-
-	public void RemoveValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		m_changeDelegate -= del;
 	}
 }

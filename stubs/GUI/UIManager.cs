@@ -1,6 +1,5 @@
-// Stand-in for the GUI add-on's UIManager (add-on not available here): the scene's UI cameras and its pointer
-// listeners. No device input is polled here, so listeners are only kept.
-using System.Collections.Generic;
+// Stand-in for the GUI add-on's UIManager (add-on not available here): the scene's UI cameras. No device input is
+// polled here, so a pointer listener is never called.
 using UnityEngine;
 
 public class UIManager : MonoBehaviour
@@ -8,8 +7,6 @@ public class UIManager : MonoBehaviour
 	static UIManager s_instance;
 
 	public EZCameraSettings[] uiCameras = new EZCameraSettings[0];
-
-	readonly List<PointerInfoDelegate> m_listeners = new List<PointerInfoDelegate>();
 
 	public static UIManager instance
 	{
@@ -40,11 +37,9 @@ public class UIManager : MonoBehaviour
 
 	public void AddMouseTouchPtrListener(PointerInfoDelegate del)
 	{
-		m_listeners.Add(del);
 	}
 
 	public void RemoveMouseTouchPtrListener(PointerInfoDelegate del)
 	{
-		m_listeners.Remove(del);
 	}
 }

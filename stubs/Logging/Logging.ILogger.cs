@@ -10,11 +10,9 @@ public static partial class Logging
 		IHandler GetHandler(int index);
 		int GetHandlerCount();
 
-		void Debug(string format, params object[] args);
 		void Debug(UnityEngine.Object context, string format, params object[] args);
 		void Info(string format, params object[] args);
 		void Info(UnityEngine.Object context, string format, params object[] args);
-		void Warn(string format, params object[] args);
 		void Warn(UnityEngine.Object context, string format, params object[] args);
 		void Error(string format, params object[] args);
 		void Error(UnityEngine.Object context, string format, params object[] args);

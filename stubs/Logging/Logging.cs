@@ -107,11 +107,9 @@ public static partial class Logging
 			}
 		}
 
-		public void Debug(string format, params object[] args) { Log(DEBUG, null, format, args); }
 		public void Debug(UnityEngine.Object context, string format, params object[] args) { Log(DEBUG, context, format, args); }
 		public void Info(string format, params object[] args) { Log(INFO, null, format, args); }
 		public void Info(UnityEngine.Object context, string format, params object[] args) { Log(INFO, context, format, args); }
-		public void Warn(string format, params object[] args) { Log(WARN, null, format, args); }
 		public void Warn(UnityEngine.Object context, string format, params object[] args) { Log(WARN, context, format, args); }
 		public void Error(string format, params object[] args) { Log(ERROR, null, format, args); }
 		public void Error(UnityEngine.Object context, string format, params object[] args) { Log(ERROR, context, format, args); }

@@ -133,11 +133,8 @@ public static class AJavaTools
 
 	public static class Backup
 	{
-		public static int DataChangedCount { get; private set; }
-
 		public static void DataChanged()
 		{
-			DataChangedCount++;
 		}
 	}
 

@@ -9,7 +9,6 @@ public static class ANotificationManager
 	{
 		public DateTime FireTime;
 		public string Message;
-		public string Extra;
 	}
 
 	private static bool _enabled;
@@ -41,7 +40,6 @@ public static class ANotificationManager
 		Notification notification = new Notification();
 		notification.FireTime = DateTime.Now.AddSeconds(seconds);
 		notification.Message = message;
-		notification.Extra = extra;
 		_notifications.Add(notification);
 		UnityEngine.Debug.Log("[ANotificationManager] scheduled in " + seconds + " s: " + message);
 	}

@@ -17,12 +17,6 @@ namespace UnityEngine
 		private List<AnimationState> m_Order = new List<AnimationState>();
 		private List<string> m_Queue = new List<string>();
 
-		public AnimationClip clip
-		{
-			get { return m_Animation; }
-			set { m_Animation = value; }
-		}
-
 		public WrapMode wrapMode
 		{
 			get { return m_WrapMode; }
@@ -117,11 +111,6 @@ namespace UnityEngine
 			Play(animation);
 		}
 
-		public void Blend(string animation)
-		{
-			Blend(animation, 1f, 0.3f);
-		}
-
 		public void Blend(string animation, float targetWeight)
 		{
 			Blend(animation, targetWeight, 0.3f);
@@ -173,11 +162,6 @@ namespace UnityEngine
 			return PlayQueued(animation, QueueMode.CompleteOthers);
 		}
 
-		public AnimationState CrossFadeQueued(string animation, float fadeLength, QueueMode queue)
-		{
-			return PlayQueued(animation, queue);
-		}
-
 		private bool LayerPlaying(int layer)
 		{
 			foreach (AnimationState s in m_Order)
@@ -211,12 +195,6 @@ namespace UnityEngine
 			AnimationState state;
 			if (m_States.TryGetValue(name, out state))
 				state.Halt();
-		}
-
-		public void Rewind()
-		{
-			foreach (AnimationState s in m_Order)
-				s.time = 0f;
 		}
 
 		public void Rewind(string name)

@@ -4,12 +4,5 @@ namespace UnityEngine
 {
 	public sealed class AudioListener : Behaviour
 	{
-		private static float s_Volume = 1f;
-
-		public static float volume
-		{
-			get { return s_Volume; }
-			set { s_Volume = value; }
-		}
 	}
 }

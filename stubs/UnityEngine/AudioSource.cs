@@ -17,7 +17,6 @@ namespace UnityEngine
 		[SerializeField] private float m_PanLevel = 1f;
 		[SerializeField] private float m_Pan;
 		private bool m_Playing;
-		private bool m_Paused;
 		private float m_Time;
 		private float m_Stamp;
 
@@ -90,41 +89,15 @@ namespace UnityEngine
 			Sync();
 			if (m_Clip == null)
 				return;
-			if (!m_Paused)
-				m_Time = 0f;
-			m_Paused = false;
+			m_Time = 0f;
 			m_Playing = true;
-		}
-
-		public void Play(ulong delay)
-		{
-			Play();
 		}
 
 		public void Stop()
 		{
 			Sync();
 			m_Playing = false;
-			m_Paused = false;
 			m_Time = 0f;
-		}
-
-		public void Pause()
-		{
-			Sync();
-			if (!m_Playing)
-				return;
-			m_Playing = false;
-			m_Paused = true;
-		}
-
-		// One-shot sounds are not heard and do not change this source's state.
-		public void PlayOneShot(AudioClip clip)
-		{
-		}
-
-		public void PlayOneShot(AudioClip clip, float volumeScale)
-		{
 		}
 	}
 }

@@ -11,9 +11,5 @@ namespace UnityEngine
 		{
 			contacts = new ContactPoint[0];
 		}
-
-		public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
-		public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
 	}
 }

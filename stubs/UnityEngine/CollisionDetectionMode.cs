@@ -5,7 +5,6 @@ namespace UnityEngine
 	public enum CollisionDetectionMode
 	{
 		Discrete = 0,
-		Continuous = 1,
-		ContinuousDynamic = 2
+		Continuous = 1
 	}
 }

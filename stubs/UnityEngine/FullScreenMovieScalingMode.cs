@@ -4,9 +4,6 @@ namespace UnityEngine
 {
 	public enum FullScreenMovieScalingMode
 	{
-		None = 0,
-		AspectFit = 1,
-		AspectFill = 2,
-		Fill = 3
+		AspectFill = 2
 	}
 }

@@ -39,10 +39,7 @@ namespace UnityEngine
 		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
-		public Camera camera { get { return GetComponent<Camera>(); } }
 		public Animation animation { get { return GetComponent<Animation>(); } }
-		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-		public Light light { get { return GetComponent<Light>(); } }
 		public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
 
 		public string tag
@@ -159,13 +156,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> list = new List<Component>();
-			CollectComponents(type, list);
-			return list.ToArray();
-		}
-
 		public T[] GetComponents<T>()
 		{
 			List<T> list = new List<T>();
@@ -245,19 +235,6 @@ namespace UnityEngine
 				child.gameObject.CollectInChildren(type, includeInactive, list);
 		}
 
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = m_transform; (object)t != null; t = t.m_parent)
-			{
-				if (!t.gameObject.activeInHierarchy)
-					continue;
-				Component c = t.gameObject.GetComponentRaw(typeof(T));
-				if ((object)c != null)
-					return (T)(object)c;
-			}
-			return default(T);
-		}
-
 		// Messages
 
 		public void SendMessage(string methodName)
@@ -293,16 +270,6 @@ namespace UnityEngine
 		public void BroadcastMessage(string methodName, SendMessageOptions options)
 		{
 			Lifecycle.Broadcast(this, methodName, null, false, options);
-		}
-
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-		{
-			Lifecycle.Broadcast(this, methodName, parameter, true, options);
-		}
-
-		public void SendMessageUpwards(string methodName)
-		{
-			Lifecycle.Upwards(this, methodName, null, false, SendMessageOptions.RequireReceiver);
 		}
 
 		public void SendMessageUpwards(string methodName, object value)

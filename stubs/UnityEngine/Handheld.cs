@@ -9,20 +9,5 @@ namespace UnityEngine
 			Debug.Log("Handheld.PlayFullScreenMovie: " + path + " (not played)");
 			return true;
 		}
-
-		public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode)
-		{
-			return PlayFullScreenMovie(path, bgColor, controlMode, FullScreenMovieScalingMode.AspectFit);
-		}
-
-		public static bool PlayFullScreenMovie(string path, Color bgColor)
-		{
-			return PlayFullScreenMovie(path, bgColor, FullScreenMovieControlMode.Full, FullScreenMovieScalingMode.AspectFit);
-		}
-
-		public static bool PlayFullScreenMovie(string path)
-		{
-			return PlayFullScreenMovie(path, Color.black, FullScreenMovieControlMode.Full, FullScreenMovieScalingMode.AspectFit);
-		}
 	}
 }

@@ -4,10 +4,7 @@ namespace UnityEngine
 	public enum HideFlags
 	{
 		None = 0,
-		HideInHierarchy = 1,
-		HideInInspector = 2,
 		DontSave = 4,
-		NotEditable = 8,
 		HideAndDontSave = 13
 	}
 }

@@ -15,9 +15,6 @@ namespace UnityEngine
 			set { s_MultiTouchEnabled = value; }
 		}
 
-		public static Vector3 acceleration { get { return new Vector3(0f, 0f, -1f); } }
-		public static Touch[] touches { get { return new Touch[0]; } }
-
 		// Test hook (not in Unity): the key goes down for the next frame only, like a tap of the device's key.
 		public static void PressKey(KeyCode key)
 		{

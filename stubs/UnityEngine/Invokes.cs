@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Invoke/InvokeRepeating scheduling (engine not available here).
+// Stand-in for the Unity engine's Invoke scheduling (engine not available here).
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -11,38 +11,28 @@ namespace UnityEngine
 			public MonoBehaviour owner;
 			public string method;
 			public float due;
-			public float repeat;
 			public bool cancelled;
 		}
 
 		static readonly List<Entry> s_entries = new List<Entry>();
 
-		internal static void Add(MonoBehaviour owner, string method, float time, float repeat)
+		internal static void Add(MonoBehaviour owner, string method, float time)
 		{
 			Entry e = new Entry();
 			e.owner = owner;
 			e.method = method;
 			e.due = Time.time + time;
-			e.repeat = repeat;
 			s_entries.Add(e);
 		}
 
-		internal static void Cancel(MonoBehaviour owner, string method)
+		internal static void Cancel(MonoBehaviour owner)
 		{
 			foreach (Entry e in s_entries.ToArray())
-				if (ReferenceEquals(e.owner, owner) && (method == null || e.method == method))
+				if (ReferenceEquals(e.owner, owner))
 				{
 					e.cancelled = true;
 					s_entries.Remove(e);
 				}
-		}
-
-		internal static bool IsInvoking(MonoBehaviour owner, string method)
-		{
-			foreach (Entry e in s_entries)
-				if (ReferenceEquals(e.owner, owner) && (method == null || e.method == method))
-					return true;
-			return false;
 		}
 
 		internal static void Run()
@@ -58,10 +48,7 @@ namespace UnityEngine
 				}
 				if (Time.time < e.due)
 					continue;
-				if (e.repeat > 0f)
-					e.due += e.repeat;
-				else
-					s_entries.Remove(e);
+				s_entries.Remove(e);
 				MethodInfo m = Lifecycle.FindMethod(e.owner.GetType(), e.method, 0);
 				if (m == null)
 				{

@@ -159,7 +159,7 @@ namespace UnityEngine
 			if ((object)mb != null)
 			{
 				Coroutines.Stop(mb, null);
-				Invokes.Cancel(mb, null);
+				Invokes.Cancel(mb);
 				Engine.s_behaviours.Remove(mb);
 				Engine.s_pendingStart.Remove(mb);
 			}

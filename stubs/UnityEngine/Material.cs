@@ -25,12 +25,6 @@ namespace UnityEngine
 			m_Properties = new Dictionary<string, object>(source.m_Properties);
 		}
 
-		public Color color
-		{
-			get { return GetColor("_Color"); }
-			set { SetColor("_Color", value); }
-		}
-
 		public Texture mainTexture
 		{
 			get { return GetTexture("_MainTex"); }
@@ -53,10 +47,8 @@ namespace UnityEngine
 
 		public void SetFloat(string propertyName, float value) { m_Properties[propertyName] = value; }
 		public void SetColor(string propertyName, Color color) { m_Properties[propertyName] = color; }
-		public Color GetColor(string propertyName) { return Get(propertyName, propertyName == "_Color" ? Color.white : new Color(0f, 0f, 0f, 0f)); }
 		// Vectors and colors share one store, as in Unity.
 		public void SetVector(string propertyName, Vector4 vector) { m_Properties[propertyName] = (Color)vector; }
-		public Vector4 GetVector(string propertyName) { return GetColor(propertyName); }
 		public void SetTexture(string propertyName, Texture texture) { m_Properties[propertyName] = texture; }
 		public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName, null); }
 

@@ -119,11 +119,6 @@ namespace UnityEngine
 			this = TRS(pos, q, s);
 		}
 
-		public static Matrix4x4 Scale(Vector3 v)
-		{
-			return TRS(Vector3.zero, Quaternion.identity, v);
-		}
-
 		public Vector3 MultiplyPoint(Vector3 v)
 		{
 			float x = m00 * v.x + m01 * v.y + m02 * v.z + m03;
@@ -140,11 +135,6 @@ namespace UnityEngine
 				m00 * v.x + m01 * v.y + m02 * v.z,
 				m10 * v.x + m11 * v.y + m12 * v.z,
 				m20 * v.x + m21 * v.y + m22 * v.z);
-		}
-
-		public Matrix4x4 inverse
-		{
-			get { return Inverse(this); }
 		}
 
 		public static Matrix4x4 Inverse(Matrix4x4 m)
@@ -188,15 +178,6 @@ namespace UnityEngine
 				for (int c = 0; c < 4; c++)
 					res[r, c] = lhs[r, 0] * rhs[0, c] + lhs[r, 1] * rhs[1, c] + lhs[r, 2] * rhs[2, c] + lhs[r, 3] * rhs[3, c];
 			return res;
-		}
-
-		public static Vector4 operator *(Matrix4x4 lhs, Vector4 v)
-		{
-			return new Vector4(
-				lhs.m00 * v.x + lhs.m01 * v.y + lhs.m02 * v.z + lhs.m03 * v.w,
-				lhs.m10 * v.x + lhs.m11 * v.y + lhs.m12 * v.z + lhs.m13 * v.w,
-				lhs.m20 * v.x + lhs.m21 * v.y + lhs.m22 * v.z + lhs.m23 * v.w,
-				lhs.m30 * v.x + lhs.m31 * v.y + lhs.m32 * v.z + lhs.m33 * v.w);
 		}
 
 		public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs)

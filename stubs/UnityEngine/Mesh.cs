@@ -58,16 +58,6 @@ namespace UnityEngine
 			set { m_Bounds = value; }
 		}
 
-		public void Clear()
-		{
-			m_Vertices = new Vector3[0];
-			m_Normals = new Vector3[0];
-			m_UV = new Vector2[0];
-			m_Colors = new Color[0];
-			m_Triangles = new int[0];
-			m_Bounds = new Bounds();
-		}
-
 		public void RecalculateBounds()
 		{
 			if (m_Vertices.Length == 0)

@@ -5,7 +5,6 @@ namespace UnityEngine
 	public enum NavMeshPathStatus
 	{
 		PathComplete = 0,
-		PathPartial = 1,
 		PathInvalid = 2
 	}
 }

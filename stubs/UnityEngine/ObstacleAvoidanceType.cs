@@ -6,8 +6,6 @@ namespace UnityEngine
 	{
 		NoObstacleAvoidance = 0,
 		LowQualityObstacleAvoidance = 1,
-		MedQualityObstacleAvoidance = 2,
-		GoodQualityObstacleAvoidance = 3,
 		HighQualityObstacleAvoidance = 4
 	}
 }

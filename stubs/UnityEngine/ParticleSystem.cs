@@ -7,37 +7,13 @@ namespace UnityEngine
 		[SerializeField] private float m_StartLifetime = 5f;
 		[SerializeField] private float m_StartSpeed = 5f;
 		[SerializeField] private bool m_EnableEmission = true;
-		private bool m_Playing;
 
 		public float startLifetime { get { return m_StartLifetime; } set { m_StartLifetime = value; } }
 		public float startSpeed { get { return m_StartSpeed; } set { m_StartSpeed = value; } }
 		public bool enableEmission { get { return m_EnableEmission; } set { m_EnableEmission = value; } }
-		public bool isPlaying { get { return m_Playing; } }
 
 		public void Play()
 		{
-			Play(true);
-		}
-
-		public void Play(bool withChildren)
-		{
-			m_Playing = true;
-			if (withChildren)
-				foreach (ParticleSystem ps in GetComponentsInChildren<ParticleSystem>())
-					ps.m_Playing = true;
-		}
-
-		public void Stop()
-		{
-			Stop(true);
-		}
-
-		public void Stop(bool withChildren)
-		{
-			m_Playing = false;
-			if (withChildren)
-				foreach (ParticleSystem ps in GetComponentsInChildren<ParticleSystem>())
-					ps.m_Playing = false;
 		}
 	}
 }

@@ -24,9 +24,5 @@ namespace UnityEngine
 		{
 			return true;
 		}
-
-		public void Release()
-		{
-		}
 	}
 }

@@ -4,9 +4,6 @@ namespace UnityEngine
 {
 	public enum RenderTextureFormat
 	{
-		ARGB32 = 0,
-		Depth = 1,
-		ARGBHalf = 2,
 		Default = 7
 	}
 }

@@ -21,22 +21,6 @@ namespace UnityEngine
 			get { return m_Enabled && gameObject != null && gameObject.activeInHierarchy; }
 		}
 
-		public Material sharedMaterial
-		{
-			get
-			{
-				if (m_Materials.Length == 0)
-					m_Materials = new Material[] { new Material() };
-				return m_Materials[0];
-			}
-			set
-			{
-				if (m_Materials.Length == 0)
-					m_Materials = new Material[1];
-				m_Materials[0] = value;
-			}
-		}
-
 		public Material[] sharedMaterials
 		{
 			get { return (Material[])m_Materials.Clone(); }
@@ -52,21 +36,9 @@ namespace UnityEngine
 			}
 			set
 			{
-				sharedMaterial = value;
-				m_InstancedFor = GetInstanceID();
-			}
-		}
-
-		public Material[] materials
-		{
-			get
-			{
-				Instance();
-				return (Material[])m_Materials.Clone();
-			}
-			set
-			{
-				sharedMaterials = value;
+				if (m_Materials.Length == 0)
+					m_Materials = new Material[1];
+				m_Materials[0] = value;
 				m_InstancedFor = GetInstanceID();
 			}
 		}

@@ -17,11 +17,5 @@ namespace UnityEngine
 			get { return s_SleepTimeout; }
 			set { s_SleepTimeout = value; }
 		}
-
-		public static void SetResolution(int width, int height, bool fullscreen)
-		{
-			s_Width = width;
-			s_Height = height;
-		}
 	}
 }

@@ -7,7 +7,6 @@ namespace UnityEngine
 		[SerializeField] private Mesh m_Mesh;
 		[SerializeField] private SkinQuality m_Quality;
 
-		public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
 		public SkinQuality quality { get { return m_Quality; } set { m_Quality = value; } }
 
 		internal override Bounds LocalMeshBounds()

@@ -4,7 +4,6 @@ namespace UnityEngine
 {
 	public enum TextureWrapMode
 	{
-		Repeat = 0,
-		Clamp = 1
+		Repeat = 0
 	}
 }

@@ -1,5 +1,4 @@
-// Stand-in for the maker's GameCenter sign-in (no network: the user is not signed in and sign-in fails,
-// unless a test sets LocalUser.TestAuthenticateAnswer).
+// Stand-in for the maker's GameCenter sign-in (no network: the user is not signed in and sign-in fails).
 using System;
 
 namespace Zenmetor
@@ -8,13 +7,10 @@ namespace Zenmetor
 	{
 		public class LocalUser
 		{
-			public static bool TestAuthenticateAnswer;
-
 			public bool authenticated { get; private set; }
 
 			public void Authenticate(Action<bool> callback)
 			{
-				authenticated = TestAuthenticateAnswer;
 				if (callback != null)
 					callback(authenticated);
 			}

@@ -3,11 +3,8 @@ namespace Zenmetor.AssetMapping
 {
 	public class AssetBundleGroupLoader
 	{
-		public readonly string Path;
-
 		public AssetBundleGroupLoader(string path)
 		{
-			Path = path;
 		}
 	}
 }
