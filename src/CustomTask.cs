@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// A task completed by its own scenarios: once every Scenario under it has completed (and, for a
 /// KillAll task, no enemy is left alive).

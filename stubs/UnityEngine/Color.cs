@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine's Color (engine not available here).
-using System;
 
 namespace UnityEngine
 {

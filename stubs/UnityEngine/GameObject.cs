@@ -107,9 +107,8 @@ namespace UnityEngine
 				return null;
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 			{
-				foreach (Type t in new Type[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (t != null && (object)GetComponentRaw(t) == null)
-						AddComponent(t);
+				if ((object)GetComponentRaw(req.m_Type0) == null)
+					AddComponent(req.m_Type0);
 			}
 			Component c = Component.Create(componentType, this);
 			m_components.Add(c);

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine's script life cycle (Awake/OnEnable/OnDisable/OnDestroy, destruction, messages).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine's MonoBehaviour (engine not available here).
-using System;
 using System.Collections;
 using System.Reflection;
 

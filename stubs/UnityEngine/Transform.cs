@@ -210,6 +210,8 @@ namespace UnityEngine
 			return rotation * direction;
 		}
 
+		// Movement
+
 		public void Translate(Vector3 translation, Space relativeTo)
 		{
 			if (relativeTo == Space.World)

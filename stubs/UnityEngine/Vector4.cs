@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine's Vector4 (engine not available here).
-using System;
 
 namespace UnityEngine
 {
