@@ -1,5 +1,3 @@
-// Missing game class: the shop config read from Stores.xml (items and the store groups that list them).
-// XmlSerializer cannot read the items' nullable attributes, so Load reads the same [Xml...] attributes itself.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -9,10 +7,12 @@ using System.Xml;
 using System.Xml.Serialization;
 using UnityEngine;
 
-[XmlRoot("shopConfig")]
+/// <summary>
+/// The shop config read from Stores.xml: the items and the store groups that list them. Load reads
+/// the items' [Xml...] attributes itself, as XmlSerializer cannot read their nullable ones.
+/// </summary>
 public class ShopConfig
 {
-	[XmlArray("items")]
 	[XmlArrayItem(typeof(CommonShopItem))]
 	[XmlArrayItem(typeof(InventoryShopItem))]
 	[XmlArrayItem(typeof(WeaponShopItem))]
@@ -22,7 +22,6 @@ public class ShopConfig
 	[XmlArrayItem(typeof(GetMoreShopItem))]
 	public List<ShopConfigItem> items = new List<ShopConfigItem>();
 
-	[XmlArray("groups")]
 	public List<ShopConfigGroup> groups = new List<ShopConfigGroup>();
 
 	public static ShopConfig Load(Stream stream)

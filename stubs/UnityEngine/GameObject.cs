@@ -39,10 +39,7 @@ namespace UnityEngine
 		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
-		public Camera camera { get { return GetComponent<Camera>(); } }
 		public Animation animation { get { return GetComponent<Animation>(); } }
-		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-		public Light light { get { return GetComponent<Light>(); } }
 		public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
 
 		public string tag
@@ -110,9 +107,8 @@ namespace UnityEngine
 				return null;
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 			{
-				foreach (Type t in new Type[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (t != null && (object)GetComponentRaw(t) == null)
-						AddComponent(t);
+				if ((object)GetComponentRaw(req.m_Type0) == null)
+					AddComponent(req.m_Type0);
 			}
 			Component c = Component.Create(componentType, this);
 			m_components.Add(c);
@@ -157,13 +153,6 @@ namespace UnityEngine
 						return c;
 			}
 			return null;
-		}
-
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> list = new List<Component>();
-			CollectComponents(type, list);
-			return list.ToArray();
 		}
 
 		public T[] GetComponents<T>()
@@ -245,19 +234,6 @@ namespace UnityEngine
 				child.gameObject.CollectInChildren(type, includeInactive, list);
 		}
 
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = m_transform; (object)t != null; t = t.m_parent)
-			{
-				if (!t.gameObject.activeInHierarchy)
-					continue;
-				Component c = t.gameObject.GetComponentRaw(typeof(T));
-				if ((object)c != null)
-					return (T)(object)c;
-			}
-			return default(T);
-		}
-
 		// Messages
 
 		public void SendMessage(string methodName)
@@ -293,16 +269,6 @@ namespace UnityEngine
 		public void BroadcastMessage(string methodName, SendMessageOptions options)
 		{
 			Lifecycle.Broadcast(this, methodName, null, false, options);
-		}
-
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-		{
-			Lifecycle.Broadcast(this, methodName, parameter, true, options);
-		}
-
-		public void SendMessageUpwards(string methodName)
-		{
-			Lifecycle.Upwards(this, methodName, null, false, SendMessageOptions.RequireReceiver);
 		}
 
 		public void SendMessageUpwards(string methodName, object value)

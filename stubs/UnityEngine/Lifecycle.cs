@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine's script life cycle (Awake/OnEnable/OnDisable/OnDestroy, destruction, messages).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -159,7 +158,7 @@ namespace UnityEngine
 			if ((object)mb != null)
 			{
 				Coroutines.Stop(mb, null);
-				Invokes.Cancel(mb, null);
+				Invokes.Cancel(mb);
 				Engine.s_behaviours.Remove(mb);
 				Engine.s_pendingStart.Remove(mb);
 			}
