@@ -1,11 +1,11 @@
-// Missing game class: a shop group (a store tab) of Stores.xml, holding references to shop items by id.
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
-[XmlType("group")]
+/// <summary>
+/// A shop group (a store tab) of Stores.xml, listing shop items by id.
+/// </summary>
 public class ShopConfigGroup
 {
-	[XmlType("itemRef")]
 	public class Reference
 	{
 		[XmlAttribute("item")]
@@ -14,7 +14,6 @@ public class ShopConfigGroup
 		private ShopConfigItem _item;
 
 		// The shop item this reference names; ShopConfig resolves it by id when the config is built.
-		[XmlIgnore]
 		public ShopConfigItem item
 		{
 			get { return _item; }
@@ -40,6 +39,5 @@ public class ShopConfigGroup
 	[XmlAttribute("prefab")]
 	public string prefab;
 
-	[XmlElement("itemRef")]
 	public List<Reference> itemRefs = new List<Reference>();
 }

@@ -1,10 +1,10 @@
-// Missing game class: StoresOverride.xml, entries that change fields of Stores.xml items by id (sales, prices).
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
-using System.Xml.Serialization;
 
-[XmlRoot("shopOverride")]
+/// <summary>
+/// StoresOverride.xml: entries that change fields of Stores.xml items by id (sales, prices).
+/// </summary>
 public class ShopOverride
 {
 	// Item elements as in Stores.xml; only the attributes an entry sets are laid over the item.

@@ -44,7 +44,7 @@ public class CharacterTests
 			{
 				GameObject rescue = Node(m, "1) Rescue [Task]");
 				rescue.AddComponent<Task>().type = Task.Type.RescueSurvivor;
-				survivor = Place("Survivor1", rescue, new Vector3(0f, 0f, 10f), Vector3.back);
+				survivor = Place("Survivor1", rescue, new Vector3(0f, 0f, 10f), -Vector3.forward);
 				WaitTask(m, "2) Exit [Task]", WaitForAction.Type.EnterZoomMode);
 			});
 
@@ -57,7 +57,7 @@ public class CharacterTests
 			Assert.InRange(Vector3.Distance(survivor.transform.position, Scene.Player.transform.position), 1f, 4f);
 
 			// Three of the infected close around the survivor: its death fails the mission.
-			foreach (Vector3 side in new[] { Vector3.forward, Vector3.left, Vector3.right })
+			foreach (Vector3 side in new[] { Vector3.forward, -Vector3.right, Vector3.right })
 				Place("Zombie1", mission.gameObject, survivor.transform.position + side, -side);
 			Assert.True(GameHarness.RunUntil(() => Util.FindObjectOfType<MissionFailPopup>() != null, 600));
 			Assert.Equal("Survivor was killed", Util.FindObjectOfType<MissionFailPopup>().TitleText.Text);
