@@ -1,133 +1,177 @@
-// Area D, combat: damage, headshot and death of a Character in a level reached through the map and Loader (job 8),
-// waves for the player's level (job 10), in a game scene built in code.
-using System.Collections.Generic;
+// Area D, combat in a mission level reached through the map and Loader, through the HUD's input and the game's own
+// scene queries: the player's aimed fire, scope, melee and grenades against the infected the game loads by name, the
+// beacon that draws them, and their chase and attack (job 8).
+using System;
 using UnityEngine;
 using Xunit;
+using static Level;
 
 public class CombatTests
 {
-	// A level's main camera and its $Scene object as Loader.PreLoad makes it (Awake creates the scene
-	// managers); Init runs as AutoLoader runs it and takes the level's Mission object if there is one.
-	static Scene BuildGameScene()
-	{
-		GameObject camera = new GameObject("Main Camera");
-		camera.tag = "MainCamera";
-		camera.AddComponent<Camera>();
-		camera.AddComponent<MiniZombieCamera>();
-		Scene scene = new GameObject("$Scene").AddComponent<Scene>();
-		scene.Init();
-		return scene;
-	}
-
-	// An armoured infected as the game loads it by name, with its head and armour hitzones, 30 m ahead in a level.
-	static Zombie PlayWithZombie()
+	// A level with one of the game's infected standing at the position, facing the given way.
+	static Zombie PlayWith(string name, Vector3 position, Vector3 facing, Action prepare = null)
 	{
 		Zombie zombie = null;
-		Level.Play("YellowArea", 1, m =>
-		{
-			GameObject task = Level.WaitTask(m, "1) Exit [Task]", WaitForAction.Type.CollectAmmo);
-			zombie = Level.Place("Uncommon1", task, new Vector3(0f, 0f, 30f), Vector3.forward).GetComponent<Zombie>();
-		});
+		Play("YellowArea", 1, m => zombie = Place(name, WaitTask(m, "1) Exit [Task]", WaitForAction.Type.CollectAmmo), position, facing).GetComponent<Zombie>(), prepare);
 		return zombie;
 	}
 
-	static HitInfo Bullet(float damage, GameObject hit)
+	static void Buy(params string[] items)
 	{
-		return new HitInfo(damage, DamageInfo.Type.Bullet, null, Vector3.forward, 0, 0, 0, 2f, Vector3.zero, hit);
+		Singleton.PlayerData.ChangeSoftCurrency(2000, null, "test");
+		foreach (string id in items)
+			((CommonShopItem)Singleton.ShopData.GetShopItem(id)).Purchase();
+	}
+
+	static void Tap(GameObject button)
+	{
+		GameHarness.Tap(button.GetComponent<UIButton>());
+		Engine.RunFrames(1);
 	}
 
 	[Fact]
-	public void BulletsHurtHeadshotDoublesAndKills()
+	public void AimedFireLocksOnTheZombieAheadAndKillsIt()
 	{
-		Zombie zombie = PlayWithZombie();
-		List<string> events = new List<string>();
-		Singleton.GameEvents.OnEnemyHit += (source, unit, weapon, consumable, damage) => events.Add("hit " + damage);
-		Singleton.GameEvents.OnEnemyKill += (source, unit, weapon, consumable) => events.Add("kill");
-		Singleton.GameEvents.OnEnemyHeadshot += (source, unit, weapon, consumable) => events.Add("headshot");
-
-		zombie.OnDamage(Bullet(100f, zombie.gameObject));
-		Assert.Equal(zombie.healthTotal - 100f, zombie.Health);
-		Assert.False(zombie.IsDying());
-
-		// A bullet in the head hitzone counts double (criticalMod 2): 100 takes the last 200.
-		zombie.OnDamage(Bullet(100f, zombie.HeadHitzone));
-		Assert.True(zombie.IsDying());
-		Assert.Equal(0f, zombie.Health);
-		Assert.Null(zombie.HeadHitzone);
-		Assert.Equal(new[] { "hit 100", "hit 100", "kill", "headshot" }, events);
-
-		// The death animation plays out, then the zombie is dead.
-		Assert.True(GameHarness.RunUntil(() => zombie.IsDead(), 60));
-		Assert.DoesNotContain(zombie, Scene.Zombies);
-	}
-
-	[Fact]
-	public void OnlyBulletsCritOnTheHeadArmorHalvesAndTheDeadTakeNoDamage()
-	{
-		Zombie zombie = PlayWithZombie();
-		GameObject armor = zombie.ArmorHitzone1;
-		int kills = 0;
-		Singleton.GameEvents.OnEnemyKill += (source, unit, weapon, consumable) => kills++;
-
-		zombie.OnDamage(new HitInfo(100f, DamageInfo.Type.Melee, null, Vector3.forward, 0, 0, 0, 2f, Vector3.zero, zombie.HeadHitzone));
-		Assert.Equal(zombie.healthTotal - 100f, zombie.Health);
-		Assert.NotNull(zombie.HeadHitzone);
-
-		zombie.OnDamage(Bullet(100f, armor));
-		Assert.Equal(zombie.healthTotal - 150f, zombie.Health);
-
-		zombie.OnDamage(Bullet(float.PositiveInfinity, zombie.gameObject));
-		Assert.True(zombie.IsDying());
-		zombie.OnDamage(Bullet(100f, zombie.HeadHitzone));
-		Assert.Equal(0f, zombie.Health);
-		Assert.Equal(1, kills);
-	}
-
-	// A level whose mission route is one wave of the given size.
-	static ScenarioWave BuildLevelWithWave(Mission.Type type, ScenarioWave.Difficulty size)
-	{
-		Singleton.MetaMission.NewMission(type);
-		GameObject mission = new GameObject("Mission");
-		mission.AddComponent<Mission>();
-		GameObject start = new GameObject("1 Start [Init]");
-		start.transform.parent = mission.transform;
-		foreach (string marker in new[] { "$LevelStart", "~LevelEnd" })
+		NoExceptionLogged(() =>
 		{
-			GameObject point = new GameObject(marker);
-			point.transform.parent = start.transform;
-			point.transform.position = marker == "$LevelStart" ? Vector3.zero : new Vector3(0f, 0f, 20f);
-			point.AddComponent<Path_>();
-		}
-		GameObject node = new GameObject("2 Wave [Action]");
-		node.transform.parent = mission.transform;
-		ScenarioWave wave = node.AddComponent<ScenarioWave>();
-		wave.difficulty = size;
-		BuildGameScene();
-		return wave;
+			Zombie zombie = PlayWith("Zombie1", new Vector3(0f, 0f, 12f), -Vector3.forward);
+			Player player = Scene.Player;
+			Weapon uzi = player.Inventory.Weapon;
+			int ammo = uzi.GetTotalAmmo();
+			Unit killed = null;
+			Weapon killer = null;
+			Singleton.GameEvents.OnEnemyKill += (source, unit, weapon, consumable) => { killed = unit; killer = weapon; };
+
+			// Held, the right stick aims, and its drags keep the zombie in the crosshair: it is locked on, and the Uzi
+			// fires at it until it falls.
+			Hold(Singleton.UI.Hud._rightStick);
+			Assert.True(GameHarness.RunUntil(() => Singleton.UI.Hud.IsAimMode(), 60));
+			Assert.True(GameHarness.RunUntil(() => Steer(zombie.Center()) >= 0f && player.IsVictimLocked, 300));
+			Assert.True(GameHarness.RunUntil(() => Steer(zombie.Center()) >= 0f && zombie.IsDying(), 600));
+			Assert.Same(zombie, killed);
+			Assert.Same(uzi, killer);
+			Assert.True(uzi.GetTotalAmmo() < ammo);
+			Assert.True(GameHarness.RunUntil(() => zombie.IsDead(), 120));
+			Assert.DoesNotContain(zombie, Scene.Zombies);
+		});
 	}
 
 	[Fact]
-	public void WaveSizeFollowsPlayersStoryProgress()
+	public void ScopedShotInTheHeadCountsDouble()
 	{
-		GameHarness.Boot();
-		Singleton.PlayerData.StorylineTicket = 2;
+		NoExceptionLogged(() =>
+		{
+			// An armoured infected 6 m ahead, its back turned; the bought sniper rifle is in hand.
+			Zombie zombie = PlayWith("Uncommon1", new Vector3(0f, 0f, 6f), Vector3.forward, () => Buy("SniperRifle1"));
+			Firearm rifle = (Firearm)Scene.Player.Inventory.Weapon;
+			HudController hud = Singleton.UI.Hud;
 
-		ScenarioWave wave = BuildLevelWithWave(Mission.Type.GetItems, ScenarioWave.Difficulty.Medium);
-
-		Assert.Same(Scene.Mission, Util.FindObjectOfType<Mission>());
-		Assert.Same(Singleton.GameData.Waves[1], Singleton.GameData.GetCurrentPlayerLevelWaveData());
-		Assert.Equal(Singleton.GameData.Waves[1].MediumCommon, wave.GetQuantity());
-		Assert.Equal(Singleton.GameData.Waves[1].Specials, Mission.AmountForTag("Special", Mission.Type.GetItems, Mission.Difficulty.Normal));
+			Tap(hud._zoomModeButton);
+			AimAt(() => zombie.HeadHitzone.transform.position);
+			Tap(hud._fireButton);
+			Engine.RunFrames(10);
+			Assert.Equal(zombie.healthTotal - 2f * rifle.Damage, zombie.Health, 3);
+		});
 	}
 
 	[Fact]
-	public void StoryMissionsTakeTheirOwnWaves()
+	public void MeleeAtCloseRangeHurts()
 	{
-		GameHarness.Boot();
-		Singleton.PlayerData.StorylineTicket = 2;
+		NoExceptionLogged(() =>
+		{
+			// An infected 6 m ahead; the melee button is on and the bat in hand.
+			Zombie zombie = PlayWith("Zombie1", new Vector3(0f, 0f, 6f), -Vector3.forward, () =>
+			{
+				Singleton.Settings.MeleeButton = true;
+				Singleton.Settings.Save();
+				Singleton.PlayerData.RecentlyEquipped = PlayerData.Slots.melee;
+			});
+			MeleeWeapon bat = Scene.Player.Inventory.MeleeWeapon;
+			Assert.Same(bat, Scene.Player.Inventory.Weapon);
 
-		ScenarioWave wave = BuildLevelWithWave(Mission.Type.Story3, ScenarioWave.Difficulty.Small);
+			// The left stick walks the player at it; within reach, the bat swings and strikes it once.
+			Func<float> distance = () => Vector3.Distance(zombie.transform.position, Scene.Player.transform.position);
+			Assert.True(GameHarness.RunUntil(() => Walk(zombie.transform.position) && distance() < 2.6f, 120));
+			Tap(Singleton.UI.Hud._meleeButton);
+			Assert.True(bat.IsPerformingAttack);
+			Assert.True(GameHarness.RunUntil(() => Walk(zombie.transform.position) && zombie.Health < zombie.healthTotal, 20));
+			Assert.Equal(zombie.healthTotal - bat.Damage, zombie.Health);
+		});
+	}
 
-		Assert.Equal(Singleton.GameData.WavesStoryline[2].SmallCommon, wave.GetQuantity());
+	// The finger on the left stick pushes toward the point, as the camera sees it.
+	static bool Walk(Vector3 point)
+	{
+		Transform view = Scene.MainCamera.transform;
+		Vector3 to = point - Scene.Player.transform.position;
+		Vector3 ahead = Vector3.Scale(view.forward, new Vector3(1f, 0f, 1f)).normalized;
+		StickScript stick = Singleton.UI.Hud._leftStick;
+		Hold(stick);
+		Vector2 push = new Vector2(Vector3.Dot(to, view.right), Vector3.Dot(to, ahead)).normalized * stick.Radius;
+		POINTER_INFO ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.DRAG, ray = new Ray(new Vector3(push.x, push.y, 0f), Vector3.forward) };
+		stick.GetComponent<UIButton>().OnInput(ref ptr);
+		return true;
+	}
+
+	// The consumable next in the HUD's list leaves the player's hand; the projectile once it first lands.
+	static AbstractProjectile Throw()
+	{
+		UILoopedScrollList list = Singleton.UI.Hud._consumablesScrollList;
+		list.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS });
+		list.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
+		AbstractProjectile thrown = null;
+		Assert.True(GameHarness.RunUntil(() => (thrown = Util.FindObjectOfType<AbstractProjectile>()) && thrown.NumCollisions > 0, 120));
+		return thrown;
+	}
+
+	[Fact]
+	public void ThrownGrenadeExplodesAndDamagesTheZombiesWithinItsRadius()
+	{
+		NoExceptionLogged(() =>
+		{
+			Play("YellowArea", 1, m => WaitTask(m, "1) Exit [Task]", WaitForAction.Type.CollectAmmo), () => Buy("GrenadeExplosive"));
+			AbstractProjectile grenade = Throw();
+
+			// Where it lands, one infected stands 2 m on and another 10 m on; the blast reaches the first only.
+			Vector3 on = Vector3.Scale(grenade.rigidbody.velocity, new Vector3(1f, 0f, 1f)).normalized;
+			Zombie near = Place("Zombie1", Scene.Mission.gameObject, grenade.transform.position + on * 2f, on).GetComponent<Zombie>();
+			Zombie far = Place("Zombie1", Scene.Mission.gameObject, grenade.transform.position + on * 10f, on).GetComponent<Zombie>();
+			Assert.True(GameHarness.RunUntil(() => !grenade.Active, 60));
+			Assert.True(GameHarness.RunUntil(() => near.IsDying(), 30));
+			Assert.Equal(far.healthTotal, far.Health);
+		});
+	}
+
+	[Fact]
+	public void BeaconDrawsTheZombiesAroundIt()
+	{
+		NoExceptionLogged(() =>
+		{
+			Play("YellowArea", 1, m => WaitTask(m, "1) Exit [Task]", WaitForAction.Type.CollectAmmo), () => Buy("GrenadeBeacon"));
+			AbstractProjectile beacon = Throw();
+
+			// Of two infected idling with their backs to it, the one within its reach runs to it.
+			Vector3 on = Vector3.Scale(beacon.rigidbody.velocity, new Vector3(1f, 0f, 1f)).normalized;
+			Zombie near = Place("Zombie1", Scene.Mission.gameObject, beacon.transform.position + on * 8f, on).GetComponent<Zombie>();
+			Zombie far = Place("Zombie1", Scene.Mission.gameObject, beacon.transform.position + on * 20f, on).GetComponent<Zombie>();
+			Assert.True(GameHarness.RunUntil(() => Vector3.Distance(near.transform.position, beacon.transform.position) < 2f, 150));
+			Assert.Same(beacon.gameObject, near.AttackingWhom());
+			Assert.Null(far.AttackingWhom());
+		});
+	}
+
+	[Fact]
+	public void ZombieChasesAndAttacksThePlayer()
+	{
+		NoExceptionLogged(() =>
+		{
+			Zombie zombie = PlayWith("Zombie1", new Vector3(0f, 0f, 8f), -Vector3.forward);
+			Player player = Scene.Player;
+			float health = player.Health;
+			Assert.True(GameHarness.RunUntil(() => player.Health < health, 300));
+			Assert.Same(player.gameObject, zombie.AttackingWhom());
+			Assert.True(Vector3.Distance(zombie.transform.position, player.transform.position) < 2f);
+			Assert.Equal(health - zombie.meleeDamage, player.Health, 0);
+		});
 	}
 }

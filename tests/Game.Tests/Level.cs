@@ -112,8 +112,8 @@ public static class Level
 	}
 
 	// A level scene: the AutoLoader (first, as it starts the scene before the level's other scripts), the main
-	// camera with its post effects, the Mission tree with its [Init] node holding the path and the Player, and the route ($Scene and
-	// the Hud are Loader's, made before the level loads).
+	// camera with its post effects, the ground, the Mission tree with its [Init] node holding the path and the Player, and the
+	// route ($Scene and the Hud are Loader's, made before the level loads).
 	static Mission BuildLevelScene(Action<GameObject> route)
 	{
 		new GameObject("AutoLoader").AddComponent<AutoLoader>();
@@ -127,6 +127,9 @@ public static class Level
 		camera.AddComponent<MobileBloom>();
 		camera.AddComponent<PostEffectManager>();
 		camera.AddComponent<MiniZombieCamera>();
+		BoxCollider ground = new GameObject("Ground").AddComponent<BoxCollider>();
+		ground.size = new Vector3(200f, 1f, 200f);
+		ground.center = new Vector3(0f, -0.5f, 0f);
 		GameObject missionGo = new GameObject("Mission");
 		Mission mission = missionGo.AddComponent<Mission>();
 		GameObject init = Node(missionGo, "0) Start [Init]");
@@ -139,9 +142,9 @@ public static class Level
 		return mission;
 	}
 
-	// The player as the level holds it: controller on layer Hitable, animation with its bones (hip, spine, thighs,
-	// and the hands with the dummies that weapon models attach to), inventory, weapon holder, and the ground and foot
-	// triggers on layer Ignore Raycast, the ground's kinematic body giving their footsteps.
+	// The player as the level holds it: controller on layer Hitable, standing on its feet, animation with its bones (hip,
+	// spine, thighs, and the hands at chest height with the dummies that weapon models attach to), inventory, weapon holder,
+	// and the ground and foot triggers on layer Ignore Raycast, the ground's kinematic body giving their footsteps.
 	static void BuildPlayer(GameObject init)
 	{
 		GameObject go = Node(init, "Player");
@@ -156,8 +159,12 @@ public static class Level
 			GameObject hand = Node(chest, "Bip01" + side + "_hand_Bone");
 			Node(hand, side == "R" ? "weapon1" : "weapon2");
 			Node(hand, side == "R" ? "magazine1" : "magazine2");
+			hand.transform.localPosition = new Vector3(side == "R" ? 0.2f : -0.2f, 0.2f, 0.3f);
 		}
-		go.AddComponent<CharacterController>();
+		hip.transform.localPosition = new Vector3(0f, 1f, 0f);
+		CharacterController body = go.AddComponent<CharacterController>();
+		body.center = new Vector3(0f, 0.9f, 0f);
+		body.height = 1.8f;
 		go.AddComponent<Animation>();
 		go.AddComponent<HumanInventory>();
 		go.AddComponent<HumanWeapon>();
@@ -201,5 +208,55 @@ public static class Level
 		node.AddComponent<Task>().type = Task.Type.WaitForAction;
 		Node(node, "Wait").AddComponent<WaitForAction>().action = action;
 		return node;
+	}
+
+	// A finger put on (or lifted from) one of the HUD's sticks.
+	public static void Hold(StickScript stick, bool down = true)
+	{
+		POINTER_INFO ptr = new POINTER_INFO { evt = down ? POINTER_INFO.INPUT_EVENT.PRESS : POINTER_INFO.INPUT_EVENT.RELEASE };
+		stick.GetComponent<UIButton>().OnInput(ref ptr);
+	}
+
+	// The finger on the right stick drags the view a step toward the point; the angle left before the step, in degrees.
+	public static float Steer(Vector3 point)
+	{
+		Transform view = Scene.MainCamera.transform;
+		Vector3 local = Quaternion.Inverse(view.rotation) * (point - view.position);
+		Vector2 off = new Vector2((float)Math.Atan2(local.x, local.z), (float)Math.Atan2(local.y, local.z)) * Mathf.Rad2Deg;
+		POINTER_INFO ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.DRAG, inputDelta = off * 10f };
+		Singleton.UI.Hud._rightStick.GetComponent<UIButton>().OnInput(ref ptr);
+		return off.magnitude;
+	}
+
+	// Through the scope, the finger on the right stick drags the view until the crosshair is on the point.
+	public static void AimAt(Func<Vector3> point)
+	{
+		Hold(Singleton.UI.Hud._rightStick);
+		Assert.True(GameHarness.RunUntil(() => Steer(point()) < 0.2f, 60));
+		Hold(Singleton.UI.Hud._rightStick, false);
+	}
+
+	// The player's kills through the scope of the sniper rifle in hand: one after another, an infected stands 6 m
+	// ahead with its back turned, and takes a shot in the head or shots in the body until it falls.
+	public static void Kill(int zombies, int headshots)
+	{
+		HudController hud = Singleton.UI.Hud;
+		Weapon rifle = Scene.Player.Inventory.Weapon;
+		if (!hud.IsZoomMode())
+			GameHarness.Tap(hud._zoomModeButton.GetComponent<UIButton>());
+		Engine.RunFrames(2);
+		for (int i = 0; i < zombies; i++)
+		{
+			Vector3 ahead = Vector3.Scale(Scene.MainCamera.transform.forward, new Vector3(1f, 0f, 1f)).normalized;
+			Zombie zombie = Place("Zombie1", Scene.Mission.gameObject, Scene.Player.transform.position + ahead * 6f, ahead).GetComponent<Zombie>();
+			bool head = i < headshots;
+			while (!zombie.IsDying())
+			{
+				Assert.True(GameHarness.RunUntil(() => !Scene.Player.IsReloading && rifle.GetAmmoInClip() > 0 && rifle.GetTimeToNextShot() <= 0f, 300));
+				AimAt(() => head ? zombie.HeadHitzone.transform.position : zombie.Center());
+				GameHarness.Tap(hud._fireButton.GetComponent<UIButton>());
+				Engine.RunFrames(10);
+			}
+		}
 	}
 }
