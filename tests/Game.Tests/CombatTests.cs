@@ -61,13 +61,13 @@ public class CombatTests
 	{
 		NoExceptionLogged(() =>
 		{
-			// An armoured infected 6 m ahead, its back turned; the bought sniper rifle is in hand.
-			Zombie zombie = PlayWith("Uncommon1", new Vector3(0f, 0f, 6f), Vector3.forward, () => Buy("SniperRifle1"));
+			// An armoured infected 8 m ahead, its back turned; the bought sniper rifle is in hand.
+			Zombie zombie = PlayWith("Uncommon1", new Vector3(0f, 0f, 8f), Vector3.forward, () => Buy("SniperRifle1"));
 			Firearm rifle = (Firearm)Scene.Player.Inventory.Weapon;
 			HudController hud = Singleton.UI.Hud;
 
 			Tap(hud._zoomModeButton);
-			AimAt(() => zombie.HeadHitzone.transform.position);
+			AimAt(() => zombie.HeadHitzone.transform.position, 0.2f);
 			Tap(hud._fireButton);
 			Engine.RunFrames(10);
 			Assert.Equal(zombie.healthTotal - 2f * rifle.Damage, zombie.Health, 3);

@@ -228,16 +228,17 @@ public static class Level
 		return off.magnitude;
 	}
 
-	// Through the scope, the finger on the right stick drags the view until the crosshair is on the point.
-	public static void AimAt(Func<Vector3> point)
+	// Through the scope, the finger on the right stick drags the view until the crosshair is on the point, within the
+	// given angle.
+	public static void AimAt(Func<Vector3> point, float within)
 	{
 		Hold(Singleton.UI.Hud._rightStick);
-		Assert.True(GameHarness.RunUntil(() => Steer(point()) < 0.2f, 60));
+		Assert.True(GameHarness.RunUntil(() => Steer(point()) < within, 60));
 		Hold(Singleton.UI.Hud._rightStick, false);
 	}
 
-	// The player's kills through the scope of the sniper rifle in hand: one after another, an infected stands 6 m
-	// ahead with its back turned, and takes a shot in the head or shots in the body until it falls.
+	// The player's kills through the scope of the sniper rifle in hand: one after another, an infected stands ahead
+	// with its back turned, and takes a shot in the head at 8 m, or shots in the body at 15 m until it falls.
 	public static void Kill(int zombies, int headshots)
 	{
 		HudController hud = Singleton.UI.Hud;
@@ -247,13 +248,16 @@ public static class Level
 		Engine.RunFrames(2);
 		for (int i = 0; i < zombies; i++)
 		{
-			Vector3 ahead = Vector3.Scale(Scene.MainCamera.transform.forward, new Vector3(1f, 0f, 1f)).normalized;
-			Zombie zombie = Place("Zombie1", Scene.Mission.gameObject, Scene.Player.transform.position + ahead * 6f, ahead).GetComponent<Zombie>();
 			bool head = i < headshots;
+			Vector3 ahead = Vector3.Scale(Scene.MainCamera.transform.forward, new Vector3(1f, 0f, 1f)).normalized;
+			Zombie zombie = Place("Zombie1", Scene.Mission.gameObject, Scene.Player.transform.position + ahead * (head ? 8f : 15f), ahead).GetComponent<Zombie>();
 			while (!zombie.IsDying())
 			{
 				Assert.True(GameHarness.RunUntil(() => !Scene.Player.IsReloading && rifle.GetAmmoInClip() > 0 && rifle.GetTimeToNextShot() <= 0f, 300));
-				AimAt(() => head ? zombie.HeadHitzone.transform.position : zombie.Center());
+				if (head)
+					AimAt(() => zombie.HeadHitzone.transform.position, 0.2f);
+				else
+					AimAt(zombie.Center, 1f);
 				GameHarness.Tap(hud._fireButton.GetComponent<UIButton>());
 				Engine.RunFrames(10);
 			}

@@ -7,28 +7,14 @@ using static Level;
 
 public class MissionTests
 {
-	// The player's kills as the game reports them: a shot of the weapon in hand, then the kill (and a headshot).
-	public static void Kill(int zombies, int headshots)
-	{
-		Player player = Scene.Player;
-		Weapon weapon = player.Inventory.Weapon;
-		for (int i = 0; i < zombies; i++)
-		{
-			Zombie zombie = Inactive("Zombie1").AddComponent<Zombie>();
-			Singleton.GameEvents.OnWeaponShot(player, weapon, 1);
-			if (i < headshots)
-				Singleton.GameEvents.OnEnemyHeadshot(player, zombie, weapon, null);
-			Singleton.GameEvents.OnEnemyKill(player, zombie, weapon, null);
-		}
-	}
-
-	// The player's death from a lethal hit: once the death has played out, the mission puts up its popup.
+	// The player's death from a bomber that walks up to it and blows up: once the death has played out, the mission
+	// puts up its popup.
 	public static T PlayerDies<T>() where T : Component
 	{
 		Player player = Scene.Player;
 		Assert.True(GameHarness.RunUntil(() => player.CanBeHurt(), 300));
-		player.OnDamage(new HitInfo(float.PositiveInfinity, DamageInfo.Type.Melee, null, Vector3.forward, 0, 0, 0, 1f, player.transform.position, player.gameObject));
-		Assert.True(GameHarness.RunUntil(() => Util.FindObjectOfType<T>() != null, 300));
+		Place("Bomber", Scene.Mission.gameObject, player.transform.position + Vector3.forward * 4f, -Vector3.forward);
+		Assert.True(GameHarness.RunUntil(() => Util.FindObjectOfType<T>() != null, 600));
 		return Util.FindObjectOfType<T>();
 	}
 
@@ -37,6 +23,13 @@ public class MissionTests
 		GameObject go = new GameObject(name);
 		go.SetActive(false);
 		return go;
+	}
+
+	// A sniper rifle bought before the level, so that it is the weapon in hand.
+	static void BuyRifle()
+	{
+		Singleton.PlayerData.ChangeSoftCurrency(1200, null, "test");
+		((CommonShopItem)Singleton.ShopData.GetShopItem("SniperRifle1")).Purchase();
 	}
 
 	[Fact]
@@ -87,15 +80,15 @@ public class MissionTests
 	{
 		NoExceptionLogged(() =>
 		{
-			Mission mission = Play("YellowArea", 1, m => WaitTask(m, "1) Exit [Task]", WaitForAction.Type.EnterZoomMode));
+			Mission mission = Play("YellowArea", 1, m => WaitTask(m, "1) Exit [Task]", WaitForAction.Type.CollectAmmo), BuyRifle);
 			int xp = Singleton.PlayerData.XP, soft = Singleton.PlayerData.SoftCurrency;
 			GameData.RewardInfo rates = Singleton.GameData.RewardUsual;
-			Kill(3, 1);
-			mission.ReportAction(WaitForAction.Type.EnterZoomMode);
+			Kill(2, 1);
+			mission.ReportAction(WaitForAction.Type.CollectAmmo);
 			Engine.RunFrames(1);
 
 			int level = Singleton.GameData.GetPlayerLevelData(1).KillAllXP;
-			int experience = level + 3 * rates.XPPerZombie + rates.XPPerHeadshot;
+			int experience = level + 2 * rates.XPPerZombie + rates.XPPerHeadshot;
 			// Kills add to the experience only; the soft bonus counts headshots, not kills.
 			int softCurrency = Singleton.GameData.GetPlayerLevelData(1).KillAllSC + rates.SCPerHeadshot;
 			Assert.Equal(xp + experience, Singleton.PlayerData.XP);
@@ -138,7 +131,9 @@ public class MissionTests
 	{
 		Mission mission = Play("GreenLab", 2, m =>
 		{
+			// The gate stands 30 m behind the player, out of the player's line of fire.
 			GameObject gate = Inactive("Gate");
+			gate.transform.position = new Vector3(0f, 0f, -30f);
 			gate.layer = 9; // Hitable, as a character's root
 			Node(gate, "Fence");
 			gate.AddComponent<CharacterController>();
@@ -150,12 +145,12 @@ public class MissionTests
 			gate.SetActive(true);
 			WaitTask(m, "1) Wave 1 [Task]", WaitForAction.Type.CollectAmmo);
 			Node(m, "2) Stats [Action]").AddComponent<ShowPopup>();
-			WaitTask(m, "3) Wave 2 [Task]", WaitForAction.Type.EnterZoomMode);
-		});
+			WaitTask(m, "3) Wave 2 [Task]", WaitForAction.Type.ChangeWeapon);
+		}, BuyRifle);
 		int xp = Singleton.PlayerData.XP, soft = Singleton.PlayerData.SoftCurrency, hard = Singleton.PlayerData.HardCurrency;
 		GameData.RewardInfo rates = Singleton.GameData.RewardSurvivalGates;
-		int experience = 3 * rates.XPPerZombie + rates.XPPerHeadshot, softCurrency = rates.SCPerHeadshot;
-		Kill(3, 1);
+		int experience = 2 * rates.XPPerZombie + rates.XPPerHeadshot, softCurrency = rates.SCPerHeadshot;
+		Kill(2, 1);
 		mission.ReportAction(WaitForAction.Type.CollectAmmo);
 		Engine.RunFrames(1);
 		SurvivalModeBetweenPopup between = Util.FindObjectOfType<SurvivalModeBetweenPopup>();
@@ -236,17 +231,20 @@ public class MissionTests
 			// The arena's combo counter and its bonus box on the mission.
 			m.AddComponent<ComboCounter>();
 			Node(m, "BonusBox_");
-			arena = Node(WaitTask(m, "1) Waves [Task]", WaitForAction.Type.EnterZoomMode), "Arena").AddComponent<ArenaWaves>();
-		});
+			arena = Node(WaitTask(m, "1) Waves [Task]", WaitForAction.Type.CollectAmmo), "Arena").AddComponent<ArenaWaves>();
+		}, BuyRifle);
 		// The waves started with the player in the level, on the goals the briefing issued.
 		Assert.NotNull(Scene.Player);
 		Dictionary<string, PlayerData.ArenaGoalInfo> goals = Singleton.PlayerData.ArenaGoals;
 		PlayerData.ArenaGoalInfo kills = goals["kill_common"], headshots = goals["headshot"];
 		GameData.ArenaGoalsData headshot = Singleton.GameData.arenaGoals["headshot"];
 		int limit = PlayerData.ArenaGoalInfo.LimitForType(headshots.type, headshot);
+		MercenaryHiringPopup offer = null;
+		Assert.True(GameHarness.RunUntil(() => (offer = Util.FindObjectOfType<MercenaryHiringPopup>()) != null, 300));
+		Tap(offer.NoButton);
 
-		Kill(3, 1);
-		Assert.Equal(3, kills.counter);
+		Kill(2, 1);
+		Assert.Equal(2, kills.counter);
 		Assert.Equal(1, headshots.counter);
 
 		// The goal that reaches its limit completes on the next recheck and pays into the run.
@@ -257,7 +255,7 @@ public class MissionTests
 		Assert.Equal(limit, Singleton.PlayerData.LastCompletedArenaGoals["headshot"].counter);
 		Assert.Equal(headshot.Xp, arena.xpTotal);
 		Assert.Same(kills, goals["kill_common"]);
-		Assert.Equal(limit + 2, kills.counter);
+		Assert.Equal(limit + 1, kills.counter);
 	}
 
 	static List<string> ArenaGoalKeys(PlayerData player, string type)
