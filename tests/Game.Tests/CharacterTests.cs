@@ -1,5 +1,5 @@
-// Area D, characters: a wave spawning the infected the game loads by name (job 10), survivors and
-// mercenaries (job 11), in a mission level reached through the map and Loader.
+// Area D, characters: a wave spawning the infected the game loads by name, as many as the player's story progress
+// asks for (job 10), survivors and mercenaries (job 11), in a mission level reached through the map and Loader.
 using UnityEngine;
 using Xunit;
 using static Level;
@@ -12,25 +12,51 @@ public class CharacterTests
 		NoExceptionLogged(() =>
 		{
 			ScenarioWave wave = null;
-			Play("YellowArea", 1, m =>
+			Play("AmberArea", 1, m =>
 			{
-				// A spawn point of the level's own, 15 m ahead, and a wave with a special.
+				// A spawn point of the level's own, 15 m ahead, and a small wave with a special, the player two story
+				// missions on.
 				GameObject point = new GameObject("SpawnPoint");
 				point.transform.position = new Vector3(0f, 0f, 15f);
 				GameObject node = Node(WaitTask(m, "1) Wave [Task]", WaitForAction.Type.EnterZoomMode), "Wave");
 				node.SetActive(false);
 				wave = node.AddComponent<ScenarioWave>();
+				wave.difficulty = ScenarioWave.Difficulty.Small;
 				wave.specificPoints = new SpawnPoint[] { point.AddComponent<SmartSpawnPoint>() };
 				wave.specialType = Spawner.SpecialType.Thrower;
 				wave.specialQuantity = 1;
-			});
+			}, () => Singleton.PlayerData.StorylineTicket = 2);
 
-			// The spawner puts the wave's infected and its thrower into the level, the infected chasing the player.
+			// The spawner puts the wave's infected, as many as a small wave has at that story progress, and its thrower
+			// into the level, the infected chasing the player.
 			Assert.True(GameHarness.RunUntil(() => wave.Completed, 600));
-			Assert.Equal(wave.GetQuantity(), Scene.Zombies.Count);
+			Assert.Equal(Singleton.GameData.Waves[1].SmallCommon, Scene.Zombies.Count);
 			Assert.IsType<Thrower>(Assert.Single(Scene.Specials));
 			foreach (Zombie zombie in Scene.Zombies)
 				Assert.Same(Scene.Player.gameObject, zombie.AttackingWhom());
+		});
+	}
+
+	[Fact]
+	public void StoryMissionWavesTakeTheStorylineSizes()
+	{
+		NoExceptionLogged(() =>
+		{
+			// The third story mission's wave, at a spawn point of the level's own, is as large as the storyline's table
+			// has it.
+			ScenarioWave wave = null;
+			Play("RedLab", 2, m =>
+			{
+				GameObject node = Node(WaitTask(m, "1) Wave [Task]", WaitForAction.Type.EnterZoomMode), "Wave");
+				node.SetActive(false);
+				wave = node.AddComponent<ScenarioWave>();
+				wave.specificPoints = new SpawnPoint[] { new GameObject("SpawnPoint").AddComponent<SmartSpawnPoint>() };
+			}, () =>
+			{
+				Singleton.PlayerData.StorylineTicket = 2;
+				Singleton.PlayerData.StorylineProgress = Singleton.GameData.Acts[2].Required;
+			});
+			Assert.Equal(Singleton.GameData.WavesStoryline[2].MediumCommon, wave.GetQuantity());
 		});
 	}
 
@@ -48,10 +74,11 @@ public class CharacterTests
 				WaitTask(m, "2) Exit [Task]", WaitForAction.Type.EnterZoomMode);
 			});
 
-			// The player walks into the survivor's rescue area, and from then on the survivor follows.
-			Scene.Player.transform.position = new Vector3(0f, 0f, 8f);
-			Engine.RunFrames(2);
-			Assert.Contains("Exit", mission.GetCurrentTask().name);
+			// The left stick walks the player into the survivor's rescue area, which completes the rescue; from then on
+			// the survivor follows.
+			Assert.True(GameHarness.RunUntil(() => Walk(survivor.transform.position) && mission.GetCurrentTask().name.Contains("Exit"), 150));
+			Hold(Singleton.UI.Hud._leftStick, false);
+			Assert.InRange(Vector3.Distance(survivor.transform.position, Scene.Player.transform.position), 2f, 3.5f);
 			Scene.Player.transform.position = new Vector3(10f, 0f, 30f);
 			Engine.RunSeconds(8f);
 			Assert.InRange(Vector3.Distance(survivor.transform.position, Scene.Player.transform.position), 1f, 4f);

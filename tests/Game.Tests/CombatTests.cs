@@ -34,7 +34,8 @@ public class CombatTests
 	{
 		NoExceptionLogged(() =>
 		{
-			Zombie zombie = PlayWith("Zombie1", new Vector3(0f, 0f, 12f), -Vector3.forward);
+			// An infected 20 m ahead with its back turned.
+			Zombie zombie = PlayWith("Zombie1", new Vector3(0f, 0f, 20f), Vector3.forward);
 			Player player = Scene.Player;
 			Weapon uzi = player.Inventory.Weapon;
 			int ammo = uzi.GetTotalAmmo();
@@ -61,12 +62,14 @@ public class CombatTests
 	{
 		NoExceptionLogged(() =>
 		{
-			// An armoured infected 8 m ahead, its back turned; the bought sniper rifle is in hand.
-			Zombie zombie = PlayWith("Uncommon1", new Vector3(0f, 0f, 8f), Vector3.forward, () => Buy("SniperRifle1"));
+			Play("YellowArea", 1, m => WaitTask(m, "1) Exit [Task]", WaitForAction.Type.CollectAmmo), () => Buy("SniperRifle1"));
 			Firearm rifle = (Firearm)Scene.Player.Inventory.Weapon;
 			HudController hud = Singleton.UI.Hud;
 
+			// Through the scope of the bought sniper rifle, the crosshair goes on the head of an armoured infected 8 m
+			// ahead, its back turned; one shot takes twice the rifle's damage.
 			Tap(hud._zoomModeButton);
+			Zombie zombie = PlaceAhead("Uncommon1", 8f);
 			AimAt(() => zombie.HeadHitzone.transform.position, 0.2f);
 			Tap(hud._fireButton);
 			Engine.RunFrames(10);
@@ -97,20 +100,6 @@ public class CombatTests
 			Assert.True(GameHarness.RunUntil(() => Walk(zombie.transform.position) && zombie.Health < zombie.healthTotal, 20));
 			Assert.Equal(zombie.healthTotal - bat.Damage, zombie.Health);
 		});
-	}
-
-	// The finger on the left stick pushes toward the point, as the camera sees it.
-	static bool Walk(Vector3 point)
-	{
-		Transform view = Scene.MainCamera.transform;
-		Vector3 to = point - Scene.Player.transform.position;
-		Vector3 ahead = Vector3.Scale(view.forward, new Vector3(1f, 0f, 1f)).normalized;
-		StickScript stick = Singleton.UI.Hud._leftStick;
-		Hold(stick);
-		Vector2 push = new Vector2(Vector3.Dot(to, view.right), Vector3.Dot(to, ahead)).normalized * stick.Radius;
-		POINTER_INFO ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.DRAG, ray = new Ray(new Vector3(push.x, push.y, 0f), Vector3.forward) };
-		stick.GetComponent<UIButton>().OnInput(ref ptr);
-		return true;
 	}
 
 	// The consumable next in the HUD's list leaves the player's hand; the projectile once it first lands.

@@ -217,15 +217,30 @@ public static class Level
 		stick.GetComponent<UIButton>().OnInput(ref ptr);
 	}
 
-	// The finger on the right stick drags the view a step toward the point; the angle left before the step, in degrees.
-	public static float Steer(Vector3 point)
+	// The finger on the left stick pushes toward the point, as the camera sees it.
+	public static bool Walk(Vector3 point)
 	{
 		Transform view = Scene.MainCamera.transform;
-		Vector3 local = Quaternion.Inverse(view.rotation) * (point - view.position);
-		Vector2 off = new Vector2((float)Math.Atan2(local.x, local.z), (float)Math.Atan2(local.y, local.z)) * Mathf.Rad2Deg;
-		POINTER_INFO ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.DRAG, inputDelta = off * 10f };
+		Vector3 to = point - Scene.Player.transform.position;
+		Vector3 ahead = Vector3.Scale(view.forward, new Vector3(1f, 0f, 1f)).normalized;
+		StickScript stick = Singleton.UI.Hud._leftStick;
+		Hold(stick);
+		Vector2 push = new Vector2(Vector3.Dot(to, view.right), Vector3.Dot(to, ahead)).normalized * stick.Radius;
+		POINTER_INFO ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.DRAG, ray = new Ray(new Vector3(push.x, push.y, 0f), Vector3.forward) };
+		stick.GetComponent<UIButton>().OnInput(ref ptr);
+		return true;
+	}
+
+	// The finger on the right stick drags the view a step toward the point, by the point's offset from the crosshair on
+	// the screen; the angle left before the step, in degrees.
+	public static float Steer(Vector3 point)
+	{
+		Camera view = Scene.MainCamera;
+		Vector3 local = Quaternion.Inverse(view.transform.rotation) * (point - view.transform.position);
+		Vector2 onScreen = new Vector2(local.x, local.y) / (local.z * Mathf.Tan(view.fieldOfView * 0.5f * Mathf.Deg2Rad));
+		POINTER_INFO ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.DRAG, inputDelta = onScreen * 50f };
 		Singleton.UI.Hud._rightStick.GetComponent<UIButton>().OnInput(ref ptr);
-		return off.magnitude;
+		return Vector3.Angle(view.transform.forward, point - view.transform.position);
 	}
 
 	// Through the scope, the finger on the right stick drags the view until the crosshair is on the point, within the
@@ -237,8 +252,16 @@ public static class Level
 		Hold(Singleton.UI.Hud._rightStick, false);
 	}
 
+	// One of the game's infected placed the given distance ahead of the player, where the camera looks, with its back
+	// turned.
+	public static Zombie PlaceAhead(string name, float distance)
+	{
+		Vector3 ahead = Vector3.Scale(Scene.MainCamera.transform.forward, new Vector3(1f, 0f, 1f)).normalized;
+		return Place(name, Scene.Mission.gameObject, Scene.Player.transform.position + ahead * distance, ahead).GetComponent<Zombie>();
+	}
+
 	// The player's kills through the scope of the sniper rifle in hand: one after another, an infected stands ahead
-	// with its back turned, and takes a shot in the head at 8 m, or shots in the body at 15 m until it falls.
+	// with its back turned, and takes a shot in the head at 8 m, or shots in the body at 20 m until it falls.
 	public static void Kill(int zombies, int headshots)
 	{
 		HudController hud = Singleton.UI.Hud;
@@ -249,15 +272,14 @@ public static class Level
 		for (int i = 0; i < zombies; i++)
 		{
 			bool head = i < headshots;
-			Vector3 ahead = Vector3.Scale(Scene.MainCamera.transform.forward, new Vector3(1f, 0f, 1f)).normalized;
-			Zombie zombie = Place("Zombie1", Scene.Mission.gameObject, Scene.Player.transform.position + ahead * (head ? 8f : 15f), ahead).GetComponent<Zombie>();
+			Zombie zombie = PlaceAhead("Zombie1", head ? 8f : 20f);
 			while (!zombie.IsDying())
 			{
 				Assert.True(GameHarness.RunUntil(() => !Scene.Player.IsReloading && rifle.GetAmmoInClip() > 0 && rifle.GetTimeToNextShot() <= 0f, 300));
 				if (head)
 					AimAt(() => zombie.HeadHitzone.transform.position, 0.2f);
 				else
-					AimAt(zombie.Center, 1f);
+					AimAt(zombie.Center, 1.5f);
 				GameHarness.Tap(hud._fireButton.GetComponent<UIButton>());
 				Engine.RunFrames(10);
 			}
