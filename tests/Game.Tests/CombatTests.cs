@@ -8,11 +8,21 @@ using static Level;
 
 public class CombatTests
 {
+	static void PlayLevel(Action prepare, Action<GameObject> placed = null)
+	{
+		Play("YellowArea", 1, m =>
+		{
+			GameObject task = WaitTask(m, "1) Exit [Task]", WaitForAction.Type.CollectAmmo);
+			if (placed != null)
+				placed(task);
+		}, prepare);
+	}
+
 	// A level with one of the game's infected standing at the position, facing the given way.
-	static Zombie PlayWith(string name, Vector3 position, Vector3 facing, Action prepare = null)
+	static Zombie PlayWith(Vector3 position, Vector3 facing, Action prepare = null)
 	{
 		Zombie zombie = null;
-		Play("YellowArea", 1, m => zombie = Place(name, WaitTask(m, "1) Exit [Task]", WaitForAction.Type.CollectAmmo), position, facing).GetComponent<Zombie>(), prepare);
+		PlayLevel(prepare, task => zombie = Place("Zombie1", task, position, facing).GetComponent<Zombie>());
 		return zombie;
 	}
 
@@ -35,7 +45,7 @@ public class CombatTests
 		NoExceptionLogged(() =>
 		{
 			// An infected 20 m ahead with its back turned.
-			Zombie zombie = PlayWith("Zombie1", new Vector3(0f, 0f, 20f), Vector3.forward);
+			Zombie zombie = PlayWith(new Vector3(0f, 0f, 20f), Vector3.forward);
 			Player player = Scene.Player;
 			Weapon uzi = player.Inventory.Weapon;
 			int ammo = uzi.GetTotalAmmo();
@@ -62,7 +72,7 @@ public class CombatTests
 	{
 		NoExceptionLogged(() =>
 		{
-			Play("YellowArea", 1, m => WaitTask(m, "1) Exit [Task]", WaitForAction.Type.CollectAmmo), () => Buy("SniperRifle1"));
+			PlayLevel(() => Buy("SniperRifle1"));
 			Firearm rifle = (Firearm)Scene.Player.Inventory.Weapon;
 			HudController hud = Singleton.UI.Hud;
 
@@ -83,7 +93,7 @@ public class CombatTests
 		NoExceptionLogged(() =>
 		{
 			// An infected 6 m ahead; the melee button is on and the bat in hand.
-			Zombie zombie = PlayWith("Zombie1", new Vector3(0f, 0f, 6f), -Vector3.forward, () =>
+			Zombie zombie = PlayWith(new Vector3(0f, 0f, 6f), -Vector3.forward, () =>
 			{
 				Singleton.Settings.MeleeButton = true;
 				Singleton.Settings.Save();
@@ -118,10 +128,11 @@ public class CombatTests
 	{
 		NoExceptionLogged(() =>
 		{
-			Play("YellowArea", 1, m => WaitTask(m, "1) Exit [Task]", WaitForAction.Type.CollectAmmo), () => Buy("GrenadeExplosive"));
+			PlayLevel(() => Buy("GrenadeExplosive"));
 			AbstractProjectile grenade = Throw();
 
-			// Where it lands, one infected stands 2 m on and another 10 m on; the blast reaches the first only.
+			// Where it lands, one infected stands 2 m on and another 10 m on; after its fuse, the blast reaches the
+			// first only.
 			Vector3 on = Vector3.Scale(grenade.rigidbody.velocity, new Vector3(1f, 0f, 1f)).normalized;
 			Zombie near = Place("Zombie1", Scene.Mission.gameObject, grenade.transform.position + on * 2f, on).GetComponent<Zombie>();
 			Zombie far = Place("Zombie1", Scene.Mission.gameObject, grenade.transform.position + on * 10f, on).GetComponent<Zombie>();
@@ -136,10 +147,10 @@ public class CombatTests
 	{
 		NoExceptionLogged(() =>
 		{
-			Play("YellowArea", 1, m => WaitTask(m, "1) Exit [Task]", WaitForAction.Type.CollectAmmo), () => Buy("GrenadeBeacon"));
+			PlayLevel(() => Buy("GrenadeBeacon"));
 			AbstractProjectile beacon = Throw();
 
-			// Of two infected idling with their backs to it, the one within its reach runs to it.
+			// Of two infected idling with their backs to it, 8 m and 20 m on, the one within its reach runs to it.
 			Vector3 on = Vector3.Scale(beacon.rigidbody.velocity, new Vector3(1f, 0f, 1f)).normalized;
 			Zombie near = Place("Zombie1", Scene.Mission.gameObject, beacon.transform.position + on * 8f, on).GetComponent<Zombie>();
 			Zombie far = Place("Zombie1", Scene.Mission.gameObject, beacon.transform.position + on * 20f, on).GetComponent<Zombie>();
@@ -154,7 +165,8 @@ public class CombatTests
 	{
 		NoExceptionLogged(() =>
 		{
-			Zombie zombie = PlayWith("Zombie1", new Vector3(0f, 0f, 8f), -Vector3.forward);
+			// An infected 8 m ahead, facing the player, runs at it and strikes: the player loses the infected's melee damage.
+			Zombie zombie = PlayWith(new Vector3(0f, 0f, 8f), -Vector3.forward);
 			Player player = Scene.Player;
 			float health = player.Health;
 			Assert.True(GameHarness.RunUntil(() => player.Health < health, 300));

@@ -83,6 +83,7 @@ public class MissionTests
 			Mission mission = Play("YellowArea", 1, m => WaitTask(m, "1) Exit [Task]", WaitForAction.Type.CollectAmmo), BuyRifle);
 			int xp = Singleton.PlayerData.XP, soft = Singleton.PlayerData.SoftCurrency;
 			GameData.RewardInfo rates = Singleton.GameData.RewardUsual;
+			// Two kills through the rifle's scope, one of them a headshot.
 			Kill(2, 1);
 			mission.ReportAction(WaitForAction.Type.CollectAmmo);
 			Engine.RunFrames(1);
@@ -239,6 +240,7 @@ public class MissionTests
 		PlayerData.ArenaGoalInfo kills = goals["kill_common"], headshots = goals["headshot"];
 		GameData.ArenaGoalsData headshot = Singleton.GameData.arenaGoals["headshot"];
 		int limit = PlayerData.ArenaGoalInfo.LimitForType(headshots.type, headshot);
+		// The first wave's offer of mercenaries is declined.
 		MercenaryHiringPopup offer = null;
 		Assert.True(GameHarness.RunUntil(() => (offer = Util.FindObjectOfType<MercenaryHiringPopup>()) != null, 300));
 		Tap(offer.NoButton);
