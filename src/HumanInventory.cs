@@ -58,7 +58,6 @@ public class HumanInventory : MonoBehaviourAndLog {
     }
 
     public void SetCurrentWeapon(string itemName) {
-        SetCurrentSlot(SlotOfWeapon(itemName));
     }
 
     /// <summary>

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// A backdrop sprite stretched to the size asked of it.
 /// </summary>

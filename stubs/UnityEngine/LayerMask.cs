@@ -19,19 +19,6 @@ namespace UnityEngine
 				s_Names[8 + i] = user[i];
 		}
 
-		private int m_Mask;
-
-		public int value { get { return m_Mask; } set { m_Mask = value; } }
-
-		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-
-		public static implicit operator LayerMask(int intVal)
-		{
-			LayerMask mask = new LayerMask();
-			mask.m_Mask = intVal;
-			return mask;
-		}
-
 		// A name the project does not list takes the next free user layer (8..31).
 		public static int NameToLayer(string layerName)
 		{

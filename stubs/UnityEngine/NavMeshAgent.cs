@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's NavMeshAgent (engine not available here): there is no navigation mesh, so the path
 // is the straight line to the destination. Each frame (Physics.MoveAgents, after Update) an agent that has a path and
-// is not stopped walks its object along it at its speed until it is stoppingDistance from the destination, turning
-// it to face the way it walks at angularSpeed; velocity is what it walked.
+// is not stopped walks its object along it at its speed until it reaches the destination, turning it to face the way
+// it walks at angularSpeed; velocity is what it walked.
 
 namespace UnityEngine
 {
@@ -16,7 +16,6 @@ namespace UnityEngine
 		[SerializeField] private bool m_UpdatePosition = true;
 		[SerializeField] private bool m_UpdateRotation = true;
 		[SerializeField] private bool m_AutoRepath = true;
-		[SerializeField] private float m_StoppingDistance;
 		[SerializeField] private ObstacleAvoidanceType m_ObstacleAvoidanceType = ObstacleAvoidanceType.HighQualityObstacleAvoidance;
 		private bool m_HasPath;
 		private bool m_Stopped;
@@ -77,7 +76,7 @@ namespace UnityEngine
 			if (!m_enabled || m_destroyed || (object)go == null || !go.m_inScene || go.m_destroyed || !go.activeInHierarchy || dt <= 0f)
 				return;
 			Vector3 to = m_Destination - transform.position;
-			float left = to.magnitude - m_StoppingDistance;
+			float left = to.magnitude;
 			if (!m_HasPath || m_Stopped || left <= 0f || m_Speed <= 0f)
 			{
 				m_Velocity = Vector3.zero;

@@ -102,14 +102,10 @@ namespace UnityEngine
 			return found.ToArray();
 		}
 
-		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
+		public static void IgnoreCollision(Collider collider1, Collider collider2)
 		{
-			if ((object)collider1 == null || (object)collider2 == null)
-				return;
-			if (ignore)
+			if ((object)collider1 != null && (object)collider2 != null)
 				s_ignored.Add(PairKey(collider1, collider2));
-			else
-				s_ignored.Remove(PairKey(collider1, collider2));
 		}
 
 		internal static bool RayHit(Collider c, Shape shape, Vector3 origin, Vector3 direction, float distance, ref RaycastHit hit)

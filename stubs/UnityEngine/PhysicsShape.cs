@@ -41,15 +41,6 @@ namespace UnityEngine
 
 		public Vector3 Center { get { return m_IsBox ? m_Center : (m_A + m_B) * 0.5f; } }
 
-		public Shape Moved(Vector3 offset)
-		{
-			Shape s = this;
-			s.m_A += offset;
-			s.m_B += offset;
-			s.m_Center += offset;
-			return s;
-		}
-
 		// The point of the shape's core (its segment, or the solid box) nearest to p.
 		Vector3 CoreClosest(Vector3 p)
 		{

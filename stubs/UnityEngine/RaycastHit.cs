@@ -13,10 +13,5 @@ namespace UnityEngine
 		{
 			get { return collider != null ? collider.transform : null; }
 		}
-
-		public Rigidbody rigidbody
-		{
-			get { return collider != null ? collider.attachedRigidbody : null; }
-		}
 	}
 }

@@ -8,7 +8,8 @@ using static Level;
 
 public class CombatTests
 {
-	static void PlayLevel(Action prepare, Action<GameObject> placed = null)
+	// A level whose one task waits at its exit; placed fills the task.
+	public static Player PlayLevel(Action prepare, Action<GameObject> placed = null)
 	{
 		Play("YellowArea", 1, m =>
 		{
@@ -16,6 +17,7 @@ public class CombatTests
 			if (placed != null)
 				placed(task);
 		}, prepare);
+		return Scene.Player;
 	}
 
 	// A level with one of the game's infected standing at the position, facing the given way.

@@ -3,7 +3,6 @@
 // The engine scenes (Loading, CityMap, the level) are built here as their plain objects; all else comes from Assets/.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -36,22 +35,10 @@ public static class Level
 		return mission;
 	}
 
-	// Runs the job with the log captured, prints the log, and fails if the game logged an exception.
+	// Runs the job with the log captured, and fails if the game logged an exception.
 	public static void NoExceptionLogged(Action job)
 	{
-		TextWriter previous = Console.Out;
-		StringWriter log = new StringWriter();
-		Console.SetOut(log);
-		try
-		{
-			job();
-		}
-		finally
-		{
-			Console.SetOut(previous);
-			Console.Write(log.ToString());
-		}
-		Assert.DoesNotContain("Exception: ", log.ToString());
+		Assert.DoesNotContain("Exception: ", ServicesTests.CaptureLog(job));
 	}
 
 	// Runs the level change that Loader started, then taps the loading screen away.

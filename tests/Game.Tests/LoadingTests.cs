@@ -1,7 +1,6 @@
 // Area D, loading: a level change through Loader and the Loading scene (job 2), the intro movie (job 3).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using Xunit;
 

@@ -42,7 +42,7 @@ public class MapTests
 		return Singleton.UI.MapWindow;
 	}
 
-	static MapNarrative BootToMap()
+	public static MapNarrative BootToMap()
 	{
 		GameHarness.Boot();
 		Singleton.Tutorial.Finish();

@@ -1,18 +1,11 @@
 // Area D, the player in a level reached through the map and Loader: controls and combat through the HUD's input
 // (job 8), consumables through the HUD's list and the weapon selector (job 9).
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
 public class PlayerTests
 {
-	static Player PlayLevel(Action prepare)
-	{
-		Level.Play("YellowArea", 1, m => Level.WaitTask(m, "1) Exit [Task]", WaitForAction.Type.CollectAmmo), prepare);
-		return Scene.Player;
-	}
-
 	static void Tap(GameObject button)
 	{
 		GameHarness.Tap(button.GetComponent<UIButton>());
@@ -25,7 +18,7 @@ public class PlayerTests
 		Level.NoExceptionLogged(() =>
 		{
 			// A sniper rifle bought in the store is equipped beside the start kit and is the one in hand.
-			Player player = PlayLevel(() =>
+			Player player = CombatTests.PlayLevel(() =>
 			{
 				Singleton.Settings.MeleeButton = true;
 				Singleton.Settings.Save();
@@ -101,7 +94,7 @@ public class PlayerTests
 	{
 		Level.NoExceptionLogged(() =>
 		{
-			Player player = PlayLevel(() =>
+			Player player = CombatTests.PlayLevel(() =>
 			{
 				Singleton.Settings.MiniZombieControls = true;
 				Singleton.Settings.Save();

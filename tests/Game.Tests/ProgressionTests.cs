@@ -14,22 +14,6 @@ public class ProgressionTests
 		return Singleton.UI.OpenedWindows.OfType<T>().Any();
 	}
 
-	// Builds the CityMap scene's MapScene object, as that scene would, and lets the map window start.
-	static MapWindow OpenMap()
-	{
-		MapScene mapScene = new GameObject("MapScene").AddComponent<MapScene>();
-		mapScene.MapWindowPrefab = Resources.Load("MapWindow") as GameObject;
-		Engine.RunFrames(2);
-		return Singleton.UI.MapWindow;
-	}
-
-	static MapWindow BootToMap()
-	{
-		GameHarness.Boot();
-		Singleton.Tutorial.Finish();
-		return OpenMap();
-	}
-
 	static string SavePath
 	{
 		get { return Path.Combine(Application.persistentDataPath, Const.SaveFileName); }
@@ -51,7 +35,7 @@ public class ProgressionTests
 		Assert.Equal(soft + levelUpSC, player.SoftCurrency);
 		Assert.Equal((int)LevelUpStates.UpgradeInProgress, player.LevelUpState);
 
-		OpenMap();
+		MapTests.OpenMap();
 		LevelUpPopup popup = Util.FindObjectOfType<LevelUpPopup>();
 		Assert.NotNull(popup);
 		Assert.Equal((int)LevelUpStates.None, player.LevelUpState);
@@ -125,7 +109,7 @@ public class ProgressionTests
 	[Fact]
 	public void GoalProgressReachesOnlyHeldGoalsAndOnlyOnceAtACompletedMission()
 	{
-		BootToMap();
+		MapTests.BootToMap();
 		PlayerData player = Singleton.PlayerData;
 		Goal.Type held = player.GetGoals()[0];
 		Assert.False(player.HasGoal(Goal.Type.KillBirds));
@@ -353,7 +337,7 @@ public class ProgressionTests
 	[Fact]
 	public void CheatsWindowChangesCurrencyLevelAndGoals()
 	{
-		BootToMap();
+		MapTests.BootToMap();
 		PlayerData player = Singleton.PlayerData;
 		int soft = player.SoftCurrency;
 		int hard = player.HardCurrency;

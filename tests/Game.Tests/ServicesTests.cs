@@ -12,6 +12,7 @@ public class ServicesTests
 		App.Instance.gameObject.SendMessage("OnApplicationPause", pause);
 	}
 
+	// Runs the action with the log captured; the log is printed as well.
 	public static string CaptureLog(Action action)
 	{
 		TextWriter previous = Console.Out;
@@ -24,6 +25,7 @@ public class ServicesTests
 		finally
 		{
 			Console.SetOut(previous);
+			Console.Write(log.ToString());
 		}
 		return log.ToString();
 	}

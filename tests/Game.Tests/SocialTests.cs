@@ -1,5 +1,4 @@
 // Area C, social: the Facebook first-login reward (job 27) and the rate-me prompt.
-using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -13,9 +12,7 @@ public class SocialTests
 		Singleton.Tutorial.Finish();
 		Singleton.PlayerData.XP = Singleton.PlayerData.GetLevelXP(3);
 		Singleton.PlayerData.LevelUpState = (int)LevelUpStates.None;
-		MapScene mapScene = new GameObject("MapScene").AddComponent<MapScene>();
-		mapScene.MapWindowPrefab = Resources.Load("MapWindow") as GameObject;
-		Engine.RunFrames(2);
+		MapTests.OpenMap();
 		return Singleton.UI.MapWindow.GetComponentInChildren<CommonGUI>();
 	}
 
