@@ -58,6 +58,7 @@ public class HumanInventory : MonoBehaviourAndLog {
     }
 
     public void SetCurrentWeapon(string itemName) {
+        SetCurrentSlot(SlotOfWeapon(itemName));
     }
 
     /// <summary>
