@@ -98,6 +98,12 @@ public static class Level
 		new GameObject("MapScene").AddComponent<MapScene>().MapWindowPrefab = Resources.Load("MapWindow") as GameObject;
 	}
 
+	// A further part of the level, loaded by name from the part before it, is built as its scene holds it.
+	public static void RegisterPart(string scene, Action<GameObject> route)
+	{
+		Engine.RegisterScene(scene, () => BuildLevelScene(route));
+	}
+
 	// A level scene: the AutoLoader (first, as it starts the scene before the level's other scripts), the main
 	// camera with its post effects, the ground, the Mission tree with its [Init] node holding the path and the Player, and the
 	// route ($Scene and the Hud are Loader's, made before the level loads).

@@ -76,6 +76,56 @@ public class MissionTests
 	}
 
 	[Fact]
+	public void NextPartOfTheLevelKeepsThePlayersHealthAndWeapon()
+	{
+		NoExceptionLogged(() =>
+		{
+			// An infected 8 m ahead faces the player; 2 m behind, the level's loader area loads its second part.
+			GameObject area = null;
+			Play("YellowArea", 1, m =>
+			{
+				Place("Zombie1", WaitTask(m, "1) Exit [Task]", WaitForAction.Type.CollectAmmo), new Vector3(0f, 0f, 8f), -Vector3.forward);
+				area = new GameObject("LoadPart2");
+				area.layer = 2;
+				area.transform.position = new Vector3(0f, 1f, -2f);
+				BoxCollider trigger = area.AddComponent<BoxCollider>();
+				trigger.isTrigger = true;
+				trigger.size = new Vector3(6f, 2f, 1f);
+				area.AddComponent<OnEnterLoadLevel>().levelToLoad = "GasStation2";
+			});
+			RegisterPart("GasStation2", m => WaitTask(m, "1) Exit [Task]", WaitForAction.Type.CollectAmmo));
+
+			// The player takes the bat through the weapon selector; once the infected strikes, the left stick walks the
+			// player back into the loader area.
+			Player player = Scene.Player;
+			HudController hud = Singleton.UI.Hud;
+			Tap(hud._switchButton.GetComponent<UIButton>());
+			Tap(hud._hudWeaponSelector.Slots.transform.Find("melee").GetComponent<UIButton>());
+			Assert.Same(player.Inventory.MeleeWeapon, player.Inventory.Weapon);
+			float health = player.Health;
+			Assert.True(GameHarness.RunUntil(() => player.Health < health, 300));
+			Assert.True(GameHarness.RunUntil(() =>
+			{
+				if (Singleton.Loader.LevelToLoad != null)
+					return true;
+				health = player.Health;
+				return !Walk(area.transform.position);
+			}, 20));
+			float left = Time.time;
+
+			// After Loader and the loading screen, the player of the second part has the health it left with (and what
+			// it has regained since) and holds the bat.
+			EndLoading();
+			Player next = Scene.Player;
+			Assert.Equal("GasStation2", Application.loadedLevelName);
+			Assert.NotSame(player, next);
+			Assert.InRange(next.Health, health, health + next.healthTotal * next.regenerationPerSecond * (Time.time - left));
+			Assert.Equal("BaseballBat1", next.Inventory.Weapon.name);
+			Assert.Equal(PlayerData.Slots.melee, next.Inventory.GetCurrentSlot());
+		});
+	}
+
+	[Fact]
 	public void CompletedMissionPaysItsRewardAndReturnsToTheMap()
 	{
 		NoExceptionLogged(() =>
