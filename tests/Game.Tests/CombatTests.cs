@@ -28,13 +28,6 @@ public class CombatTests
 		return zombie;
 	}
 
-	static void Buy(params string[] items)
-	{
-		Singleton.PlayerData.ChangeSoftCurrency(2000, null, "test");
-		foreach (string id in items)
-			((CommonShopItem)Singleton.ShopData.GetShopItem(id)).Purchase();
-	}
-
 	static void Tap(GameObject button)
 	{
 		GameHarness.Tap(button.GetComponent<UIButton>());
@@ -117,9 +110,7 @@ public class CombatTests
 	// The consumable next in the HUD's list leaves the player's hand; the projectile once it first lands.
 	static AbstractProjectile Throw()
 	{
-		UILoopedScrollList list = Singleton.UI.Hud._consumablesScrollList;
-		list.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS });
-		list.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
+		TapList(Singleton.UI.Hud._consumablesScrollList);
 		AbstractProjectile thrown = null;
 		Assert.True(GameHarness.RunUntil(() => (thrown = Util.FindObjectOfType<AbstractProjectile>()) && thrown.NumCollisions > 0, 120));
 		return thrown;

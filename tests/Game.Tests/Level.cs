@@ -245,6 +245,23 @@ public static class Level
 		Hold(Singleton.UI.Hud._rightStick, false);
 	}
 
+	// Items bought in the shop with soft currency given for them, before the level (a sniper rifle bought is the
+	// weapon in hand).
+	public static void Buy(params string[] items)
+	{
+		Singleton.PlayerData.ChangeSoftCurrency(2000, null, "test");
+		foreach (string id in items)
+			((CommonShopItem)Singleton.ShopData.GetShopItem(id)).Purchase();
+	}
+
+	// A tap on a HUD scroll list, as the GUI add-on hands on a finger's press and tap.
+	public static void TapList(UILoopedScrollList list)
+	{
+		list.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS });
+		list.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
+		Engine.RunFrames(1);
+	}
+
 	// One of the game's infected placed the given distance ahead of the player, where the camera looks, with its back
 	// turned.
 	public static Zombie PlaceAhead(string name, float distance)

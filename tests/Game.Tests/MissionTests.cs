@@ -25,13 +25,6 @@ public class MissionTests
 		return go;
 	}
 
-	// A sniper rifle bought before the level, so that it is the weapon in hand.
-	static void BuyRifle()
-	{
-		Singleton.PlayerData.ChangeSoftCurrency(1200, null, "test");
-		((CommonShopItem)Singleton.ShopData.GetShopItem("SniperRifle1")).Purchase();
-	}
-
 	[Fact]
 	public void RouteFollowsTheMissionTypeAndLastTaskCompletesTheMission()
 	{
@@ -130,7 +123,7 @@ public class MissionTests
 	{
 		NoExceptionLogged(() =>
 		{
-			Mission mission = Play("YellowArea", 1, m => WaitTask(m, "1) Exit [Task]", WaitForAction.Type.CollectAmmo), BuyRifle);
+			Mission mission = Play("YellowArea", 1, m => WaitTask(m, "1) Exit [Task]", WaitForAction.Type.CollectAmmo), () => Buy("SniperRifle1"));
 			int xp = Singleton.PlayerData.XP, soft = Singleton.PlayerData.SoftCurrency;
 			GameData.RewardInfo rates = Singleton.GameData.RewardUsual;
 			// Two kills through the rifle's scope, one of them a headshot.
@@ -197,7 +190,7 @@ public class MissionTests
 			WaitTask(m, "1) Wave 1 [Task]", WaitForAction.Type.CollectAmmo);
 			Node(m, "2) Stats [Action]").AddComponent<ShowPopup>();
 			WaitTask(m, "3) Wave 2 [Task]", WaitForAction.Type.ChangeWeapon);
-		}, BuyRifle);
+		}, () => Buy("SniperRifle1"));
 		int xp = Singleton.PlayerData.XP, soft = Singleton.PlayerData.SoftCurrency, hard = Singleton.PlayerData.HardCurrency;
 		GameData.RewardInfo rates = Singleton.GameData.RewardSurvivalGates;
 		int experience = 2 * rates.XPPerZombie + rates.XPPerHeadshot, softCurrency = rates.SCPerHeadshot;
@@ -283,7 +276,7 @@ public class MissionTests
 			m.AddComponent<ComboCounter>();
 			Node(m, "BonusBox_");
 			arena = Node(WaitTask(m, "1) Waves [Task]", WaitForAction.Type.CollectAmmo), "Arena").AddComponent<ArenaWaves>();
-		}, BuyRifle);
+		}, () => Buy("SniperRifle1"));
 		// The waves started with the player in the level, on the goals the briefing issued.
 		Assert.NotNull(Scene.Player);
 		Dictionary<string, PlayerData.ArenaGoalInfo> goals = Singleton.PlayerData.ArenaGoals;

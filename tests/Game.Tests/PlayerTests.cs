@@ -22,8 +22,7 @@ public class PlayerTests
 			{
 				Singleton.Settings.MeleeButton = true;
 				Singleton.Settings.Save();
-				Singleton.PlayerData.ChangeSoftCurrency(1200, null, "test");
-				((CommonShopItem)Singleton.ShopData.GetShopItem("SniperRifle1")).Purchase();
+				Level.Buy("SniperRifle1");
 			});
 			HudController hud = Singleton.UI.Hud;
 			Weapon[] slots = player.Inventory.WeaponsBySlot;
@@ -82,13 +81,6 @@ public class PlayerTests
 		});
 	}
 
-	static void TapList(UILoopedScrollList list)
-	{
-		list.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS });
-		list.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
-		Engine.RunFrames(1);
-	}
-
 	[Fact]
 	public void HudConsumablesHealThrowAndRefillTheWeapons()
 	{
@@ -98,9 +90,7 @@ public class PlayerTests
 			{
 				Singleton.Settings.MiniZombieControls = true;
 				Singleton.Settings.Save();
-				Singleton.PlayerData.ChangeSoftCurrency(1000, null, "test");
-				foreach (string id in new[] { "MedkitLarge", "MedkitLarge", "GrenadeExplosive", "AmmoRefill" })
-					((CommonShopItem)Singleton.ShopData.GetShopItem(id)).Purchase();
+				Level.Buy("MedkitLarge", "MedkitLarge", "GrenadeExplosive", "AmmoRefill");
 			});
 			HudController hud = Singleton.UI.Hud;
 			UILoopedScrollList list = hud._consumablesScrollList;
@@ -113,8 +103,8 @@ public class PlayerTests
 			Assert.Equal(1, hud._centerGroup.transform.childCount - 1);
 			float hurt = player.Health;
 			Medkit medkit = (Medkit)list.GetCurrentItem().GetComponent<HudConsumable>().Consumable;
-			TapList(list);
-			TapList(list);
+			Level.TapList(list);
+			Level.TapList(list);
 			Assert.Equal(1, Singleton.PlayerData.GetConsumableCount("MedkitLarge"));
 			Engine.RunSeconds(1.2f);
 			Assert.InRange(player.Health, hurt + medkit.HealthToHeal, hurt + medkit.HealthToHeal * 1.05f);
@@ -124,7 +114,7 @@ public class PlayerTests
 			// The next item, the grenade, leaves the player's hand and the list.
 			Tap(hud.ConsumablesNextButton.gameObject);
 			Engine.RunSeconds(0.5f);
-			TapList(list);
+			Level.TapList(list);
 			Engine.RunSeconds(0.5f);
 			AbstractProjectile grenade = Util.FindObjectOfType<AbstractProjectile>();
 			Assert.True(grenade.rigidbody.velocity.magnitude > 10f);
