@@ -89,14 +89,7 @@ namespace UnityEngine
 		}
 
 		// Enabled, on an active object of the scene.
-		internal bool IsLive
-		{
-			get
-			{
-				GameObject go = m_gameObject;
-				return m_Enabled && !m_destroyed && (object)go != null && go.m_inScene && !go.m_destroyed && go.activeInHierarchy;
-			}
-		}
+		internal bool IsLive { get { return m_Enabled && InActiveScene; } }
 
 		internal virtual Bounds LocalBounds()
 		{

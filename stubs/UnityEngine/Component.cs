@@ -32,6 +32,16 @@ namespace UnityEngine
 		}
 
 		public GameObject gameObject { get { return m_gameObject; } }
+
+		// Not destroyed, on an active object of the scene: what Physics queries and moves.
+		internal bool InActiveScene
+		{
+			get
+			{
+				GameObject go = m_gameObject;
+				return !m_destroyed && (object)go != null && go.m_inScene && !go.m_destroyed && go.activeInHierarchy;
+			}
+		}
 		public Transform transform { get { return (object)m_gameObject != null ? m_gameObject.m_transform : null; } }
 		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }

@@ -72,8 +72,7 @@ namespace UnityEngine
 
 		internal void Advance(float dt)
 		{
-			GameObject go = gameObject;
-			if (!m_enabled || m_destroyed || (object)go == null || !go.m_inScene || go.m_destroyed || !go.activeInHierarchy || dt <= 0f)
+			if (!m_enabled || !InActiveScene || dt <= 0f)
 				return;
 			Vector3 to = m_Destination - transform.position;
 			float left = to.magnitude;

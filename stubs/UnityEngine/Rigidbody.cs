@@ -55,14 +55,7 @@ namespace UnityEngine
 		}
 
 		// Not kinematic, awake, on an active object of the scene.
-		internal bool IsSimulated
-		{
-			get
-			{
-				GameObject go = gameObject;
-				return !m_IsKinematic && !m_Sleeping && !m_destroyed && (object)go != null && go.m_inScene && !go.m_destroyed && go.activeInHierarchy;
-			}
-		}
+		internal bool IsSimulated { get { return !m_IsKinematic && !m_Sleeping && InActiveScene; } }
 
 		// One fixed step of flight; returns the displacement.
 		internal Vector3 Advance(float dt)
