@@ -132,6 +132,7 @@ public class CombatTests
 			Assert.True(GameHarness.RunUntil(() => !grenade.Active, 60));
 			Assert.True(GameHarness.RunUntil(() => near.IsDying(), 30));
 			Assert.Equal(far.healthTotal, far.Health);
+			Assert.False(grenade);
 		});
 	}
 
@@ -150,6 +151,15 @@ public class CombatTests
 			Assert.True(GameHarness.RunUntil(() => Vector3.Distance(near.transform.position, beacon.transform.position) < 2f, 150));
 			Assert.Same(beacon.gameObject, near.AttackingWhom());
 			Assert.Null(far.AttackingWhom());
+
+			// After its fuse it bursts, hurting the first, and is gone: an infected placed 8 m on from it later is not drawn.
+			Vector3 spot = beacon.transform.position;
+			Assert.True(GameHarness.RunUntil(() => !beacon.Active, 150));
+			Zombie late = Place("Zombie1", Scene.Mission.gameObject, spot + on * 8f, on).GetComponent<Zombie>();
+			Engine.RunFrames(30);
+			Assert.True(near.Health < near.healthTotal);
+			Assert.False(beacon);
+			Assert.Null(late.AttackingWhom());
 		});
 	}
 
