@@ -5,8 +5,8 @@ namespace UnityEngine
 {
 	public sealed class AnimationClip : Object
 	{
-		// Clips are not here: a clip name asked of any Animation gives one shared clip of that name.
-		private static readonly Dictionary<string, AnimationClip> s_Named = new Dictionary<string, AnimationClip>();
+		// Clips are not here: a clip name asked of any Animation gives one shared clip of that name, until Engine.Reset (a new launch).
+		internal static readonly Dictionary<string, AnimationClip> s_Named = new Dictionary<string, AnimationClip>();
 
 		// A clip .asset file (JSON) gives these two.
 		[SerializeField] internal List<AnimationEvent> m_Events = new List<AnimationEvent>();

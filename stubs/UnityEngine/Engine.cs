@@ -566,6 +566,7 @@ namespace UnityEngine
 			s_frameIndex = 0;
 			s_fixedPending = 0f;
 			Physics.Reset();
+			AnimationClip.s_Named.Clear();
 			QuitRequested = false;
 			Time.Reset();
 			Input.Reset();
