@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's Animation (engine not available here): states keep their play values and times;
-// nothing is posed. Clips are not here, so any clip name gives a state (of a shared clip of that name, length 1 s).
+// the pose is the one the object held when it started playing. Clips are not here, so any clip name gives a state
+// (of a shared clip of that name, length 1 s).
 using System.Collections;
 using System.Collections.Generic;
 
@@ -16,6 +17,9 @@ namespace UnityEngine
 		private Dictionary<string, AnimationState> m_States = new Dictionary<string, AnimationState>();
 		private List<AnimationState> m_Order = new List<AnimationState>();
 		private List<string> m_Queue = new List<string>();
+		// The local poses of the transforms under the object when it started playing, which each tick puts back
+		// as sampling clips would (there are no clips here).
+		private List<(Transform bone, Vector3 position, Quaternion rotation, Vector3 scale)> m_Pose;
 
 		public WrapMode wrapMode
 		{
@@ -122,9 +126,6 @@ namespace UnityEngine
 			if (state == null)
 				return;
 			state.weight = targetWeight;
-			// Fading a state out leaves it playing at weight 0; only Stop and Play stop it.
-			if (targetWeight <= 0f)
-				return;
 			if (!state.enabled)
 				state.Start();
 			s_Ticking.Add(this);
@@ -238,7 +239,27 @@ namespace UnityEngine
 				}
 				if (!busy)
 					s_Ticking.Remove(anim);
+				else if (anim.isPlaying)
+					anim.Pose();
 			}
+		}
+
+		private void Pose()
+		{
+			if (m_Pose == null)
+			{
+				m_Pose = new List<(Transform, Vector3, Quaternion, Vector3)>();
+				foreach (Transform t in GetComponentsInChildren<Transform>(true))
+					if (t != transform)
+						m_Pose.Add((t, t.localPosition, t.localRotation, t.localScale));
+			}
+			foreach (var b in m_Pose)
+				if (b.bone)
+				{
+					b.bone.localPosition = b.position;
+					b.bone.localRotation = b.rotation;
+					b.bone.localScale = b.scale;
+				}
 		}
 
 		private void FireEvents(AnimationState state)

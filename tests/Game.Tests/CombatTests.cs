@@ -87,22 +87,34 @@ public class CombatTests
 	{
 		NoExceptionLogged(() =>
 		{
-			// An infected 6 m ahead; the melee button is on and the bat in hand.
-			Zombie zombie = PlayWith(new Vector3(0f, 0f, 6f), -Vector3.forward, () =>
+			// An infected 8 m behind the player, who has the melee button on, runs at it and strikes it; hurt, the player
+			// aims with the right stick a moment.
+			Zombie zombie = PlayWith(new Vector3(0f, 0f, -8f), Vector3.forward, () =>
 			{
 				Singleton.Settings.MeleeButton = true;
 				Singleton.Settings.Save();
-				Singleton.PlayerData.RecentlyEquipped = PlayerData.Slots.melee;
 			});
-			MeleeWeapon bat = Scene.Player.Inventory.MeleeWeapon;
-			Assert.Same(bat, Scene.Player.Inventory.Weapon);
+			Player player = Scene.Player;
+			HudController hud = Singleton.UI.Hud;
+			float health = player.Health;
+			Assert.True(GameHarness.RunUntil(() => player.Health < health, 300));
+			Hold(hud._rightStick);
+			Assert.True(GameHarness.RunUntil(() => hud.IsAimMode(), 60));
+			Hold(hud._rightStick, false);
 
-			// The left stick walks the player at it; within reach, the bat swings and strikes it once.
-			Func<float> distance = () => Vector3.Distance(zombie.transform.position, Scene.Player.transform.position);
+			// Another infected 6 m ahead walks up; the weapon selector switches to the bat, and the left stick walks the
+			// player at it; within reach, the bat swings and strikes it once, while it is still a step ahead.
+			Vector3 ahead = player.transform.forward;
+			zombie = Place("Zombie1", Scene.Mission.gameObject, player.transform.position + ahead * 6f, -ahead).GetComponent<Zombie>();
+			Tap(hud._switchButton);
+			Tap(hud._hudWeaponSelector.Slots.transform.Find("melee").gameObject);
+			MeleeWeapon bat = player.Inventory.MeleeWeapon;
+			Assert.Same(bat, player.Inventory.Weapon);
+			Func<float> distance = () => Vector3.Distance(zombie.transform.position, player.transform.position);
 			Assert.True(GameHarness.RunUntil(() => Walk(zombie.transform.position) && distance() < 2.6f, 120));
-			Tap(Singleton.UI.Hud._meleeButton);
+			Tap(hud._meleeButton);
 			Assert.True(bat.IsPerformingAttack);
-			Assert.True(GameHarness.RunUntil(() => Walk(zombie.transform.position) && zombie.Health < zombie.healthTotal, 20));
+			Assert.True(GameHarness.RunUntil(() => Walk(zombie.transform.position) && (zombie.Health < zombie.healthTotal || distance() < 1.5f), 20));
 			Assert.Equal(zombie.healthTotal - bat.Damage, zombie.Health);
 		});
 	}

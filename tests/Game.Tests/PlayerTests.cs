@@ -41,16 +41,9 @@ public class PlayerTests
 			Assert.Equal(clip - 1, rifle.GetAmmoInClip());
 			Assert.Equal(clip - 1 + " / " + backpack, hud.AmmoLabel.Text);
 
-			// Out of zoom, a tap on the weapon icon reloads once the shot is over: the clip is filled from the backpack.
+			// Out of zoom, the weapon selector switches to the handgun, which has no scope, and back to the rifle.
 			Tap(hud._zoomModeButton);
 			Assert.False(hud.IsZoomMode() || hud.IsScopeShowing());
-			Tap(hud._hudWeapon.gameObject);
-			Assert.True(GameHarness.RunUntil(() => player.IsReloading, 120));
-			Assert.True(GameHarness.RunUntil(() => !player.IsReloading, 300));
-			Assert.Equal(clip, rifle.GetAmmoInClip());
-			Assert.Equal(backpack - 1, rifle.GetAmmoInBackpack());
-
-			// The weapon selector switches to the handgun, which has no scope.
 			Tap(hud._switchButton);
 			Assert.True(hud._hudWeaponSelector.IsShowing());
 			Tap(hud._hudWeaponSelector.Slots.transform.Find("handgun").gameObject);
@@ -58,6 +51,17 @@ public class PlayerTests
 			Assert.Equal(PlayerData.Slots.handgun, Singleton.PlayerData.RecentlyEquipped);
 			Assert.True(player.Inventory.Weapon.gameObject.activeSelf && !rifle.gameObject.activeSelf);
 			Assert.False(hud._zoomModeButton.activeSelf);
+			Tap(hud._switchButton);
+			Tap(hud._hudWeaponSelector.Slots.transform.Find("sniper").gameObject);
+			Assert.Same(rifle, player.Inventory.Weapon);
+
+			// With the weapon lowered, a tap on the weapon icon reloads once the shot is over: the clip is filled from
+			// the backpack.
+			Tap(hud._hudWeapon.gameObject);
+			Assert.True(GameHarness.RunUntil(() => player.IsReloading, 120));
+			Assert.True(GameHarness.RunUntil(() => !player.IsReloading, 300));
+			Assert.Equal(clip, rifle.GetAmmoInClip());
+			Assert.Equal(backpack - 1, rifle.GetAmmoInBackpack());
 
 			// With the melee button set on, the bat swings at its tap.
 			Tap(hud._switchButton);
