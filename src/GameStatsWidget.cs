@@ -89,6 +89,8 @@ public class GameStatsWidget : MonoBehaviour
 			text3.transform.parent = group;
 			text3.transform.localPosition = StatBonus.transform.localPosition;
 		}
+		// Clones of the hidden templates come up with their row, before their animations are added.
+		group.gameObject.SetActiveRecursively(true);
 		
 		text1.Text = str;
 		text2.Text = val;

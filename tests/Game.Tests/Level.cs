@@ -107,7 +107,7 @@ public static class Level
 	// A level scene: the AutoLoader (first, as it starts the scene before the level's other scripts), the main
 	// camera with its post effects, the ground, the Mission tree with its [Init] node holding the path and the Player, and the
 	// route ($Scene and the Hud are Loader's, made before the level loads).
-	static Mission BuildLevelScene(Action<GameObject> route)
+	public static Mission BuildLevelScene(Action<GameObject> route)
 	{
 		new GameObject("AutoLoader").AddComponent<AutoLoader>();
 		GameObject camera = new GameObject("Main Camera");

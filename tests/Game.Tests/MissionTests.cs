@@ -93,7 +93,7 @@ public class MissionTests
 			Player player = Scene.Player;
 			HudController hud = Singleton.UI.Hud;
 			Tap(hud._switchButton.GetComponent<UIButton>());
-			Tap(hud._hudWeaponSelector.Slots.transform.Find("melee").GetComponent<UIButton>());
+			Tap(hud._hudWeaponSelector.Slots.transform.Find("Melee").GetComponent<UIButton>());
 			Assert.Same(player.Inventory.MeleeWeapon, player.Inventory.Weapon);
 			float health = player.Health;
 			Assert.True(GameHarness.RunUntil(() => player.Health < health, 300));
@@ -140,6 +140,10 @@ public class MissionTests
 			MissionCompletePopup popup = Util.FindObjectOfType<MissionCompletePopup>();
 			Assert.EndsWith(experience.ToString(), popup.RewardXP.Text);
 			Assert.EndsWith(softCurrency.ToString(), popup.RewardCash.Text);
+			// Four seconds on, the statistics rows are up, the headshots row counted up to the mission's one.
+			Engine.RunFrames(120);
+			Transform headshots = popup.GameStat.LastAddedStatGroup.parent.Find("Stat2");
+			Assert.Equal(new[] { "Headshots", "1" }, Array.ConvertAll(headshots.GetComponentsInChildren<SpriteText>(), t => t.Text));
 
 			// OK takes the player through Loader and the loading screen back to the city map.
 			Tap(popup.OkButton);

@@ -53,7 +53,7 @@ public class PlayerTests
 			// The weapon selector switches to the handgun, which has no scope.
 			Tap(hud._switchButton);
 			Assert.True(hud._hudWeaponSelector.IsShowing());
-			Tap(hud._hudWeaponSelector.Slots.transform.Find("handgun").gameObject);
+			Tap(hud._hudWeaponSelector.Slots.transform.Find("Handgun").gameObject);
 			Assert.Same(slots[(int)PlayerData.Slots.handgun], player.Inventory.Weapon);
 			Assert.Equal(PlayerData.Slots.handgun, Singleton.PlayerData.RecentlyEquipped);
 			Assert.True(player.Inventory.Weapon.gameObject.activeSelf && !rifle.gameObject.activeSelf);
@@ -61,7 +61,7 @@ public class PlayerTests
 
 			// With the melee button set on, the bat swings at its tap.
 			Tap(hud._switchButton);
-			Tap(hud._hudWeaponSelector.Slots.transform.Find("melee").gameObject);
+			Tap(hud._hudWeaponSelector.Slots.transform.Find("Melee").gameObject);
 			MeleeWeapon bat = player.Inventory.MeleeWeapon;
 			Assert.Same(bat, player.Inventory.Weapon);
 			Assert.True(hud._meleeButton.activeSelf);
