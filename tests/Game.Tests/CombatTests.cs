@@ -28,12 +28,6 @@ public class CombatTests
 		return zombie;
 	}
 
-	static void Tap(GameObject button)
-	{
-		GameHarness.Tap(button.GetComponent<UIButton>());
-		Engine.RunFrames(1);
-	}
-
 	[Fact]
 	public void AimedFireLocksOnTheZombieAheadAndKillsIt()
 	{
@@ -107,7 +101,7 @@ public class CombatTests
 			Vector3 ahead = player.transform.forward;
 			zombie = Place("Zombie1", Scene.Mission.gameObject, player.transform.position + ahead * 6f, -ahead).GetComponent<Zombie>();
 			Tap(hud._switchButton);
-			Tap(hud._hudWeaponSelector.Slots.transform.Find("melee").gameObject);
+			Tap(hud._hudWeaponSelector.Slots.transform.Find("Melee").gameObject);
 			MeleeWeapon bat = player.Inventory.MeleeWeapon;
 			Assert.Same(bat, player.Inventory.Weapon);
 			Func<float> distance = () => Vector3.Distance(zombie.transform.position, player.transform.position);

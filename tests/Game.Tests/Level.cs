@@ -254,6 +254,13 @@ public static class Level
 			((CommonShopItem)Singleton.ShopData.GetShopItem(id)).Purchase();
 	}
 
+	// A tap on a HUD button, and the frame it takes.
+	public static void Tap(GameObject button)
+	{
+		GameHarness.Tap(button.GetComponent<UIButton>());
+		Engine.RunFrames(1);
+	}
+
 	// A tap on a HUD scroll list, as the GUI add-on hands on a finger's press and tap.
 	public static void TapList(UILoopedScrollList list)
 	{

@@ -52,7 +52,7 @@ public class PlayerTests
 			Assert.True(player.Inventory.Weapon.gameObject.activeSelf && !rifle.gameObject.activeSelf);
 			Assert.False(hud._zoomModeButton.activeSelf);
 			Tap(hud._switchButton);
-			Tap(hud._hudWeaponSelector.Slots.transform.Find("sniper").gameObject);
+			Tap(hud._hudWeaponSelector.Slots.transform.Find("Sniper").gameObject);
 			Assert.Same(rifle, player.Inventory.Weapon);
 
 			// With the weapon lowered, a tap on the weapon icon reloads once the shot is over: the clip is filled from

@@ -10,12 +10,6 @@ using static Level;
 
 public class TutorialTests
 {
-	static void Tap(GameObject button)
-	{
-		GameHarness.Tap(button.GetComponent<UIButton>());
-		Engine.RunFrames(1);
-	}
-
 	[Fact]
 	public void FirstLaunchPlaysTheTutorialLevelThroughItsStepsToItsEnd()
 	{
