@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Keeps a danger arrow on the HUD for each attacking zombie off screen within MinDistanceToDanger
-/// of the player.
+/// of the player, and FastAimMode on while a living attacking zombie is within MinDistanceToFastAim
+/// of the player and MinAbsAngleToFastAim degrees of the view's forward.
 /// </summary>
 public class HudArrowsController : MonoBehaviour
 {
@@ -35,8 +36,10 @@ public class HudArrowsController : MonoBehaviour
 			_arrows.Remove(zombie);
 		}
 
+		bool fastAim = false;
 		foreach (var zombie in Scene.AttackingZombies)
 		{
+			fastAim |= IsFastAimTarget(zombie);
 			if (!IsDanger(zombie))
 				continue;
 			GameObject arrow;
@@ -50,6 +53,16 @@ public class HudArrowsController : MonoBehaviour
 			arrow.transform.rotation = Quaternion.FromToRotation(Util.XyzToXz0(Scene.MainCamera.transform.forward),
 				Util.XyzToXz0(zombie.transform.position - _player.transform.position));
 		}
+		_hud.FastAimMode = fastAim && !_player.IsDying();
+	}
+
+	bool IsFastAimTarget(Zombie zombie)
+	{
+		if (!zombie || zombie.IsDying())
+			return false;
+		Vector3 toZombie = Util.XyzToXz0(zombie.transform.position - _player.transform.position);
+		return toZombie.magnitude <= _hud.MinDistanceToFastAim
+			&& Vector3.Angle(Util.XyzToXz0(Scene.MainCamera.transform.forward), toZombie) <= _hud.MinAbsAngleToFastAim;
 	}
 
 	bool IsDanger(Zombie zombie)

@@ -78,4 +78,58 @@ public class TutorialTests
 			Assert.Equal("CityMap", Singleton.Loader.LevelToLoad.sceneName);
 		});
 	}
+
+	[Fact]
+	public void SecondTutorialLevelAimsAtOnceAtAnInfectedAheadThenTeachesTheBeacon()
+	{
+		NoExceptionLogged(() =>
+		{
+			// The tutorial's second story mission, started from the map's choice; its horde task comes after the
+			// player takes the bat.
+			Play("RedLab", 1, m =>
+			{
+				WaitTask(m, "1) Bat [Task]", WaitForAction.Type.ChangeWeapon).GetComponentInChildren<WaitForAction>().argument = "melee";
+				WaitTask(m, "2) Horde BeaconTutorial [Task]", WaitForAction.Type.UsePowerUp);
+			}, () => Singleton.PlayerData.TutorialState = 2);
+			HudController hud = Singleton.UI.Hud;
+			Player player = Scene.Player;
+			Assert.NotNull(Singleton.Tutorial.GetComponent<HowToMove2Tutorial>());
+
+			// A walk ends the move step; with no infected near, fast aim is off, and an attacking infected 4 m behind the
+			// player does not turn it on.
+			Vector3 ahead = Vector3.Scale(Scene.MainCamera.transform.forward, new Vector3(1f, 0f, 1f)).normalized;
+			Assert.True(GameHarness.RunUntil(() => Walk(player.transform.position + ahead) && Singleton.Tutorial.GetComponent<HowToAim2Tutorial>() != null, 300));
+			Hold(hud._leftStick, false);
+			Engine.RunFrames(2);
+			Assert.False(hud.FastAimMode);
+			ahead = Vector3.Scale(Scene.MainCamera.transform.forward, new Vector3(1f, 0f, 1f)).normalized;
+			Zombie behind = Place("Zombie1", Scene.Mission.gameObject, player.transform.position - ahead * 4f, ahead).GetComponent<Zombie>();
+			Assert.True(GameHarness.RunUntil(() => behind.IsAttacking(), 60));
+			Assert.False(GameHarness.RunUntil(() => hud.FastAimMode, 10));
+
+			// One 5 m ahead turns it on: the aim tip shows, and a press on the right stick aims at once.
+			Zombie zombie = Place("Zombie1", Scene.Mission.gameObject, player.transform.position + ahead * 5f, -ahead).GetComponent<Zombie>();
+			Assert.True(GameHarness.RunUntil(() => hud.FastAimMode, 60));
+			Assert.True(hud.AimTipEnabled);
+			Hold(hud._rightStick);
+			Engine.RunFrames(1);
+			Assert.True(hud.IsAimMode());
+
+			// Once it falls, fast aim goes off and the beacon step waits for the horde task, which the bat brings.
+			Assert.True(GameHarness.RunUntil(() => Steer(zombie.Center()) >= 0f && zombie.IsDying(), 600));
+			Hold(hud._rightStick, false);
+			Assert.True(GameHarness.RunUntil(() => !hud.FastAimMode, 30));
+			Engine.RunFrames(1);
+			BeaconTutorial beacon = Singleton.Tutorial.GetComponent<BeaconTutorial>();
+			Assert.NotNull(beacon);
+			Tap(hud._switchButton);
+			Tap(hud._hudWeaponSelector.Slots.transform.Find("Melee").gameObject);
+			Assert.True(GameHarness.RunUntil(() => Scene.Mission.GetCurrentTask().name.Contains("BeaconTutorial"), 30));
+
+			// The beacon thrown from the HUD's consumable list ends that step.
+			Engine.RunFrames(2);
+			TapList(hud._consumablesScrollList);
+			Assert.True(GameHarness.RunUntil(() => !beacon, 120));
+		});
+	}
 }
