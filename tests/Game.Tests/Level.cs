@@ -215,7 +215,7 @@ public static class Level
 	{
 		Transform view = Scene.MainCamera.transform;
 		Vector3 to = point - Scene.Player.transform.position;
-		Vector3 ahead = Vector3.Scale(view.forward, new Vector3(1f, 0f, 1f)).normalized;
+		Vector3 ahead = Ahead();
 		StickScript stick = Singleton.UI.Hud._leftStick;
 		Hold(stick);
 		Vector2 push = new Vector2(Vector3.Dot(to, view.right), Vector3.Dot(to, ahead)).normalized * stick.Radius;
@@ -269,11 +269,17 @@ public static class Level
 		Engine.RunFrames(1);
 	}
 
+	// The way the camera looks, flat on the ground.
+	public static Vector3 Ahead()
+	{
+		return Vector3.Scale(Scene.MainCamera.transform.forward, new Vector3(1f, 0f, 1f)).normalized;
+	}
+
 	// One of the game's infected placed the given distance ahead of the player, where the camera looks, with its back
 	// turned.
 	public static Zombie PlaceAhead(string name, float distance)
 	{
-		Vector3 ahead = Vector3.Scale(Scene.MainCamera.transform.forward, new Vector3(1f, 0f, 1f)).normalized;
+		Vector3 ahead = Ahead();
 		return Place(name, Scene.Mission.gameObject, Scene.Player.transform.position + ahead * distance, ahead).GetComponent<Zombie>();
 	}
 

@@ -97,12 +97,11 @@ public class TutorialTests
 
 			// A walk ends the move step; with no infected near, fast aim is off, and an attacking infected 4 m behind the
 			// player does not turn it on.
-			Vector3 ahead = Vector3.Scale(Scene.MainCamera.transform.forward, new Vector3(1f, 0f, 1f)).normalized;
-			Assert.True(GameHarness.RunUntil(() => Walk(player.transform.position + ahead) && Singleton.Tutorial.GetComponent<HowToAim2Tutorial>() != null, 300));
+			Assert.True(GameHarness.RunUntil(() => Walk(player.transform.position + Ahead()) && Singleton.Tutorial.GetComponent<HowToAim2Tutorial>() != null, 300));
 			Hold(hud._leftStick, false);
 			Engine.RunFrames(2);
 			Assert.False(hud.FastAimMode);
-			ahead = Vector3.Scale(Scene.MainCamera.transform.forward, new Vector3(1f, 0f, 1f)).normalized;
+			Vector3 ahead = Ahead();
 			Zombie behind = Place("Zombie1", Scene.Mission.gameObject, player.transform.position - ahead * 4f, ahead).GetComponent<Zombie>();
 			Assert.True(GameHarness.RunUntil(() => behind.IsAttacking(), 60));
 			Assert.False(GameHarness.RunUntil(() => hud.FastAimMode, 10));
