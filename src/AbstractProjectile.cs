@@ -254,7 +254,7 @@ public  class AbstractProjectile : MonoBehaviourAndLog {
         // 2.1. If still active in this frame and the velocity has reversed, construct a raycast opposite
         //  to the current projectile velocity. Find all objects-to-hit in this raycast.
         // 2.2. If objects were found, apply damage, call OnCollision with Velocity type.
-        if (Active && numCollisions > _numCollisions && Vector3.Dot(_rigidbody.velocity, _prevVel) < 0)
+        if (Active && numCollisions == _numCollisions && Vector3.Dot(_rigidbody.velocity, _prevVel) < 0)
         {
             var ray = new Ray(transform.position, -_rigidbody.velocity.normalized);
             var dis = _rigidbody.velocity.magnitude * Time.fixedDeltaTime * 2;
