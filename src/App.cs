@@ -184,13 +184,13 @@ public class App : MonoBehaviour
     }
 
     /// <summary>
-    /// Unity calls this with a bool that is ignored here; the state is toggled instead, so a pause
-    /// and resume are assumed to always alternate, and one missed or doubled call inverts every
-    /// later suspend and restore.
+    /// Unity calls this with a bool that gives the new pause state; a call that repeats the
+    /// current state is ignored, so suspend and restore run once per real change.
     /// </summary>
-    void OnApplicationPause()
+    void OnApplicationPause(bool pause)
     {
-        _suspended = !_suspended;
+        if (pause == _suspended) return;
+        _suspended = pause;
         if (_suspended)
         {
             GameAnalytics.LogGameStop(PlayerData.Session.Level, Time.time - _gameStartTime, PlayerData.Session.MissionsCompleted);
