@@ -272,14 +272,14 @@ public class ArenaWaves : SpawnScenario
 			AddSpawnSequence(wave.CommonAmount, Scene.Spawner.CommonOrUncommonZombie(0f, wave.CommonTier > 1 ? 100f : 0f, 0f), delay: wave.Delay, interval: tempo);
 			
 			var uncommons = Util.MakeChoice(wave.Uncommon);
-			// The index is shared by the spawn lambda and advances on each spawn. It is reset
-			// before the specials so each list is read from its start.
+			// The index is shared by the spawn lambda and advances on each spawn. The specials
+			// use their own index so each list is read from its start.
 			int index = 0;
 			AddSpawnSequence(uncommons.Count, () => Scene.Spawner.UncommonZombie((Spawner.UncommonType) System.Enum.Parse(typeof(Spawner.UncommonType), uncommons[index++], true), wave.UncommonTier > 1 ? 100 : 0).Invoke(), delay: wave.Delay, interval: tempo);
 			
 			var specials = Util.MakeChoice(wave.Special);
-			index = 0;
-			AddSpawnSequence(specials.Count, () => Scene.Spawner.SpecialZombie((Spawner.SpecialType) System.Enum.Parse(typeof(Spawner.SpecialType), specials[index++], true), wave.SpecialTier > 1 ? 100 : 0).Invoke(), delay: wave.Delay, interval: tempo);
+			int specialIndex = 0;
+			AddSpawnSequence(specials.Count, () => Scene.Spawner.SpecialZombie((Spawner.SpecialType) System.Enum.Parse(typeof(Spawner.SpecialType), specials[specialIndex++], true), wave.SpecialTier > 1 ? 100 : 0).Invoke(), delay: wave.Delay, interval: tempo);
 		}
 		
 		GameAnalytics.LogAMFinishedWave(Singleton.PlayerData.Level, currentWave, scoreTotal, revives, mercWasHired ? 1 : 0);
