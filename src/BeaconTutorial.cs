@@ -25,8 +25,8 @@ public class BeaconTutorial: TutorialScript
 			state = State.Slow;
 			
 			// Min and max are the same value, so each angle is held fixed.
-			Scene.Camera.SetAngleXLock(true, Scene.Camera.transform.rotation.x, Scene.Camera.transform.rotation.x);
-            Scene.Camera.SetAngleYLock(true, Scene.Camera.transform.rotation.y - 95, Scene.Camera.transform.rotation.y - 95);
+			Scene.Camera.SetAngleXLock(true, Scene.Camera.transform.eulerAngles.x, Scene.Camera.transform.eulerAngles.x);
+            Scene.Camera.SetAngleYLock(true, Scene.Camera.transform.eulerAngles.y - 95, Scene.Camera.transform.eulerAngles.y - 95);
 			
 			Singleton.UI.Hud.MoveButtonBlocked = true;
 			Singleton.UI.Hud.SwitchButtonBlocked = true;
