@@ -22,6 +22,7 @@ public class BloodSplashAttenuation : MonoBehaviour
     /// once the last overlapping splash is gone.
     /// </summary>
     private static Dictionary<GameObject, int> _globallyAffectedObjects = null;
+    private static Dictionary<GameObject, int> _originalLayers = new Dictionary<GameObject, int>();
     private List<GameObject> _locallyAffectedObjects;
 
     static int _numActiveSplashes = 0;
@@ -78,7 +79,9 @@ public class BloodSplashAttenuation : MonoBehaviour
                     if (numAffections == 0)
                     {
                         _globallyAffectedObjects.Remove(gameObject);
-                        SetLayerForHierarchy(gameObject, Const.LayerDefault);
+                        int originalLayer = _originalLayers[gameObject];
+                        _originalLayers.Remove(gameObject);
+                        SetLayerForHierarchy(gameObject, originalLayer);
                     }
 					else
 					{
@@ -141,6 +144,7 @@ public class BloodSplashAttenuation : MonoBehaviour
             else
             {
                 _globallyAffectedObjects.Add(affectedGameObject, 1);
+                _originalLayers[affectedGameObject] = affectedGameObject.layer;
 
                 if (context)
                 {
