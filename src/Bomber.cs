@@ -168,7 +168,7 @@ public class Bomber: Special {
 			if (firstRun) {
 				string anim = "explode";
 				float animSpeed = animation[anim].length / preparationDuration;
-				PlayAnimationAndAddTime(anim);
+				PlayAnimationAndAddTime(animSpeed, anim);
 			}
 		}
 		else if (state == State.Pain) {
