@@ -205,7 +205,8 @@ public class Bot : Human
         }
         else if (mode == Mode.GotoGate)
         {
-            GameObject gate = Util.FindObjectOfType<Gate>().gameObject;
+            Gate gateComponent = Util.FindObjectOfType<Gate>();
+            GameObject gate = gateComponent ? gateComponent.gameObject : null;
             if (gate)
             {
                 pointToGo = gate.transform.position;
@@ -411,7 +412,7 @@ public class Bot : Human
                     {
                         // Fires only when the heading is within about 10 degrees of the aim
                         // rotation, so the bot does not shoot while still turning.
-                        if (Quaternion.FromToRotation(transform.rotation * Vector3.forward, target * Vector3.forward).eulerAngles.magnitude 
+                        if (Vector3.Angle(transform.rotation * Vector3.forward, target * Vector3.forward) 
                             < new Vector3(10, 10, 10).magnitude)
                         {
                             isShooting = true;
