@@ -273,13 +273,12 @@ public class Character : MonoBehaviourAndLog
             
             var texName = tex.name;
             string postfix = null;
-            foreach (var variousTexturesPostfix in variousTexturesPostfixes)
+            foreach (var variousTexturesPostfix in variousTexturesPostfixes.Reverse())
             {
                 if (texName.EndsWith(variousTexturesPostfix))
                 {
-                    // The empty postfix matches every name, so it has to stay first in
-                    // variousTexturesPostfixes, or the more specific suffixes would never be
-                    // reached.
+                    // The empty postfix matches every name, so the postfixes are tried in
+                    // reverse order, and the more specific suffixes are reached before it.
                     RemovePostfix(ref texName, variousTexturesPostfix);
                     postfix = variousTexturesPostfix;
                     break;
