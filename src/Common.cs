@@ -82,9 +82,8 @@ public class BasicMissionReward : MissionReward
 		softCurrencyHeadshots = numHeadshots * reward.SCPerHeadshot;
 		softCurrencyDismembered = numDismemberments * reward.SCPerDismemberment;
 		softCurrencyCrates = Mathf.CeilToInt(softCurrencyBase * Scene.Mission.bonusSoftCurrencyPercent / 100.0f);
-		// Unlike experience, the soft bonus leaves out the kill and special-kill amounts, though
-		// both are computed.
-		softCurrencyBonus = softCurrencyCrates + softCurrencyDismembered + softCurrencyHeadshots;
+		// Like experience, the soft bonus includes the kill and special-kill amounts.
+		softCurrencyBonus = softCurrencySpecialsKills + softCurrencyCrates + softCurrencyKills + softCurrencyDismembered + softCurrencyHeadshots;
 
 		softCurrency = softCurrencyBase + softCurrencyBonus;
 	}

@@ -133,8 +133,7 @@ public class MissionTests
 
 			int level = Singleton.GameData.GetPlayerLevelData(1).KillAllXP;
 			int experience = level + 2 * rates.XPPerZombie + rates.XPPerHeadshot;
-			// Kills add to the experience only; the soft bonus counts headshots, not kills.
-			int softCurrency = Singleton.GameData.GetPlayerLevelData(1).KillAllSC + rates.SCPerHeadshot;
+			int softCurrency = Singleton.GameData.GetPlayerLevelData(1).KillAllSC + 2 * rates.SCPerZombie + rates.SCPerHeadshot;
 			Assert.Equal(xp + experience, Singleton.PlayerData.XP);
 			Assert.Equal(soft + softCurrency, Singleton.PlayerData.SoftCurrency);
 			MissionCompletePopup popup = Util.FindObjectOfType<MissionCompletePopup>();
@@ -197,7 +196,7 @@ public class MissionTests
 		}, () => Buy("SniperRifle1"));
 		int xp = Singleton.PlayerData.XP, soft = Singleton.PlayerData.SoftCurrency, hard = Singleton.PlayerData.HardCurrency;
 		GameData.RewardInfo rates = Singleton.GameData.RewardSurvivalGates;
-		int experience = 2 * rates.XPPerZombie + rates.XPPerHeadshot, softCurrency = rates.SCPerHeadshot;
+		int experience = 2 * rates.XPPerZombie + rates.XPPerHeadshot, softCurrency = 2 * rates.SCPerZombie + rates.SCPerHeadshot;
 		Kill(2, 1);
 		mission.ReportAction(WaitForAction.Type.CollectAmmo);
 		Engine.RunFrames(1);
