@@ -51,14 +51,14 @@ public class CustomInterpolators
 	
 	/// <summary>
 	/// Splits the run into n equal segments, each an expInOut over delta / n and duration / n, then
-	/// adds the finished segments' share of duration. Note the offset uses duration, not delta.
+	/// adds the finished segments' share of delta. The offset uses delta, as each segment does.
 	/// </summary>
 	public static float ExpInOutN(int n, float time, float start, float delta, float duration) {
-		// The 0.95 makes each step begin slightly before its segment boundary. For n = 2, duration
-		// = 1: time 0.5 gives floor(1.95) = 1, so step 2; time 0.56 gives floor(2.07) = 2, so step
-		// 3 before the cap of n + 1 = 3.
-		float step = Mathf.Min(Mathf.FloorToInt(time / duration * n + 0.95f), n) + 1;
-		return EZAnimation.expInOut(time - (duration / n) * (step - 1), start, delta / n, duration / n) + (duration / n) * (step - 1);
+		// Each step begins at its segment boundary. For n = 2, duration = 1: time 0.5 gives
+		// floor(1.0) = 1, so step 2; time 0.56 gives floor(1.12) = 1, so still step 2, and the
+		// cap keeps step at most n.
+		float step = Mathf.Min(Mathf.FloorToInt(time / duration * n), n - 1) + 1;
+		return EZAnimation.expInOut(time - (duration / n) * (step - 1), start, delta / n, duration / n) + (delta / n) * (step - 1);
 	}
 	
 	public static float Ladder1(float time, float start, float delta, float duration) {
