@@ -32,11 +32,14 @@ public class CutSceneCommandPushBox : CutSceneCommand
     {
 		Survivor[] survivors = Scene.Survivors.ToArray();
 
-		// Unlike the move commands, a missing survivor is not guarded here and the next line
-		// dereferences it.
+		// As with the move commands, a missing survivor leaves the command with nothing to do.
 		m_Character = (SurvivorIndex < survivors.Length) ? survivors[SurvivorIndex] : null;
 
+        if (m_Character == null)
+            return;
+
         m_Character.Speed = 0;
+        m_InitialRotation = m_Character.transform.rotation;
 
         m_Weapon = m_Character.GetComponent<HumanWeapon>();
 
@@ -61,7 +64,8 @@ public class CutSceneCommandPushBox : CutSceneCommand
 
     public override void End()
     {
-        m_Character.animation.Stop(loop);
+        if (m_Character != null)
+            m_Character.animation.Stop(loop);
 
         if (m_Weapon != null)
             m_Weapon.ShowWeapon(true);
@@ -73,6 +77,9 @@ public class CutSceneCommandPushBox : CutSceneCommand
 
     public override bool Next()
 	{
+        if (m_Character == null)
+            return false;
+
         // Runs once, on the first frame after the start clip finishes: captures the starting pose
         // and switches to moving.
         if (!moving && !m_Character.animation.IsPlaying(start))
