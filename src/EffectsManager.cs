@@ -192,7 +192,9 @@ public class EffectsManager : MonoBehaviour {
 				PrecacheDecals( g );
 			}
 		}
-		PrecacheDecals( DecalExplosion );
+		if ( DecalExplosion != null ) {
+			PrecacheDecals( DecalExplosion );
+		}
 
 		for ( int i = 0; i < EmissionHistorySize; i++ ) {
 			_emissionHistory[i].type = Emission.Type.Null;
