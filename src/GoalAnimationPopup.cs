@@ -60,9 +60,9 @@ public class GoalAnimationPopup : UIWindow
 				MapWindow mapWindow = Util.FindComponentInParents<MapWindow>(_commonGUI.gameObject);
 				_commonGUI.SendMessage("RollupAllGoals", SendMessageOptions.DontRequireReceiver);
 			}
-			// True only on the frame the timer steps from positive to zero or below, so the scroll
-			// is sent once.
-			if ((_time > 0.0f) && (_time - Time.deltaTime <= 0.0f))
+			// True only on the frame the timer steps from zero or above to below zero, so the
+			// scroll is sent once.
+			if ((_time >= 0.0f) && (_time - Time.deltaTime < 0.0f))
 			{
 				_commonGUI.SendMessage("ScrollAllGoals", SendMessageOptions.DontRequireReceiver);
 			}
@@ -368,7 +368,8 @@ public class GoalAnimationPopup : UIWindow
 			{
 				return _commonGUI.AreGoalsScrolled;
 			}
-			_cumulativeGoalGUI = _commonGUI.GetCumulativeGoalPanel().GetComponent<CumulativeGoalGUI>();
+			GameObject existingPanel = _commonGUI.GetCumulativeGoalPanel();
+			_cumulativeGoalGUI = existingPanel ? existingPanel.GetComponent<CumulativeGoalGUI>() : null;
 			_commonGUI.transform.root.BroadcastMessage("GenerateCumulativeGoal", SendMessageOptions.DontRequireReceiver);
 			_commonGUI.SendMessage("RollupCumulativeGoal", RollupSpeedAndDelay, SendMessageOptions.DontRequireReceiver);
 			_commonGUI.SendMessage("ScrollCumulativeGoal", ScrollSpeedAndDelay, SendMessageOptions.DontRequireReceiver);
