@@ -359,7 +359,8 @@ public class Human : Character {
 					if (!loopBroken)
 					{
 						_reloadingPhase++;
-						PlayAnimation(0, _reloadingSpeed, _reloadingSequence[_reloadingPhase]);
+						if (_reloadingPhase < _reloadingSequence.Length)
+							PlayAnimation(0, _reloadingSpeed, _reloadingSequence[_reloadingPhase]);
 						if(_reloadingPhase==_reloadingSequence.Length-1)//on reload finish
 							animation.Blend(_reloadingSequence[_reloadingPhase], 0, Mathf.Clamp(nextStateDelay-timeSpentInState, 0,10)); //stop the movement
 					}
