@@ -567,7 +567,7 @@ public class HumanAnimation : MonoBehaviourAndLog
         // After the averaging phase, the learned mean tilt and turn is removed from the angle
         // measured each moving frame, so the spine keeps its averaged offset.
         if (_orthopedistEnabled && _owner.Speed > 0.01f &&
-           _tiltAndTurnOrthoStep > 0 && !_weapon.IsMelee())
+           _tiltAndTurnOrthoStep > 0 && _weapon && !_weapon.IsMelee())
         {
             // procedural tilt and turn prevoid by ortho step
             Vector3 _forward_ = _spine.forward.normalized;
@@ -634,7 +634,7 @@ public class HumanAnimation : MonoBehaviourAndLog
         if (_aimingEnabled)
         {
             // procedural aiming
-            if ((_owner.WantToShoot || _owner.IsInDanger) && !_owner.IsReloading && !_weapon.IsMelee())
+            if ((_owner.WantToShoot || _owner.IsInDanger) && !_owner.IsReloading && _weapon && !_weapon.IsMelee())
             {
                 Vector3 _position_ = _spine.position;
                 Vector3 _forward_ = _spine.forward.normalized;
