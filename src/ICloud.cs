@@ -27,6 +27,7 @@ public class ICloud
 	private string _localFindFilename = string.Empty;
 	private string _localSaveFilename = string.Empty;
 	private bool _isSynchronizationInProgress = false;
+	private int _loadGeneration = 0;
 	
 	private bool IsNetworkAvailable
 	{
@@ -129,9 +130,8 @@ public class ICloud
 	
 	
 	/// <summary>
-	/// A null result comes from the timer and is reported as no data. The shared flag means
-	/// whichever of the load or the timer finishes second still calls back, but with the delegate
-	/// already cleared.
+	/// A null result comes from the timer and is reported as no data. A load that finishes after
+	/// the timer still calls back, but with the delegate already cleared.
 	/// </summary>
 	private void OnLoadComplete(FileData result){
 		Debug.Log("ICloud.OnSaveFileFindComplete " + (result != null && result.Data != null));
@@ -143,6 +143,7 @@ public class ICloud
 		
 		_isSynchronizationInProgress = false;
 		_onLoadCompleteDelegate = null;
+		_loadGeneration++;
 	}
 	
 	private void OnLoadTimerFinished(){
@@ -195,7 +196,8 @@ public class ICloud
 
 		var tempTimer = new GameObject("TempTimer");
 		// Ensures the load ends within 30 seconds even if the file manager never calls back.
-		tempTimer.AddComponent<MiniScript>().Charge(MAX_LOAD_TIME, null, null, null, s => OnLoadTimerFinished());
+		int loadGeneration = _loadGeneration;
+		tempTimer.AddComponent<MiniScript>().Charge(MAX_LOAD_TIME, null, null, null, s => { if (loadGeneration == _loadGeneration) OnLoadTimerFinished(); });
 		
 		FileManager.FindFilePathInCloud(_localSaveFilename,
 									    OnSaveFileFindComplete);
