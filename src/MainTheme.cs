@@ -200,6 +200,8 @@ public class MainTheme : MonoBehaviour {
         if (_mainTheme == null) {
             _mainTheme = new PlaybackController(this.gameObject, "22Khz/main_theme", true, true, MusicFadeInTime, MusicFadeOutTime);
             _mainTheme.Play();
+        } else if (_mainTheme.IsPlaying == false) {
+            _mainTheme.Play();
         }
     }
     

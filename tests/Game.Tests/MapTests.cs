@@ -223,6 +223,12 @@ public class MapTests
 		Singleton.Tutorial.Finish();
 		LaunchToMap();
 		Assert.True(Singleton.MainTheme.MainThemeIsPlaying);
+		// Played again while it fades out, the theme fades back in and keeps playing.
+		Singleton.MainTheme.StopMainTheme();
+		Engine.RunSeconds(1);
+		Singleton.MainTheme.PlayMainTheme();
+		Engine.RunSeconds(4);
+		Assert.True(Singleton.MainTheme.MainThemeIsPlaying);
 
 		Singleton.Game.GoToGameLevel("Level1", Mission.Type.GetItems);
 		Assert.True(GameHarness.RunUntil(() => Singleton.UI.MapWindow == null, 100));
