@@ -192,20 +192,23 @@ public class MapNarrative : MonoBehaviour
             {
                 MapLocation[] locs = GetAvailableLocations(GetMissionByIndex(missionIndex).Location);
                 // With no free location of the right kind, one occupied location is emptied at
-                // random so the storyline mission always has room.
+                // random, when one exists, so the storyline mission has room.
                 if (locs.Length == 0)
                 {
                     // This lookup is not filtered by HasMission, so it can pick a location with a
                     // mission; RequeueMission returns that mission to the queue before the
                     // storyline one takes the spot.
                     locs = GetLocations(GetMissionByIndex(missionIndex).Location);
-                    int l = UnityEngine.Random.Range(0, locs.Length);
-                    PlayerData.Instance.RequeueMission(locs[l].gameObject.name);
-                    locs[l].PlotUpdate(true);
+                    if (locs.Length > 0)
+                    {
+                        int l = UnityEngine.Random.Range(0, locs.Length);
+                        PlayerData.Instance.RequeueMission(locs[l].gameObject.name);
+                        locs[l].PlotUpdate(true);
 
-                    Debug.Log("(Plot) Cleanup location " + locs[l].gameObject.name + " for storyline mission!");
+                        Debug.Log("(Plot) Cleanup location " + locs[l].gameObject.name + " for storyline mission!");
 
-                    locs = GetAvailableLocations(GetMissionByIndex(missionIndex).Location);
+                        locs = GetAvailableLocations(GetMissionByIndex(missionIndex).Location);
+                    }
                 }
                 if (locs.Length > 0)
                 {
