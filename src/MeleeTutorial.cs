@@ -22,7 +22,7 @@ public class MeleeTutorial : TutorialScript
 		}
 		// The aim tip shows only while the melee button is off in fast-aim mode with a melee
 		// weapon held.
-		Singleton.UI.Hud.AimTipEnabled = !Singleton.Settings.MeleeButton && Singleton.UI.Hud.FastAimMode && Scene.Player.Inventory.Weapon.IsMelee();
+		Singleton.UI.Hud.AimTipEnabled = !Singleton.Settings.MeleeButton && Singleton.UI.Hud.FastAimMode && Scene.Player && Scene.Player.Inventory.Weapon.IsMelee();
 		if (Singleton.Settings.MeleeButton && Singleton.UI.Hud.FastAimMode && _meleeButton.gameObject.active)
 		{
 			Singleton.Tutorial.Arrow.SetTarget(_meleeButton, 225.0f, 15.0f);
@@ -33,7 +33,7 @@ public class MeleeTutorial : TutorialScript
 		}
 
 		// Refill only applies to firearms; melee weapons have no backpack ammo.
-		if (!Scene.Player.Inventory.Weapon.IsMelee() && Scene.Player.Inventory.Weapon.GetAmmoInBackpack() == 0)
+		if (Scene.Player && !Scene.Player.Inventory.Weapon.IsMelee() && Scene.Player.Inventory.Weapon.GetAmmoInBackpack() == 0)
 		{
 			ResupplyAmmo.Resupply(Scene.Player.Inventory.Weapon, 1.0f);
 		}
