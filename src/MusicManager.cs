@@ -287,10 +287,10 @@ public class MusicManager: MonoBehaviour {
                 if (!_ambience.isPlaying) {
                     _ambience.Play();
                 }
-                // Fades in 0.5 per second up to AmbienceVolume, then scales by the music setting.
-                _ambience.volume = Mathf.Clamp(_ambience.volume + 0.5f * Time.deltaTime, 0.0f, AmbienceVolume) * ((Singleton.Exists()) ? Singleton.Settings.MusicVolume : 1.0f);
+                // Fades in 0.5 per second up to AmbienceVolume scaled by the music setting.
+                _ambience.volume = Mathf.Clamp(_ambience.volume + 0.5f * Time.deltaTime, 0.0f, AmbienceVolume * ((Singleton.Exists()) ? Singleton.Settings.MusicVolume : 1.0f));
             } else if (_ambience.isPlaying) {
-                _ambience.volume = Mathf.Clamp(_ambience.volume - 0.5f * Time.deltaTime, 0.0f, AmbienceVolume) * ((Singleton.Exists()) ? Singleton.Settings.MusicVolume : 1.0f);
+                _ambience.volume = Mathf.Clamp(_ambience.volume - 0.5f * Time.deltaTime, 0.0f, AmbienceVolume * ((Singleton.Exists()) ? Singleton.Settings.MusicVolume : 1.0f));
                 if (_ambience.volume == 0.0f) {
                     _ambience.Stop();
                 }
