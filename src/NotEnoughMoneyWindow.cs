@@ -110,7 +110,7 @@ public class NotEnoughMoneyWindow : UIWindow
 		{
 			IAPShopItem iapItem = reference.item as IAPShopItem;
 
-			if (iapItem.currency != item.currency)
+			if (iapItem == null || iapItem.currency != item.currency)
 				continue;
 
 			// Packs smaller than the shortfall are dropped; packs with no amount are kept.
