@@ -49,6 +49,8 @@ public class PartLoader : MonoBehaviour
         var character = collider.gameObject.GetComponent<Character>();
         if (!character)
             return;
+        if (movingCharacter)
+            return;
         movingCharacter = character.gameObject;
 
         // A clip still at time zero is moved to its end so the reversed playback has something to
