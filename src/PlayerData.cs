@@ -72,7 +72,7 @@ public class PlayerData : MonoBehaviourAndLog
 		{
 			int valueBefore = HardCurrency;
 			currencyManager.TutorialHardCurrency = value;
-			OnHardCurrencyChanged(valueBefore, value);
+			OnHardCurrencyChanged(valueBefore, HardCurrency);
 			_flush = true;
 		}
 	}
@@ -84,7 +84,7 @@ public class PlayerData : MonoBehaviourAndLog
 		{
 			int valueBefore = HardCurrency;
 			currencyManager.CheatHardCurrency = value;
-			OnHardCurrencyChanged(valueBefore, value);
+			OnHardCurrencyChanged(valueBefore, HardCurrency);
 		}
 	}
 
