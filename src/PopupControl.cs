@@ -66,7 +66,7 @@ public class PopupControl : UIWindow
 		
 		if(!popupInfo.CloseButtonEnabled)
 		{
-			GameObject.Destroy(CloseButton);
+			GameObject.Destroy(CloseButton.gameObject);
 		}
 		else
 		{
