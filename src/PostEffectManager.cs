@@ -252,6 +252,19 @@ public class PostEffectManager : MonoBehaviour
 	}
 	
 	// -----------------------------------------------------------
+	void OnDestroy()
+	{
+		if( _screenTexture != null )
+		{
+			if( camera != null && camera.targetTexture == _screenTexture )
+				camera.targetTexture = null;
+			_screenTexture.Release();
+			Destroy(_screenTexture);
+			_screenTexture = null;
+		}
+	}
+	
+	// -----------------------------------------------------------
 }
 
 /// <summary>

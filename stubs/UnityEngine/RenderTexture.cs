@@ -24,5 +24,9 @@ namespace UnityEngine
 		{
 			return true;
 		}
+
+		public void Release()
+		{
+		}
 	}
 }
