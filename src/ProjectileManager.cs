@@ -162,7 +162,7 @@ public class ProjectileManager : MonoBehaviour
 			vector = Vector3.Cross(normalized, a);
 			_projectiles[_nextProjectileID].enabled = true;
 			_projectiles[_nextProjectileID].meshRenderer.enabled = flag;
-			_projectiles[_nextProjectileID].meshRenderer.material = material;
+			_projectiles[_nextProjectileID].meshRenderer.material = (_damageBooster != null && (bool)DefaultDamageBoostMaterial) ? DefaultDamageBoostMaterial : material;
 			_projectiles[_nextProjectileID].pos = vector4;
 			_projectiles[_nextProjectileID].prevPos = vector4;
 			_projectiles[_nextProjectileID].startPos = vector4;
