@@ -318,7 +318,7 @@ public class Spawner : MonoBehaviourAndLog {
 
 	public Func<SpawnInfo> UncommonZombie(UncommonType uncommonType, float tier2Chance) {
 		return () => {
-			string n = uncommonType == UncommonType.Any ? ((UncommonType)UnityEngine.Random.Range(1, (int)UncommonType.Uncommon3)).ToString() : uncommonType.ToString();
+			string n = uncommonType == UncommonType.Any ? ((UncommonType)UnityEngine.Random.Range(1, (int)UncommonType.Total)).ToString() : uncommonType.ToString();
 			return new SpawnInfo(GetCharacter(n), Util.Chance(tier2Chance) ? 2 : 1);
 		};
 	}
