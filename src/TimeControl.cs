@@ -35,6 +35,7 @@ public class TimeControl : MonoBehaviour
 
     private static float _bulletTimeLeft = 0;
     private float _bulletTimeTimeScale = BulletTimeDefaultTimeScale;
+    private float _bulletTimeHold = EffectTime;
 
 
     public static void Pause(bool pause, PauseTypes type)
@@ -145,8 +146,8 @@ public class TimeControl : MonoBehaviour
 
             // Timeline counts down: with a 1.25 hold the first 0.25 s blends from 1 toward the
             // slow scale, the middle 1.25 s holds it, and the last 0.5 s blends back.
-            if (_bulletTimeLeft > (EffectFadeOutTime + EffectTime)) {
-                float fadeInFactor = (_bulletTimeLeft - EffectTime - EffectFadeOutTime) / EffectFadeInTime;
+            if (_bulletTimeLeft > (EffectFadeOutTime + _bulletTimeHold)) {
+                float fadeInFactor = (_bulletTimeLeft - _bulletTimeHold - EffectFadeOutTime) / EffectFadeInTime;
                 TimeScale(_bulletTimeTimeScale * (1.0f - fadeInFactor) + DefaultTimeScale * fadeInFactor);
                 SoundManager.DynamicVolume = 0f;
             } else if (_bulletTimeLeft < EffectFadeOutTime) {
@@ -175,6 +176,7 @@ public class TimeControl : MonoBehaviour
         // Total length is the hold plus both fades, e.g. 1.25 + 0.5 + 0.25 = 2 seconds.
         _bulletTimeLeft = duration + EffectFadeOutTime + EffectFadeInTime;
         _bulletTimeTimeScale = timeScale;
+        _bulletTimeHold = duration;
     }
 
     public void StopBulletTime() {
@@ -244,6 +246,8 @@ public class TimeControl : MonoBehaviour
     /// </summary>
     public static void Restart()
     {
+        Time.timeScale = DefaultTimeScale;
+        Time.fixedDeltaTime = PhysicsFixedTimestep;
         TimeControl._updateScale = false;
         TimeControl._timeScale = DefaultTimeScale;
         TimeControl._pauseMask = 0;
