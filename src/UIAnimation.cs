@@ -46,7 +46,7 @@ public abstract class UIAnimation : MonoBehaviour
     public UIAnimation RunAnimation()
 	{
         // A call while running is ignored and does not restart it.
-        if (enabled || _isEnabled)
+        if (_isEnabled)
         {
             return this;
         }
