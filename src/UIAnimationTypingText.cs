@@ -11,7 +11,8 @@ public class UIAnimationTypingText : UIAnimation
 	public override void Finish()
 	{
 		//set text to what it should be prior to closing out
-		SetText(_length);
+		if (_text != null)
+			SetText(_length);
 		
 		base.Finish();
 	}
@@ -41,7 +42,7 @@ public class UIAnimationTypingText : UIAnimation
 		// Empty text is left untouched.
 		if(_length > 0)
 		{
-			SetText((int)Mathf.RoundToInt(_interpolator(_time, 0, _length, Duration)));	
+			SetText(Mathf.Clamp(Mathf.RoundToInt(_interpolator(_time, 0, _length, Duration)), 0, _length));	
 		}
 	}	
 	
