@@ -309,9 +309,9 @@ public static class Util {
     foreach (var pair in modifiers) {
       var componentName = pair.Key;
       var component = obj.GetComponent(componentName);
-      // A return here abandons all remaining components and fields, not just the current one.
+      // A missing component is skipped, and the remaining components are still processed.
       if (!component) {
-        return;
+        continue;
       }
 
       // The copy lets the loop run over a snapshot of the field map.
