@@ -176,9 +176,13 @@ public class WindowManager : UIPanelManager
             _windowPanel.AddTempTransitionDelegate(DestroyWindowOnDismissDelegate);
             _windowPanel.StartTransition(SHOW_MODE.DismissForward);
         }
+        else
+        {
+            Destroy(_window);
+        }
         
-        // The entry is removed right away, but the object is destroyed only when its dismiss
-        // transition ends.
+        // The entry is removed right away, but an object with a panel is destroyed only when its
+        // dismiss transition ends.
         _listWindows.RemoveAt(_listWindows.Count - 1);
 
         if (_listWindows.Count > 0)
@@ -228,6 +232,7 @@ public class WindowManager : UIPanelManager
         // The queue is cleared first so that the dismiss delegates below do not spawn queued
         // popups.
         _queueWindows.Clear();
+        _listPopupInfo.Clear();
         
         for (int i = _listWindows.Count - 1; i >= 0; i--)
         {
