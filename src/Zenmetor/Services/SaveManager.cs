@@ -78,7 +78,8 @@ namespace Zenmetor.Services
 		    }
 		    catch (Exception ex)
 		    {
-			    if (!(ex is IOException || ex is XmlException))
+			    if (!(ex is IOException || ex is XmlException ||
+			          (ex is InvalidOperationException && (ex.InnerException is XmlException || ex.InnerException is FormatException))))
 			    {
 				    throw;
 			    }
