@@ -1,5 +1,5 @@
-// Area D, characters: a wave spawning the infected the game loads by name, as many as the player's story progress
-// asks for (job 10), survivors and mercenaries (job 11), in a mission level reached through the map and Loader.
+// Characters: a wave spawning the infected the game loads by name, as many as the player's story progress asks for,
+// survivors and mercenaries, in a mission level reached through the map and Loader.
 using UnityEngine;
 using Xunit;
 using static Level;

@@ -1,6 +1,6 @@
-// Area D, combat in a mission level reached through the map and Loader, through the HUD's input and the game's own
-// scene queries: the player's aimed fire, scope, melee and grenades against the infected the game loads by name, the
-// beacon that draws them, and their chase and attack (job 8).
+// Combat in a mission level reached through the map and Loader, through the HUD's input and the game's own scene
+// queries: the player's aimed fire, scope, melee and grenades against the infected the game loads by name, the
+// beacon that draws them, and their chase and attack.
 using System;
 using UnityEngine;
 using Xunit;

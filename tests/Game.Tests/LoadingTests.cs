@@ -1,4 +1,4 @@
-// Area D, loading: a level change through Loader and the Loading scene (job 2), the intro movie (job 3).
+// Loading: a level change through Loader and the Loading scene, the intro movie.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Area B: the city map board, the mission briefing and the infection level (jobs 4, 5, 6).
+// The city map board, the mission briefing and the infection level.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Area B: a mission level built in code as a level scene holds it (jobs 7, 12, 13, 14).
+// A mission level built in code as a level scene holds it.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

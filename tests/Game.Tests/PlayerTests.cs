@@ -1,5 +1,5 @@
-// Area D, the player in a level reached through the map and Loader: controls and combat through the HUD's input
-// (job 8), consumables through the HUD's list and the weapon selector (job 9).
+// The player in a level reached through the map and Loader: controls and combat through the HUD's input,
+// consumables through the HUD's list and the weapon selector.
 using System;
 using UnityEngine;
 using Xunit;

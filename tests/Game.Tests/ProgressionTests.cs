@@ -1,5 +1,5 @@
-// Area C, progression: XP and level up, goals and the punch card, achievements, the daily bonus, the
-// tutorial state, save/load/reset and the cheats window (jobs 15, 16, 17, 18, 24, 25, 26).
+// Progression: XP and level up, goals and the punch card, achievements, the daily bonus, the tutorial state,
+// save/load/reset and the cheats window.
 using System;
 using System.IO;
 using System.Linq;

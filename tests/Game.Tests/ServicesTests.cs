@@ -1,4 +1,4 @@
-// Area D, services: local notifications on pause (job 28) and analytics to the log (job 29).
+// Services: local notifications on pause and analytics to the log.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,5 +1,5 @@
-// Area D, settings and audio: the pause window opens the settings window, whose changes are saved on Accept
-// and loaded on the next launch, the back button and info screens (job 23); volumes and quality flags (job 30).
+// Settings and audio: the pause window opens the settings window, whose changes are saved on Accept and loaded on
+// the next launch, the back button and info screens; volumes and quality flags.
 using System.IO;
 using System.Linq;
 using UnityEngine;

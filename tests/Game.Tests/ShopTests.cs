@@ -1,5 +1,5 @@
-// Area A, shop and money: store purchases, equipping, in-app purchases, the mercenary offer and the
-// limited-time offer and special hunt.
+// Shop and money: store purchases, equipping, in-app purchases, the mercenary offer and the limited-time offer and
+// special hunt.
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Area C, social: the Facebook first-login reward (job 27) and the rate-me prompt.
+// Social: the Facebook first-login reward and the rate-me prompt.
 using System.Linq;
 using UnityEngine;
 using Xunit;

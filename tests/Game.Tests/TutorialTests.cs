@@ -1,5 +1,5 @@
-// The tutorial of a first launch: Loader takes the new player into the first tutorial level, whose tutorial steps are
-// played through the HUD (job 24).
+// The tutorial of a first launch: Loader takes the new player into the first tutorial level, whose tutorial steps
+// are played through the HUD.
 using System;
 using System.Collections.Generic;
 using System.Linq;
