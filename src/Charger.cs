@@ -104,7 +104,7 @@ public class Charger : Special
 	{
 		// A null argument falls back to the current target, so an attack picked by the state
 		// machine hits what it was charging.
-		targetToMelee = (bool)target_ ? target_ : target;
+		targetToMelee = target_ ? target_ : target;
 		
 		Invoke("MeleeHit", 0.8f);
 		

@@ -216,13 +216,13 @@ public class OnEnter : MonoBehaviour
 		Character human = collider.GetComponent<Human>();
 		// Only Human colliders count; the area itself travels in the message so parents can tell
 		// which trigger fired.
-		if ((bool)human)
+		if (human)
 			SendMessageUpwards("OnEnterArea", new AreaVisitInfo(human, gameObject));
 	}
 	void OnTriggerExit(Collider collider)
 	{
 		Character human = collider.GetComponent<Human>();
-		if ((bool)human)
+		if (human)
 			SendMessageUpwards("OnLeaveArea", new AreaVisitInfo(human, gameObject), SendMessageOptions.DontRequireReceiver);
 	}
 
@@ -249,7 +249,7 @@ public class OnEnterLoadLevel : MonoBehaviour
 		if (WillLoad == false)
 			return;
 
-		if ((bool)collider.gameObject.GetComponent<Player>())
+		if (collider.gameObject.GetComponent<Player>())
 			Singleton.Loader.LoadLevel(levelToLoad);
 	}
 }

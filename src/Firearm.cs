@@ -428,7 +428,7 @@ public class Firearm : Weapon
 			if (Random.Range(0.0f, 100.0f) <= DefragProbability)
 			{
 				Dismemberment dismemberment = Util.FindComponentUpwards<Dismemberment>(hitObject);
-				if ((bool)dismemberment)
+				if (dismemberment)
 				{
 					dismemberment.Dismember(hitObject);
 				}

@@ -23,14 +23,14 @@ public class MapButton : MonoBehaviour
         {
             case POINTER_INFO.INPUT_EVENT.DRAG:
                 MapScroller mapScroller = Util.FindComponentInParents<MapScroller>(gameObject);
-                if ((bool)mapScroller)
+                if (mapScroller)
                 {
                     mapScroller.OnInput(ref ptr);
                 }
                 break;
             case POINTER_INFO.INPUT_EVENT.TAP:
                 MapLocation mapLocation = Util.FindComponentInParents<MapLocation>(gameObject);
-                if ((bool)mapLocation)
+                if (mapLocation)
                 {
                     mapLocation.SelectMission();
                 }

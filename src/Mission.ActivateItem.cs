@@ -49,7 +49,7 @@ public class ActivateItem : MonoBehaviourAndLog
 	{
 		LogTo("Mission.ActivateItem");
 		// Trigger is optional; when the parent has none, CanBeActivated skips the Charged check.
-		trigger = ((!(bool)Util.GetParent(gameObject)) ? null : Util.GetParent(gameObject).GetComponent<Trigger>());
+		trigger = ((!Util.GetParent(gameObject)) ? null : Util.GetParent(gameObject).GetComponent<Trigger>());
 		timerFromTrigger = GetComponent<TimerFromTrigger>();
 	}
 
@@ -63,7 +63,7 @@ public class ActivateItem : MonoBehaviourAndLog
 		_button.hideAtStart = false;
 		_button.Hide(false);
 		_button.gameObject.active = false;
-		string name = ((!(bool)GetComponent<ResupplyAmmo>()) ? "ActivateItem" : "ResupplyAmmo");
+		string name = ((!GetComponent<ResupplyAmmo>()) ? "ActivateItem" : "ResupplyAmmo");
 		_button.SetTexture(Resources.Load(name) as Texture2D);
 		_fader = _button.gameObject.AddComponent<SpriteFader>();
 		GameObject gameObject = Util.QuickFindChild(this, "ButtonCenter/Bar");
@@ -76,7 +76,7 @@ public class ActivateItem : MonoBehaviourAndLog
 			_bar.gameObject.SetActiveRecursively(false);
 		}
 		string text = Strings.GetString(textForUse);
-		if ((bool)GetComponent<ResupplyAmmo>())
+		if (GetComponent<ResupplyAmmo>())
 		{
 			text = text.Replace(" ", "\n");
 		}
@@ -187,7 +187,7 @@ public class ActivateItem : MonoBehaviourAndLog
 			}
 			// The countdown shows only while the item cannot be used, so it replaces the prompt
 			// rather than sitting beside it.
-			if (!CanBeActivated() && (bool)timerFromTrigger)
+			if (!CanBeActivated() && timerFromTrigger)
 			{
 				if (!_text2.renderer.enabled)
 				{
@@ -265,7 +265,7 @@ public class ActivateItem : MonoBehaviourAndLog
 				_text.gameObject.renderer.enabled = true;
 			});
 		}
-		if ((bool)_hintArrow)
+		if (_hintArrow)
 		{
 			_hintArrow.Show(false);
 		}
@@ -275,7 +275,7 @@ public class ActivateItem : MonoBehaviourAndLog
 			.ForEach(delegate(Animation an)
 			{
 				an.Play("activate_item");
-				if ((bool)an["activate_item_loop"])
+				if (an["activate_item_loop"])
 				{
 					an.PlayQueued("activate_item_loop");
 				}

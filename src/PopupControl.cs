@@ -35,7 +35,7 @@ public class PopupControl : UIWindow
 			if(_buttonsCount > 0)
 			{
 				button = (GameObject.Instantiate(button.gameObject) as GameObject).GetComponent<UIButton>();
-				if((bool)button.spriteText)
+				if(button.spriteText)
 					button.spriteText.isClone = true;
 			}
 
