@@ -266,13 +266,13 @@ public class MiniZombieCamera : MonoBehaviour
 			{
 				return 0f;
 			}
-			if ((bool)_playerController && _playerController.Inventory.Weapon.IsMelee())
+			if (_playerController && _playerController.Inventory.Weapon.IsMelee())
 			{
 				return baseDistance * meleeDistanceCoeff;
 			}
 			// Adds 4 units while the player is dying or appearing. Zoom uses zero distance and
 			// melee uses a fixed multiple, both ignoring speed.
-			return baseDistance * (1f + _characterRelativeMoveSpeed * distanceFromSpeedCoeff.GetValue(_characterState)) + (float)((((bool)_playerController && _playerController.IsDyingOrAppearing()) ? 1 : 0) * 4);
+			return baseDistance * (1f + _characterRelativeMoveSpeed * distanceFromSpeedCoeff.GetValue(_characterState)) + (float)(((_playerController && _playerController.IsDyingOrAppearing()) ? 1 : 0) * 4);
 		}
 	}
 
@@ -284,7 +284,7 @@ public class MiniZombieCamera : MonoBehaviour
 			{
 				return 0.5f;
 			}
-			if ((bool)_playerController && _playerController.Inventory.Weapon.IsMelee())
+			if (_playerController && _playerController.Inventory.Weapon.IsMelee())
 			{
 				return baseHeight * meleeHeightCoeff;
 			}
@@ -328,22 +328,22 @@ public class MiniZombieCamera : MonoBehaviour
 		Singleton.MakeSureItExists();
 		// Unity uses 32 layers. Every layer gets the far plane except decal and eye-candy layers,
 		// which cull at quality-dependent distances.
-		float[] array = new float[32];
+		float[] cullDistances = new float[32];
 		for (int i = 0; i < 32; i++)
 		{
-			array[i] = GetComponent<Camera>().farClipPlane;
+			cullDistances[i] = GetComponent<Camera>().farClipPlane;
 		}
-		array[Const.LayerDecal] = Singleton.Quality.DecalLayerCullDistance;
-		array[Const.LayerEyeCandy] = Singleton.Quality.EyeCandyLayerCullDistance;
-		GetComponent<Camera>().layerCullDistances = array;
+		cullDistances[Const.LayerDecal] = Singleton.Quality.DecalLayerCullDistance;
+		cullDistances[Const.LayerEyeCandy] = Singleton.Quality.EyeCandyLayerCullDistance;
+		GetComponent<Camera>().layerCullDistances = cullDistances;
 		// UI cameras lose their listeners so this camera's listener, and its low-pass filter, is
 		// the one heard.
 		foreach (EZCameraSettings uiCamera in UIManager.instance.uiCameras)
 		{
-			AudioListener component = uiCamera.camera.GetComponent<AudioListener>();
-			if ((bool)component)
+			AudioListener uiListener = uiCamera.camera.GetComponent<AudioListener>();
+			if (uiListener)
 			{
-				component.enabled = false;
+				uiListener.enabled = false;
 			}
 		}
 	}
@@ -351,7 +351,7 @@ public class MiniZombieCamera : MonoBehaviour
 	public void LookAt(Transform newTarget)
 	{
 		_target = newTarget;
-		if ((bool)_target)
+		if (_target)
 		{
 			_cameraAngleY = _target.rotation.eulerAngles.y + angleYOffset;
 			base.transform.rotation = Quaternion.Euler(_cameraAngleX, _cameraAngleY, 0f);
@@ -364,15 +364,15 @@ public class MiniZombieCamera : MonoBehaviour
 
 	private void UpdateCharacterInfo()
 	{
-		ECharacterState characterState = _characterState;
+		ECharacterState previousState = _characterState;
 		_characterRelativeMoveSpeed = _playerController.GetRelativeSpeed();
 		bool wantToShoot = _playerController.WantToShoot;
-		bool flag = _playerController.IsZoomMode();
+		bool isZoomMode = _playerController.IsZoomMode();
 		if (_playerController.IsDyingOrAppearing())
 		{
 			_characterState = ECharacterState.Stand;
 		}
-		else if (flag)
+		else if (isZoomMode)
 		{
 			_characterState = ECharacterState.ZoomMode;
 		}
@@ -384,9 +384,9 @@ public class MiniZombieCamera : MonoBehaviour
 		{
 			_characterState = ((!wantToShoot) ? ECharacterState.Run : ECharacterState.RunAim);
 		}
-		if (_characterState != characterState)
+		if (_characterState != previousState)
 		{
-			OnCharacterStateChanged(characterState, _characterState);
+			OnCharacterStateChanged(previousState, _characterState);
 		}
 	}
 
@@ -426,32 +426,32 @@ public class MiniZombieCamera : MonoBehaviour
 		// Scales mouse/touch deltas by the ratio of the current half-FOV tangent to the standing
 		// one. For example, with a 33.3 degree aim FOV against 50, the factor is about 0.64, so a
 		// zoomed view turns proportionally slower.
-		float num = Mathf.Tan(_fov * ((float)Math.PI / 180f) / 2f) / Mathf.Tan(fov.GetValue(ECharacterState.Stand) * ((float)Math.PI / 180f) / 2f);
-		float num2 = cameraRotationDeltaAndReset.x * sensivityX.GetValue(_characterState) * num * cameraSensitivity;
-		float num3 = cameraRotationDeltaAndReset.y * sensivityY.GetValue(_characterState) * num * cameraSensitivity;
-		bool flag = _characterState == ECharacterState.ZoomMode;
+		float fovScale = Mathf.Tan(_fov * ((float)Math.PI / 180f) / 2f) / Mathf.Tan(fov.GetValue(ECharacterState.Stand) * ((float)Math.PI / 180f) / 2f);
+		float yawDelta = cameraRotationDeltaAndReset.x * sensivityX.GetValue(_characterState) * fovScale * cameraSensitivity;
+		float pitchDelta = cameraRotationDeltaAndReset.y * sensivityY.GetValue(_characterState) * fovScale * cameraSensitivity;
+		bool isZoom = _characterState == ECharacterState.ZoomMode;
 		// In zoom, distance, height and right offset snap instantly so the view sits on the scope
 		// position without drifting. FOV is always eased.
-		_distance = (flag ? distance : Mathf.Lerp(_distance, distance, Time.deltaTime * distanceDamping));
-		_height = (flag ? height : Mathf.Lerp(_height, height, Time.deltaTime * distanceDamping));
-		_rightOffset = (flag ? rightOffset.GetValue(_characterState) : Mathf.Lerp(_rightOffset, rightOffset.GetValue(_characterState), Time.deltaTime * distanceDamping));
+		_distance = (isZoom ? distance : Mathf.Lerp(_distance, distance, Time.deltaTime * distanceDamping));
+		_height = (isZoom ? height : Mathf.Lerp(_height, height, Time.deltaTime * distanceDamping));
+		_rightOffset = (isZoom ? rightOffset.GetValue(_characterState) : Mathf.Lerp(_rightOffset, rightOffset.GetValue(_characterState), Time.deltaTime * distanceDamping));
 		_fov = Mathf.Lerp(_fov, GetCurrentFov(), Time.deltaTime * fovDamping);
 		_minPitchAngle = Mathf.Lerp(_minPitchAngle, minPitchAngle.GetValue(_characterState), Time.deltaTime * pitchAngleClampDamping);
 		_maxPitchAngle = Mathf.Lerp(_maxPitchAngle, maxPitchAngle.GetValue(_characterState), Time.deltaTime * pitchAngleClampDamping);
 		_pitchHeightModifier = Mathf.Lerp(_pitchHeightModifier, pitchHeightModifier.GetValue(_characterState), Time.deltaTime * pitchHeightDamping);
 		_pitchDistanceModifier = Mathf.Lerp(_pitchDistanceModifier, pitchDistanceModifier.GetValue(_characterState), Time.deltaTime * pitchHeightDamping);
 		_sightAdditionalSpreadCoeff = Mathf.Lerp(_sightAdditionalSpreadCoeff, 1f, Time.deltaTime * sightOnShootScaleCoeffDamping);
-		_cameraAngleX -= num3;
+		_cameraAngleX -= pitchDelta;
 		_cameraAngleX = Mathf.Clamp(_cameraAngleX, _minPitchAngle, _maxPitchAngle);
-		_cameraAngleY += num2;
-		float num4 = _target.transform.eulerAngles.y;
+		_cameraAngleY += yawDelta;
+		float characterAngleY = _target.transform.eulerAngles.y;
 		// Auto-rotation ignores player input and drives the character yaw from the camera yaw. It
 		// stops when within 0.1 degrees of the goal, when near the goal with a strong input swipe,
 		// or once the angle to the tracked enemy starts growing or falls under 2 degrees.
 		if (_targetedRotation.enabled)
 		{
 			_cameraAngleY = Mathf.Lerp(_cameraAngleY, _targetedRotation.targetAngleY, Time.deltaTime * targetedRotationDamping);
-			num4 = _cameraAngleY - angleYOffset;
+			characterAngleY = _cameraAngleY - angleYOffset;
 			if (Mathf.Abs(_cameraAngleY - _targetedRotation.targetAngleY) < 0.1f)
 			{
 				_targetedRotation.enabled = false;
@@ -462,31 +462,31 @@ public class MiniZombieCamera : MonoBehaviour
 			}
 			if (_targetedRotation.targetTransform != null)
 			{
-				Vector3 vector = _targetedRotation.targetTransform.position - base.transform.position;
-				Vector2 vector2 = new Vector2(vector.x, vector.z);
+				Vector3 toTarget = _targetedRotation.targetTransform.position - base.transform.position;
+				Vector2 toTargetFlat = new Vector2(toTarget.x, toTarget.z);
 				// Signed yaw toward the target measured from world +Z. The sign comes from which
 				// side of +X it lies on, so it compares directly with _cameraAngleY.
-				float value = Vector2.Angle(vector2, Vector2.up) * Mathf.Sign(Vector3.Dot(vector2.normalized, Vector2.right));
-				float f = Mathf.DeltaAngle(_cameraAngleY, value);
-				float num5 = Mathf.Abs(f);
+				float angleToTarget = Vector2.Angle(toTargetFlat, Vector2.up) * Mathf.Sign(Vector3.Dot(toTargetFlat.normalized, Vector2.right));
+				float angleDiff = Mathf.DeltaAngle(_cameraAngleY, angleToTarget);
+				float angleWithTarget = Mathf.Abs(angleDiff);
 				// lastAngleWithTarget starts at 180 in AutoRotate, so the first frame never
 				// cancels on this test.
-				if (num5 - _targetedRotation.lastAngleWithTarget > 0f || num5 < 2f)
+				if (angleWithTarget - _targetedRotation.lastAngleWithTarget > 0f || angleWithTarget < 2f)
 				{
 					_targetedRotation.enabled = false;
 				}
-				_targetedRotation.lastAngleWithTarget = num5;
+				_targetedRotation.lastAngleWithTarget = angleWithTarget;
 			}
 		}
 		// Only aiming and zoom states turn the character toward the camera. While simply standing
 		// or running, the character keeps its own yaw.
 		if (_characterState == ECharacterState.RunAim || _characterState == ECharacterState.StandAim || _characterState == ECharacterState.ZoomMode)
 		{
-			num4 = Mathf.LerpAngle(num4, _cameraAngleY - angleYOffset, Time.deltaTime * characterRotationDamping);
+			characterAngleY = Mathf.LerpAngle(characterAngleY, _cameraAngleY - angleYOffset, Time.deltaTime * characterRotationDamping);
 		}
-		Vector3 eulerAngles = _target.transform.rotation.eulerAngles;
-		eulerAngles.y = num4;
-		_target.eulerAngles = eulerAngles;
+		Vector3 characterEuler = _target.transform.rotation.eulerAngles;
+		characterEuler.y = characterAngleY;
+		_target.eulerAngles = characterEuler;
 		if (_angleXLockEnabled)
 		{
 			_cameraAngleX = Mathf.Clamp(_cameraAngleX, _angleXLockFrom, _angleXLockTo);
@@ -495,16 +495,16 @@ public class MiniZombieCamera : MonoBehaviour
 		{
 			_cameraAngleY = Mathf.Clamp(_cameraAngleY, _angleYLockFrom, _angleYLockTo);
 		}
-		Vector3 eulerAngles2 = base.transform.rotation.eulerAngles;
-		eulerAngles2.y = _cameraAngleY;
-		eulerAngles2.x = _cameraAngleX;
+		Vector3 cameraEuler = base.transform.rotation.eulerAngles;
+		cameraEuler.y = _cameraAngleY;
+		cameraEuler.x = _cameraAngleX;
 		if (_flinchTimer != null)
 		{
-			float num6 = _flinchTimer.Progress();
+			float flinchProgress = _flinchTimer.Progress();
 			// The flinch envelope ramps up linearly over the first 10% of its time, then decays
 			// linearly to zero over the remaining 90%. At progress 0.55 the weight is 0.5.
-			float num7 = ((!(num6 < 0.1f)) ? Mathf.Lerp(1f, 0f, (num6 - 0.1f) / 0.9f) : (num6 / 0.1f));
-			eulerAngles2 += _flinchAngles * num7;
+			float flinchWeight = ((!(flinchProgress < 0.1f)) ? Mathf.Lerp(1f, 0f, (flinchProgress - 0.1f) / 0.9f) : (flinchProgress / 0.1f));
+			cameraEuler += _flinchAngles * flinchWeight;
 			if (!_flinchTimer.IsRunning())
 			{
 				_flinchTimer = null;
@@ -513,25 +513,25 @@ public class MiniZombieCamera : MonoBehaviour
 		// Pitch is remapped into -180..180 and divided by 90, so looking down 45 degrees gives
 		// 0.5. Height then scales by 1 + modifier * 0.5, and distance uses the absolute value so
 		// both up and down pitch push it.
-		float num8 = NormAngle(eulerAngles2.x) / 90f;
-		float num9 = 1f + _pitchHeightModifier * num8;
-		float num10 = 1f + _pitchDistanceModifier * Mathf.Abs(num8);
-		base.transform.eulerAngles = eulerAngles2;
-		Vector3 position = _target.position + _target.TransformDirection(targetCenterOffset) + base.transform.right * _rightOffset;
-		Vector3 normalized = Util.ZeroY(-base.transform.forward).normalized;
-		Vector3 position2 = position;
-		position2 += Vector3.up * _height * num9;
-		position2 += normalized * _distance * num10;
-		position2 = AdjustLineOfSight(position2);
+		float pitchFactor = NormAngle(cameraEuler.x) / 90f;
+		float heightScale = 1f + _pitchHeightModifier * pitchFactor;
+		float distanceScale = 1f + _pitchDistanceModifier * Mathf.Abs(pitchFactor);
+		base.transform.eulerAngles = cameraEuler;
+		Vector3 pivot = _target.position + _target.TransformDirection(targetCenterOffset) + base.transform.right * _rightOffset;
+		Vector3 backDirection = Util.ZeroY(-base.transform.forward).normalized;
+		Vector3 desiredPosition = pivot;
+		desiredPosition += Vector3.up * _height * heightScale;
+		desiredPosition += backDirection * _distance * distanceScale;
+		desiredPosition = AdjustLineOfSight(desiredPosition);
 		if (_shakingTimer != null)
 		{
 			// Amplitude decays as (1 - progress)^decrease. With decrease 3, half-way through a
 			// shake leaves 1/8 of the amplitude.
-			float num11 = _shakingAmplitude * Mathf.Pow(1f - _shakingTimer.Progress(), _shakingDecrease);
+			float shakeAmplitude = _shakingAmplitude * Mathf.Pow(1f - _shakingTimer.Progress(), _shakingDecrease);
 			// _shakingAngle splits the shake between the right and up axes, fixed per shake. The
 			// elapsed time feeds both sine phases.
-			position2 += base.transform.right * Mathf.Cos(_shakingAngle) * num11 * Mathf.Sin(_shakingPhase.x + _shakingFrequency * (_shakingTimer.TotalTime() - _shakingTimer.LeftTime()));
-			position2 += base.transform.up * Mathf.Sin(_shakingAngle) * num11 * Mathf.Sin(_shakingPhase.y + _shakingFrequency * (_shakingTimer.TotalTime() - _shakingTimer.LeftTime()));
+			desiredPosition += base.transform.right * Mathf.Cos(_shakingAngle) * shakeAmplitude * Mathf.Sin(_shakingPhase.x + _shakingFrequency * (_shakingTimer.TotalTime() - _shakingTimer.LeftTime()));
+			desiredPosition += base.transform.up * Mathf.Sin(_shakingAngle) * shakeAmplitude * Mathf.Sin(_shakingPhase.y + _shakingFrequency * (_shakingTimer.TotalTime() - _shakingTimer.LeftTime()));
 			if (!_shakingTimer.IsRunning())
 			{
 				_shakingTimer = null;
@@ -542,21 +542,21 @@ public class MiniZombieCamera : MonoBehaviour
 			// The filter effect is split into two halves. In the first half, cutoff drops from
 			// 22000 Hz toward the target on a cubic curve. In the second half, it climbs back on a
 			// quadratic curve, so with 2 s total and 0.5 s left the weight is 0.25.
-			float num12 = _lowPassTimer.TotalTime() / 2f;
+			float halfTime = _lowPassTimer.TotalTime() / 2f;
 			float cutoffFrequency = 22000f;
-			if (_lowPassTimer.LeftTime() > num12)
+			if (_lowPassTimer.LeftTime() > halfTime)
 			{
-				float num13 = (_lowPassTimer.LeftTime() - num12) / num12;
-				num13 = Mathf.Clamp01(num13);
-				num13 = Mathf.Pow(num13, 3f);
-				cutoffFrequency = _lowPassFrequency * (1f - num13) + 22000f * num13;
+				float openWeight = (_lowPassTimer.LeftTime() - halfTime) / halfTime;
+				openWeight = Mathf.Clamp01(openWeight);
+				openWeight = Mathf.Pow(openWeight, 3f);
+				cutoffFrequency = _lowPassFrequency * (1f - openWeight) + 22000f * openWeight;
 			}
 			else
 			{
-				float num14 = _lowPassTimer.LeftTime() / num12;
-				num14 = Mathf.Clamp01(num14);
-				num14 = Mathf.Pow(num14, 2f);
-				cutoffFrequency = _lowPassFrequency * num14 + 22000f * (1f - num14);
+				float targetWeight = _lowPassTimer.LeftTime() / halfTime;
+				targetWeight = Mathf.Clamp01(targetWeight);
+				targetWeight = Mathf.Pow(targetWeight, 2f);
+				cutoffFrequency = _lowPassFrequency * targetWeight + 22000f * (1f - targetWeight);
 			}
 			_lowPassFilter.cutoffFrequency = cutoffFrequency;
 			// The filter is disabled and the references cleared only after the curve has returned
@@ -570,7 +570,7 @@ public class MiniZombieCamera : MonoBehaviour
 		}
 		// A jump of more than 5 units (25 squared) also enables damped movement, so teleports and
 		// large corrections glide rather than snap.
-		if ((base.transform.position - position2).sqrMagnitude > 25f)
+		if ((base.transform.position - desiredPosition).sqrMagnitude > 25f)
 		{
 			_moveDampingEnabledCountdownTimer.Reset();
 		}
@@ -578,16 +578,16 @@ public class MiniZombieCamera : MonoBehaviour
 		{
 			// The Lerp rate grows from 1x to 6x collidedMovementDamping as the countdown
 			// progresses, so the camera catches up harder as the window nears its end.
-			float time = 1f + _moveDampingEnabledCountdownTimer.Progress() * 5f;
-			base.transform.position = Vector3.Lerp(base.transform.position, position2, Time.deltaTime * collidedMovementDamping * time);
+			float rateScale = 1f + _moveDampingEnabledCountdownTimer.Progress() * 5f;
+			base.transform.position = Vector3.Lerp(base.transform.position, desiredPosition, Time.deltaTime * collidedMovementDamping * rateScale);
 		}
 		else if (_onEnableDamping.IsRunning())
 		{
-			base.transform.position = Vector3.Lerp(base.transform.position, position2, Time.deltaTime * 2f);
+			base.transform.position = Vector3.Lerp(base.transform.position, desiredPosition, Time.deltaTime * 2f);
 		}
 		else
 		{
-			base.transform.position = position2;
+			base.transform.position = desiredPosition;
 		}
 		GetComponent<Camera>().fieldOfView = _fov;
 		if (_playerController.Health < 200f)
@@ -628,24 +628,24 @@ public class MiniZombieCamera : MonoBehaviour
 	public void AutoRotate180()
 	{
 		Vector3 forward = base.transform.forward;
-		Vector3 position = _playerController.transform.position;
-		float num = 180f;
+		Vector3 playerPosition = _playerController.transform.position;
+		float bestAngle = 180f;
 		Transform target = null;
-		List<Unit> list = Scene.Nearby<Unit>(position, 15f);
-		foreach (Unit item in list)
+		List<Unit> nearbyUnits = Scene.Nearby<Unit>(playerPosition, 15f);
+		foreach (Unit unit in nearbyUnits)
 		{
-			Vector3 vector = item.transform.position - position;
-			float num2 = Vector2.Angle(new Vector2(forward.x, forward.z), new Vector2(vector.x, vector.z)) * Mathf.Sign(Vector3.Dot(vector, base.transform.right));
+			Vector3 toUnit = unit.transform.position - playerPosition;
+			float unitAngle = Vector2.Angle(new Vector2(forward.x, forward.z), new Vector2(toUnit.x, toUnit.z)) * Mathf.Sign(Vector3.Dot(toUnit, base.transform.right));
 			// Only units behind the camera (more than 90 degrees off forward) are candidates, and
-			// the one closest to directly ahead wins. With none found, num stays 180 and the turn
+			// the one closest to directly ahead wins. With none found, bestAngle stays 180 and the turn
 			// is +180 with no target.
-			if (Mathf.Abs(num2) < Mathf.Abs(num) && Mathf.Abs(num2) > 90f)
+			if (Mathf.Abs(unitAngle) < Mathf.Abs(bestAngle) && Mathf.Abs(unitAngle) > 90f)
 			{
-				num = num2;
-				target = item.transform;
+				bestAngle = unitAngle;
+				target = unit.transform;
 			}
 		}
-		AutoRotate(180f * Mathf.Sign(num), target);
+		AutoRotate(180f * Mathf.Sign(bestAngle), target);
 	}
 
 	public void AutoRotate(float angle, Transform target = null)
@@ -669,23 +669,22 @@ public class MiniZombieCamera : MonoBehaviour
 	{
 		if (_collisionTester != null)
 		{
-			Vector3 position = _collisionTester.transform.position;
-			Vector3 vector = _target.gameObject.transform.position + Vector3.up;
-			_collisionTester.transform.position = vector;
-			Vector3 vector2 = newPosition;
-			_collisionTester.Move(vector2 - vector);
-			Vector3 vector3 = _collisionTester.transform.position;
+			Vector3 savedTesterPosition = _collisionTester.transform.position;
+			Vector3 sweepStart = _target.gameObject.transform.position + Vector3.up;
+			_collisionTester.transform.position = sweepStart;
+			_collisionTester.Move(newPosition - sweepStart);
+			Vector3 firstStop = _collisionTester.transform.position;
 			_collisionTester.transform.position = base.transform.position;
-			_collisionTester.Move(vector3 - _collisionTester.transform.position);
-			Vector3 position2 = _collisionTester.transform.position;
-			_collisionTester.transform.position = position;
+			_collisionTester.Move(firstStop - _collisionTester.transform.position);
+			Vector3 adjustedPosition = _collisionTester.transform.position;
+			_collisionTester.transform.position = savedTesterPosition;
 			// Any deviation from the requested spot means geometry was hit. It starts the
 			// two-second damped-movement window so the camera eases back out instead of popping.
-			if (position2 != newPosition)
+			if (adjustedPosition != newPosition)
 			{
 				_moveDampingEnabledCountdownTimer.Run(2f);
 			}
-			return position2;
+			return adjustedPosition;
 		}
 		return newPosition;
 	}
@@ -706,33 +705,33 @@ public class MiniZombieCamera : MonoBehaviour
 		{
 			return;
 		}
-		float num = Screen.width / 2;
-		float num2 = Screen.height / 2;
-		bool flag = _playerController.IsVictimLocked;
+		float centerX = Screen.width / 2;
+		float centerY = Screen.height / 2;
+		bool isAimed = _playerController.IsVictimLocked;
 		bool wantToShoot = _playerController.WantToShoot;
 		// With these controls, the aimed colour follows the shoot intent instead of the victim
 		// lock.
 		if (Singleton.Settings.MiniZombieControls)
 		{
-			flag = wantToShoot;
+			isAimed = wantToShoot;
 		}
 		Weapon weapon = _playerController.Inventory.Weapon;
 		if (!weapon)
 		{
 			return;
 		}
-		if ((bool)_hudController && _hudController.IsScopeShowing())
+		if (_hudController && _hudController.IsScopeShowing())
 		{
 			return;
 		}
 		float spreadAngle = weapon.GetSpreadAngle();
 		// Pixels per degree of vertical FOV, computed from pixel width. The crosshair gap and arm
 		// length scale with weapon spread and the post-shot boost.
-		float num3 = (float)base.camera.pixelWidth / base.camera.fieldOfView;
-		sightSize = spreadAngle * num3 * _sightAdditionalSpreadCoeff;
+		float pixelsPerDegree = (float)base.camera.pixelWidth / base.camera.fieldOfView;
+		sightSize = spreadAngle * pixelsPerDegree * _sightAdditionalSpreadCoeff;
 		// Arm length is the square root of the larger of spread and sightLength in pixels, so arms
 		// grow slower than the gap.
-		float num4 = Mathf.Sqrt(((spreadAngle < sightLength) ? sightLength : spreadAngle) * num3 * _sightAdditionalSpreadCoeff);
+		float armLength = Mathf.Sqrt(((spreadAngle < sightLength) ? sightLength : spreadAngle) * pixelsPerDegree * _sightAdditionalSpreadCoeff);
 		GL.PushMatrix();
 		GL.LoadPixelMatrix();
 		sightMaterial.SetPass(0);
@@ -741,11 +740,11 @@ public class MiniZombieCamera : MonoBehaviour
 		{
 			GL.Color(Color.Lerp(sightColorBase, sightColorAimed, (Mathf.Sin(TimeControl.GameTime * 12f) + 1f) * 0.5f));
 		}
-		else if ((bool)_hudController && _hudController.IsShowingCursorInfo())
+		else if (_hudController && _hudController.IsShowingCursorInfo())
 		{
 			GL.Color(sightColorInfo);
 		}
-		else if (flag)
+		else if (isAimed)
 		{
 			GL.Color(sightColorAimed);
 		}
@@ -757,24 +756,24 @@ public class MiniZombieCamera : MonoBehaviour
 		{
 			GL.Color(sightColorBase);
 		}
-		float num5 = sightThickness * 0.5f;
-		float num6 = sightSize * 0.5f;
-		GL.Vertex3(num - num6 - num4, num2 - num5, 0f);
-		GL.Vertex3(num - num6 - num4, num2 + num5, 0f);
-		GL.Vertex3(num - num6, num2 + num5, 0f);
-		GL.Vertex3(num - num6, num2 - num5, 0f);
-		GL.Vertex3(num + num6, num2 - num5, 0f);
-		GL.Vertex3(num + num6, num2 + num5, 0f);
-		GL.Vertex3(num + num6 + num4, num2 + num5, 0f);
-		GL.Vertex3(num + num6 + num4, num2 - num5, 0f);
-		GL.Vertex3(num - num5, num2 - num6 - num4, 0f);
-		GL.Vertex3(num - num5, num2 - num6, 0f);
-		GL.Vertex3(num + num5, num2 - num6, 0f);
-		GL.Vertex3(num + num5, num2 - num6 - num4, 0f);
-		GL.Vertex3(num - num5, num2 + num6, 0f);
-		GL.Vertex3(num - num5, num2 + num6 + num4, 0f);
-		GL.Vertex3(num + num5, num2 + num6 + num4, 0f);
-		GL.Vertex3(num + num5, num2 + num6, 0f);
+		float halfThickness = sightThickness * 0.5f;
+		float halfGap = sightSize * 0.5f;
+		GL.Vertex3(centerX - halfGap - armLength, centerY - halfThickness, 0f);
+		GL.Vertex3(centerX - halfGap - armLength, centerY + halfThickness, 0f);
+		GL.Vertex3(centerX - halfGap, centerY + halfThickness, 0f);
+		GL.Vertex3(centerX - halfGap, centerY - halfThickness, 0f);
+		GL.Vertex3(centerX + halfGap, centerY - halfThickness, 0f);
+		GL.Vertex3(centerX + halfGap, centerY + halfThickness, 0f);
+		GL.Vertex3(centerX + halfGap + armLength, centerY + halfThickness, 0f);
+		GL.Vertex3(centerX + halfGap + armLength, centerY - halfThickness, 0f);
+		GL.Vertex3(centerX - halfThickness, centerY - halfGap - armLength, 0f);
+		GL.Vertex3(centerX - halfThickness, centerY - halfGap, 0f);
+		GL.Vertex3(centerX + halfThickness, centerY - halfGap, 0f);
+		GL.Vertex3(centerX + halfThickness, centerY - halfGap - armLength, 0f);
+		GL.Vertex3(centerX - halfThickness, centerY + halfGap, 0f);
+		GL.Vertex3(centerX - halfThickness, centerY + halfGap + armLength, 0f);
+		GL.Vertex3(centerX + halfThickness, centerY + halfGap + armLength, 0f);
+		GL.Vertex3(centerX + halfThickness, centerY + halfGap, 0f);
 		GL.End();
 		GL.PopMatrix();
 	}
@@ -787,10 +786,10 @@ public class MiniZombieCamera : MonoBehaviour
 
 	public void OnExplosion(Vector3 epicenter)
 	{
-		float num = (epicenter - base.transform.position).magnitude;
+		float distanceToEpicenter = (epicenter - base.transform.position).magnitude;
 		// Explosions within 0 to 25 units blend from a strong, slow shake (0.3 at 40) to a weak,
 		// fast one (0.03 at 120). Beyond 25 they stay at the far values.
-		float t = Mathf.Clamp01(num / 25f);
+		float t = Mathf.Clamp01(distanceToEpicenter / 25f);
 		float amplitude = 0.3f * (1f - t) + 0.03f * t;
 		float frequency = 40f * (1f - t) + 120f * t;
 		Shake(0.5f, amplitude, frequency, 3f);
@@ -839,7 +838,7 @@ public class MiniZombieCamera : MonoBehaviour
 		if (Singleton.Quality.AudioLowPassFilterEnabled)
 		{
 			_lowPassFilter = GetComponent<AudioLowPassFilter>();
-			if ((bool)_lowPassFilter)
+			if (_lowPassFilter)
 			{
 				_lowPassTimer = new CountdownTimer(effectTime);
 				// Cutoff is clamped to 10..22000 Hz, and the filter starts fully open so the first
