@@ -87,14 +87,14 @@ public class ProjectileManager : MonoBehaviour
 	/// </summary>
 	public static float GetAngle(Vector3 v1, Vector3 v2, Vector3 axis)
 	{
-		float num = Vector3.Dot(v1, v2);
-		num = ((!(num > 1f)) ? ((!(num < -1f)) ? (57.29578f * Mathf.Acos(num)) : 180f) : 0f);
-		Vector3 lhs = Vector3.Cross(v1, v2);
-		if (!Mathf.Approximately(lhs.sqrMagnitude, 0f))
+		float angle = Vector3.Dot(v1, v2);
+		angle = ((!(angle > 1f)) ? ((!(angle < -1f)) ? (57.29578f * Mathf.Acos(angle)) : 180f) : 0f);
+		Vector3 cross = Vector3.Cross(v1, v2);
+		if (!Mathf.Approximately(cross.sqrMagnitude, 0f))
 		{
-			num *= Mathf.Sign(Vector3.Dot(lhs, axis));
+			angle *= Mathf.Sign(Vector3.Dot(cross, axis));
 		}
-		return num;
+		return angle;
 	}
 
 	/// <summary>
@@ -129,84 +129,84 @@ public class ProjectileManager : MonoBehaviour
 
 	private void Generate(Firearm firearm, bool muzzleFlash)
 	{
-		Vector3 vector = Vector3.zero;
-		Vector3 a = Vector3.zero;
-		Quaternion q;
-		Matrix4x4 matrix4x;
-		Vector3 pt;
-		bool flag = true;
+		Vector3 upAxis = Vector3.zero;
+		Vector3 sideAxis = Vector3.zero;
+		Quaternion rotation;
+		Matrix4x4 rotationMatrix;
+		Vector3 tiltAxis;
+		bool isTracerVisible = true;
 		firearm.OnCreateProjectile(_nextProjectileID);
 		// In zoom mode a player's shots start from a point just in front of and below the camera
 		// instead of the barrel.
-		bool flag3 = Scene.Camera.HUD.IsZoomMode() && (bool)firearm.OwnerAsPlayer;
-		Vector3 vector3 = Scene.Camera.transform.position + Scene.Camera.transform.forward * 0.25f - Scene.Camera.transform.right * 0.1f - Scene.Camera.transform.up * 0.1f;
+		bool isZoomShot = Scene.Camera.HUD.IsZoomMode() && firearm.OwnerAsPlayer;
+		Vector3 zoomMuzzlePos = Scene.Camera.transform.position + Scene.Camera.transform.forward * 0.25f - Scene.Camera.transform.right * 0.1f - Scene.Camera.transform.up * 0.1f;
 		int numBarrels = firearm.NumBarrels;
 		int numPellets = firearm.NumPellets;
-		bool flag4 = numPellets > 1;
+		bool isMultiPellet = numPellets > 1;
 		Material material = (!firearm.TracerMaterial) ? DefaultMaterial : firearm.TracerMaterial;
 		float muzzleVelocity = firearm.MuzzleVelocity;
 		float spreadAngle = firearm.GetSpreadAngle();
-		int num = 0;
-		int num2 = 0;
-		int num3 = 0;
-		while (num3 < numBarrels * numPellets)
+		int barrelIndex = 0;
+		int pelletIndex = 0;
+		int shotIndex = 0;
+		while (shotIndex < numBarrels * numPellets)
 		{
-			Transform barrel = firearm.GetBarrel(num);
-			Vector3 vector4 = (!flag3) ? barrel.position : vector3;
-			Vector3 normalized = (firearm.ShootingTo - vector4).normalized;
+			Transform barrel = firearm.GetBarrel(barrelIndex);
+			Vector3 muzzleStart = (!isZoomShot) ? barrel.position : zoomMuzzlePos;
+			Vector3 aimDir = (firearm.ShootingTo - muzzleStart).normalized;
 			// Tracers start hidden unless in zoom or the shot direction leans along the barrel's
 			// right axis by at least a dot of about 0.785.
-			flag = flag3 || Vector3.Dot(normalized, barrel.right) >= (float)Math.PI / 4f;
-			vector = Vector3.up;
-			a = Vector3.Cross(vector, normalized);
-			vector = Vector3.Cross(normalized, a);
+			isTracerVisible = isZoomShot || Vector3.Dot(aimDir, barrel.right) >= (float)Math.PI / 4f;
+			upAxis = Vector3.up;
+			sideAxis = Vector3.Cross(upAxis, aimDir);
+			upAxis = Vector3.Cross(aimDir, sideAxis);
 			_projectiles[_nextProjectileID].enabled = true;
-			_projectiles[_nextProjectileID].meshRenderer.enabled = flag;
-			_projectiles[_nextProjectileID].meshRenderer.material = (_damageBooster != null && (bool)DefaultDamageBoostMaterial) ? DefaultDamageBoostMaterial : material;
-			_projectiles[_nextProjectileID].pos = vector4;
-			_projectiles[_nextProjectileID].prevPos = vector4;
-			_projectiles[_nextProjectileID].startPos = vector4;
-			_projectiles[_nextProjectileID].vel = normalized * muzzleVelocity;
+			_projectiles[_nextProjectileID].meshRenderer.enabled = isTracerVisible;
+			_projectiles[_nextProjectileID].meshRenderer.material = (_damageBooster != null && DefaultDamageBoostMaterial) ? DefaultDamageBoostMaterial : material;
+			_projectiles[_nextProjectileID].pos = muzzleStart;
+			_projectiles[_nextProjectileID].prevPos = muzzleStart;
+			_projectiles[_nextProjectileID].startPos = muzzleStart;
+			_projectiles[_nextProjectileID].vel = aimDir * muzzleVelocity;
 			_projectiles[_nextProjectileID].lifeTimeLeft = MaxLifeTime;
 			_projectiles[_nextProjectileID].collisions = 0;
 			_projectiles[_nextProjectileID].ricochetTime = 0f;
 			_projectiles[_nextProjectileID].source = firearm;
-			if (muzzleFlash && num2 == 0)
+			if (muzzleFlash && pelletIndex == 0)
 			{
-				EffectsManager.instance.OnBulletShot(vector4, normalized, firearm.Owner.gameObject, firearm.Ammunition);
+				EffectsManager.instance.OnBulletShot(muzzleStart, aimDir, firearm.Owner.gameObject, firearm.Ammunition);
 			}
-			if (flag4)
+			if (isMultiPellet)
 			{
-				if (num2 > 0)
+				if (pelletIndex > 0)
 				{
 					// Pellet 0 flies straight. The remaining pellets are spaced evenly around the
 					// aim axis: with 5 pellets they sit at -180, -90, 0 and 90 degrees. Each is
 					// tilted about two thirds of the spread angle, give or take one third.
-					q = Quaternion.AngleAxis(-180 + (num2 - 1) * 360 / (numPellets - 1), normalized);
-					matrix4x = Matrix4x4.TRS(Vector3.zero, q, Vector3.one);
-					pt = matrix4x.MultiplyVector(a);
-					q = Quaternion.AngleAxis(spreadAngle * 2f / 3f + UnityEngine.Random.Range(0f - spreadAngle / 3f, spreadAngle / 3f), pt);
-					matrix4x = Matrix4x4.TRS(Vector3.zero, q, Vector3.one);
-					_projectiles[_nextProjectileID].vel = matrix4x.MultiplyVector(_projectiles[_nextProjectileID].vel);
+					rotation = Quaternion.AngleAxis(-180 + (pelletIndex - 1) * 360 / (numPellets - 1), aimDir);
+					rotationMatrix = Matrix4x4.TRS(Vector3.zero, rotation, Vector3.one);
+					tiltAxis = rotationMatrix.MultiplyVector(sideAxis);
+					rotation = Quaternion.AngleAxis(spreadAngle * 2f / 3f + UnityEngine.Random.Range(0f - spreadAngle / 3f, spreadAngle / 3f), tiltAxis);
+					rotationMatrix = Matrix4x4.TRS(Vector3.zero, rotation, Vector3.one);
+					_projectiles[_nextProjectileID].vel = rotationMatrix.MultiplyVector(_projectiles[_nextProjectileID].vel);
 				}
 			}
 			else
 			{
 				// A single projectile gets a random direction around the axis and a random tilt
 				// within plus or minus the spread angle.
-				q = Quaternion.AngleAxis(UnityEngine.Random.Range(-180, 180), normalized);
-				matrix4x = Matrix4x4.TRS(Vector3.zero, q, Vector3.one);
-				pt = matrix4x.MultiplyVector(a);
-				q = Quaternion.AngleAxis(UnityEngine.Random.Range(0f - spreadAngle, spreadAngle), pt);
-				matrix4x = Matrix4x4.TRS(Vector3.zero, q, Vector3.one);
-				_projectiles[_nextProjectileID].vel = matrix4x.MultiplyVector(_projectiles[_nextProjectileID].vel);
+				rotation = Quaternion.AngleAxis(UnityEngine.Random.Range(-180, 180), aimDir);
+				rotationMatrix = Matrix4x4.TRS(Vector3.zero, rotation, Vector3.one);
+				tiltAxis = rotationMatrix.MultiplyVector(sideAxis);
+				rotation = Quaternion.AngleAxis(UnityEngine.Random.Range(0f - spreadAngle, spreadAngle), tiltAxis);
+				rotationMatrix = Matrix4x4.TRS(Vector3.zero, rotation, Vector3.one);
+				_projectiles[_nextProjectileID].vel = rotationMatrix.MultiplyVector(_projectiles[_nextProjectileID].vel);
 			}
 			if (Util.DoRarely(this, "emit_sound", 1f))
 			{
-				Vector3 sourcePos = vector4;
-				foreach (Unit item in Scene.Nearby<Unit>(sourcePos, 30f))
+				Vector3 sourcePos = muzzleStart;
+				foreach (Unit unit in Scene.Nearby<Unit>(sourcePos, 30f))
 				{
-					item.OnHearShotSound(sourcePos);
+					unit.OnHearShotSound(sourcePos);
 				}
 			}
 			_numActiveProjectiles++;
@@ -219,13 +219,13 @@ public class ProjectileManager : MonoBehaviour
 			{
 				_nextProjectileID = 0;
 			}
-			num2++;
-			if (num2 >= numPellets)
+			pelletIndex++;
+			if (pelletIndex >= numPellets)
 			{
-				num2 = 0;
-				num++;
+				pelletIndex = 0;
+				barrelIndex++;
 			}
-			num3++;
+			shotIndex++;
 		}
 	}
 
@@ -235,7 +235,7 @@ public class ProjectileManager : MonoBehaviour
 		{
 			return;
 		}
-		bool flag = _damageBooster != null && _damageBooster.IsRunning();
+		bool isDamageBoosted = _damageBooster != null && _damageBooster.IsRunning();
 		for (int i = 0; i < MaxProjectiles; i++)
 		{
 			if (_projectiles[i].enabled)
@@ -245,11 +245,11 @@ public class ProjectileManager : MonoBehaviour
 		}
 		// The frame time is split at each firearm's cooldown boundary, so fast-firing guns can
 		// emit several shots per frame at the right sub-frame positions.
-		float num = Time.deltaTime;
-		while (num > 0f)
+		float timeLeft = Time.deltaTime;
+		while (timeLeft > 0f)
 		{
 			Firearm firearm = null;
-			int num2 = -1;
+			int firingIndex = -1;
 			if (_generators != null)
 			{
 				for (int j = 0; j < _generators.Length; j++)
@@ -258,69 +258,69 @@ public class ProjectileManager : MonoBehaviour
 					{
 						// Only a firearm with zero cooldown passes the filter above, so the first
 						// ready firearm in the list is chosen.
-						if (!firearm || (bool)firearm && _generators[j].CooldownTime < firearm.CooldownTime)
+						if (!firearm || firearm && _generators[j].CooldownTime < firearm.CooldownTime)
 						{
 							firearm = _generators[j];
-							num2 = j;
+							firingIndex = j;
 						}
 					}
 				}
 			}
-			float num3;
-			if ((bool)firearm)
+			float stepTime;
+			if (firearm)
 			{
 				if (firearm.CooldownTime < 0f)
 				{
 					firearm.CooldownTime = 0f;
 				}
-				num3 = ((num > firearm.CooldownTime) ? firearm.CooldownTime : num);
+				stepTime = ((timeLeft > firearm.CooldownTime) ? firearm.CooldownTime : timeLeft);
 			}
 			else
 			{
-				num3 = num;
+				stepTime = timeLeft;
 			}
-			for (int k = 0; k < MaxProjectiles; k++)
+			for (int i = 0; i < MaxProjectiles; i++)
 			{
-				if (_projectiles[k].enabled)
+				if (_projectiles[i].enabled)
 				{
-					Vector3 b = _projectiles[k].vel * num3;
-					_projectiles[k].pos += b;
-					if (_projectiles[k].collisions > 0)
+					Vector3 displacement = _projectiles[i].vel * stepTime;
+					_projectiles[i].pos += displacement;
+					if (_projectiles[i].collisions > 0)
 					{
-						_projectiles[k].ricochetTime += num3;
-						if (_projectiles[k].ricochetTime > MaxRicochetTime)
+						_projectiles[i].ricochetTime += stepTime;
+						if (_projectiles[i].ricochetTime > MaxRicochetTime)
 						{
 							// Drags the tail forward by the distance travelled past the ricochet
 							// window, so the tracer length stays bounded.
-							float d = _projectiles[k].vel.magnitude * (_projectiles[k].ricochetTime - MaxRicochetTime);
-							_projectiles[k].startPos += (_projectiles[k].prevPos - _projectiles[k].startPos).normalized * d;
-							_projectiles[k].ricochetTime = MaxRicochetTime;
+							float excessDistance = _projectiles[i].vel.magnitude * (_projectiles[i].ricochetTime - MaxRicochetTime);
+							_projectiles[i].startPos += (_projectiles[i].prevPos - _projectiles[i].startPos).normalized * excessDistance;
+							_projectiles[i].ricochetTime = MaxRicochetTime;
 						}
 					}
-					_projectiles[k].lifeTimeLeft -= num3;
-					if (_projectiles[k].lifeTimeLeft <= 0f)
+					_projectiles[i].lifeTimeLeft -= stepTime;
+					if (_projectiles[i].lifeTimeLeft <= 0f)
 					{
-						_projectiles[k].enabled = false;
-						_projectiles[k].meshRenderer.enabled = false;
+						_projectiles[i].enabled = false;
+						_projectiles[i].meshRenderer.enabled = false;
 						_numActiveProjectiles--;
 					}
 				}
 			}
-			for (int l = 0; l < MaxProjectiles; l++)
+			for (int i = 0; i < MaxProjectiles; i++)
 			{
-				if (_projectiles[l].enabled)
+				if (_projectiles[i].enabled)
 				{
 					// This uses the physics engine gravity, not the Gravity field.
-					Vector3 b2 = Physics.gravity * num3;
-					_projectiles[l].vel += b2;
+					Vector3 gravityStep = Physics.gravity * stepTime;
+					_projectiles[i].vel += gravityStep;
 				}
 			}
-			if ((bool)firearm)
+			if (firearm)
 			{
 				Generate(firearm, true);
 			}
-			num -= num3;
-			if ((bool)firearm)
+			timeLeft -= stepTime;
+			if (firearm)
 			{
 				// Zero cooldown here means a shot was just fired this step, so the next interval
 				// is set: the burst rate while burst shots remain, otherwise the normal rate,
@@ -342,109 +342,109 @@ public class ProjectileManager : MonoBehaviour
 				}
 				else
 				{
-					firearm.CooldownTime -= num3;
+					firearm.CooldownTime -= stepTime;
 				}
 			}
 			if (_generators == null)
 			{
 				continue;
 			}
-			for (int m = 0; m < _generators.Length; m++)
+			for (int j = 0; j < _generators.Length; j++)
 			{
-				if (m != num2)
+				if (j != firingIndex)
 				{
-					_generators[m].CooldownTime = Mathf.Clamp(_generators[m].CooldownTime - num3, 0f, float.MaxValue);
+					_generators[j].CooldownTime = Mathf.Clamp(_generators[j].CooldownTime - stepTime, 0f, float.MaxValue);
 				}
 			}
 		}
-		for (int n = 0; n < MaxProjectiles; n++)
+		for (int i = 0; i < MaxProjectiles; i++)
 		{
 			RaycastHit hitInfo;
 			// Hits on the shooter's own Human are ignored so the bullet can leave the owner's
 			// collider.
-			if (!_projectiles[n].enabled || !Physics.Linecast(_projectiles[n].prevPos, _projectiles[n].pos, out hitInfo, Const.LayerMaskHitByProjectile) || hitInfo.transform.gameObject.GetComponent<Human>() == _projectiles[n].source.Owner)
+			if (!_projectiles[i].enabled || !Physics.Linecast(_projectiles[i].prevPos, _projectiles[i].pos, out hitInfo, Const.LayerMaskHitByProjectile) || hitInfo.transform.gameObject.GetComponent<Human>() == _projectiles[i].source.Owner)
 			{
 				continue;
 			}
 			// Nudged off the surface along the normal so the next linecast does not start inside
 			// the hit collider.
-			_projectiles[n].pos = hitInfo.point + hitInfo.normal * 0.01f;
-			float num4 = Vector3.Dot(hitInfo.normal, _projectiles[n].vel.normalized);
-			float t = num4 / ((float)Math.PI / 4f);
+			_projectiles[i].pos = hitInfo.point + hitInfo.normal * 0.01f;
+			float normalDot = Vector3.Dot(hitInfo.normal, _projectiles[i].vel.normalized);
+			float t = normalDot / ((float)Math.PI / 4f);
 			t = Mathf.Clamp01(t);
 			// Obstacle hits ricochet with at most 10% chance. Any projectile that has already
 			// bounced always bounces again.
-			float num5 = 0.1f * (1f - t) + 0f;
-			GameObject gameObject = hitInfo.transform.gameObject.gameObject;
-			if (((1 << gameObject.layer) & Const.LayerMaskObstacles) != 0)
+			float ricochetChance = 0.1f * (1f - t) + 0f;
+			GameObject hitObject = hitInfo.transform.gameObject.gameObject;
+			if (((1 << hitObject.layer) & Const.LayerMaskObstacles) != 0)
 			{
-				if (UnityEngine.Random.Range(0f, 1f) <= num5 || _projectiles[n].collisions > 0)
+				if (UnityEngine.Random.Range(0f, 1f) <= ricochetChance || _projectiles[i].collisions > 0)
 				{
-					Vector3 vector = hitInfo.normal * Vector3.Dot(hitInfo.normal, _projectiles[n].vel);
-					Vector3 b3 = _projectiles[n].vel - vector;
+					Vector3 normalVel = hitInfo.normal * Vector3.Dot(hitInfo.normal, _projectiles[i].vel);
+					Vector3 tangentVel = _projectiles[i].vel - normalVel;
 					// The normal part is reversed and scaled by restitution 0.45; the tangential
 					// part keeps 55%.
-					_projectiles[n].vel = vector * -0.45f + b3 * 0.55f;
-					_projectiles[n].startPos = _projectiles[n].pos;
-					_projectiles[n].collisions++;
-					_projectiles[n].ricochetTime = 0f;
+					_projectiles[i].vel = normalVel * -0.45f + tangentVel * 0.55f;
+					_projectiles[i].startPos = _projectiles[i].pos;
+					_projectiles[i].collisions++;
+					_projectiles[i].ricochetTime = 0f;
 					// Only the first bounce spawns a hit effect.
-					if (_projectiles[n].collisions < 2)
+					if (_projectiles[i].collisions < 2)
 					{
-						Scene.EffectsManager.OnHit(hitInfo.collider, hitInfo.point, hitInfo.normal, _projectiles[n].vel, true, false, null);
+						Scene.EffectsManager.OnHit(hitInfo.collider, hitInfo.point, hitInfo.normal, _projectiles[i].vel, true, false, null);
 					}
 					continue;
 				}
 			}
-			_projectiles[n].enabled = false;
-			_projectiles[n].meshRenderer.enabled = false;
-			float num6 = (_projectiles[n].startPos - _projectiles[n].pos).magnitude;
-			if (_projectiles[n].collisions > 0)
+			_projectiles[i].enabled = false;
+			_projectiles[i].meshRenderer.enabled = false;
+			float travelDistance = (_projectiles[i].startPos - _projectiles[i].pos).magnitude;
+			if (_projectiles[i].collisions > 0)
 			{
 				// After bouncing, the straight start-to-hit distance is too short, so travelled
 				// distance is estimated from elapsed life times muzzle speed.
-				num6 = (MaxLifeTime - _projectiles[n].lifeTimeLeft) * _projectiles[n].source.MuzzleVelocity;
+				travelDistance = (MaxLifeTime - _projectiles[i].lifeTimeLeft) * _projectiles[i].source.MuzzleVelocity;
 			}
-			_projectiles[n].source.OnCollideProjectile(gameObject, ref hitInfo, num6, ref _projectiles[n].pos, ref _projectiles[n].vel);
+			_projectiles[i].source.OnCollideProjectile(hitObject, ref hitInfo, travelDistance, ref _projectiles[i].pos, ref _projectiles[i].vel);
 			// Cleared after the callback because OnCollideProjectile needs the source.
-			_projectiles[n].source = null;
+			_projectiles[i].source = null;
 		}
 		Vector3 eulerAngles = new Vector3(0f, 0f, 0f);
 		Vector3 localScale = new Vector3(0f, 0f, 0f);
-		Vector3 position = Scene.MainCamera.transform.position;
-		for (int num7 = 0; num7 < MaxProjectiles; num7++)
+		Vector3 cameraPos = Scene.MainCamera.transform.position;
+		for (int i = 0; i < MaxProjectiles; i++)
 		{
-			if (!_projectiles[num7].enabled || !_projectiles[num7].meshRenderer.enabled)
+			if (!_projectiles[i].enabled || !_projectiles[i].meshRenderer.enabled)
 			{
 				continue;
 			}
-			GameObject gameObject2 = _projectiles[num7].gameObject;
-			Transform transform = gameObject2.transform;
-			Vector3 startPos = _projectiles[num7].prevPos;
+			GameObject tracerObject = _projectiles[i].gameObject;
+			Transform tracer = tracerObject.transform;
+			Vector3 tailPos = _projectiles[i].prevPos;
 			// During a damage boost the tail reaches back to a quarter of the way from the start,
 			// giving a longer streak; otherwise it starts halfway between start and previous
 			// position.
-			startPos = ((!flag) ? ((startPos + _projectiles[num7].startPos) / 2f) : (_projectiles[num7].startPos + (startPos - _projectiles[num7].startPos) / 4f));
-			Vector3 vector2 = _projectiles[num7].pos - startPos;
-			transform.position = startPos + vector2 / 2f;
-			transform.right = _projectiles[num7].vel.normalized;
-			Vector3 from = position - _projectiles[num7].pos;
+			tailPos = ((!isDamageBoosted) ? ((tailPos + _projectiles[i].startPos) / 2f) : (_projectiles[i].startPos + (tailPos - _projectiles[i].startPos) / 4f));
+			Vector3 tracerSpan = _projectiles[i].pos - tailPos;
+			tracer.position = tailPos + tracerSpan / 2f;
+			tracer.right = _projectiles[i].vel.normalized;
+			Vector3 toCamera = cameraPos - _projectiles[i].pos;
 			// The camera vector is projected onto the plane across the tracer, and the tracer is
 			// then rolled about its length so its face turns toward the camera.
-			Vector3 to = transform.up * Vector3.Dot(from, transform.up) + transform.forward * Vector3.Dot(from, transform.forward);
-			to = to.normalized;
-			float angle = GetAngle(to, transform.forward, transform.right);
+			Vector3 toCameraAcross = tracer.up * Vector3.Dot(toCamera, tracer.up) + tracer.forward * Vector3.Dot(toCamera, tracer.forward);
+			toCameraAcross = toCameraAcross.normalized;
+			float angle = GetAngle(toCameraAcross, tracer.forward, tracer.right);
 			eulerAngles.x = 0f - angle;
-			transform.Rotate(eulerAngles);
+			tracer.Rotate(eulerAngles);
 			// Width blends from TracerWidth near the camera to TracerProgressiveWidth at
 			// TracerProgressiveDistance and beyond.
-			float num8 = from.magnitude / _projectiles[num7].source.TracerProgressiveDistance;
-			num8 = ((!(num8 > 1f)) ? num8 : 1f);
-			float num9 = _projectiles[num7].source.TracerWidth * (1f - num8) + _projectiles[num7].source.TracerProgressiveWidth * num8;
-			localScale.x = _projectiles[num7].source.TracerLengthScale * vector2.magnitude;
-			localScale.y = num9;
-			localScale.z = num9;
-			transform.localScale = localScale;
+			float distanceFactor = toCamera.magnitude / _projectiles[i].source.TracerProgressiveDistance;
+			distanceFactor = ((!(distanceFactor > 1f)) ? distanceFactor : 1f);
+			float width = _projectiles[i].source.TracerWidth * (1f - distanceFactor) + _projectiles[i].source.TracerProgressiveWidth * distanceFactor;
+			localScale.x = _projectiles[i].source.TracerLengthScale * tracerSpan.magnitude;
+			localScale.y = width;
+			localScale.z = width;
+			tracer.localScale = localScale;
 		}
 		// Checked after drawing so boosted tracers still render on the frame the timer runs out.
 		if (_damageBooster != null && !_damageBooster.IsRunning())
@@ -459,19 +459,19 @@ public class ProjectileManager : MonoBehaviour
 	/// </summary>
 	public void AddFirearm(Firearm source)
 	{
-		bool flag = false;
+		bool isRegistered = false;
 		if (_generators != null)
 		{
 			for (int i = 0; i < _generators.Length; i++)
 			{
 				if (_generators[i] == source)
 				{
-					flag = true;
+					isRegistered = true;
 					break;
 				}
 			}
 		}
-		if (!flag)
+		if (!isRegistered)
 		{
 			if (_generators != null)
 			{
@@ -520,7 +520,7 @@ public class ProjectileManager : MonoBehaviour
 	public void OnDamageBoost(float duration)
 	{
 		_damageBooster = new CountdownTimer(duration);
-		if ((bool)DefaultDamageBoostMaterial)
+		if (DefaultDamageBoostMaterial)
 		{
 			for (int i = 0; i < MaxProjectiles; i++)
 			{
@@ -534,11 +534,11 @@ public class ProjectileManager : MonoBehaviour
 	/// </summary>
 	private void OnDamageBoostExpire()
 	{
-		if ((bool)DefaultDamageBoostMaterial)
+		if (DefaultDamageBoostMaterial)
 		{
 			for (int i = 0; i < MaxProjectiles; i++)
 			{
-				if ((bool)_projectiles[i].source)
+				if (_projectiles[i].source)
 				{
 					_projectiles[i].gameObject.renderer.material = _projectiles[i].source.TracerMaterial;
 				}
