@@ -47,9 +47,9 @@ public class GameStatsWidget : MonoBehaviour
 	/// </summary>
 	public void AddStat(string str, string val, string bonus, bool countAnimation, int valInt)
 	{
-		SpriteText text1 = StatText;
-		SpriteText text2 = StatVal;
-		SpriteText text3 = StatBonus;
+		SpriteText labelText = StatText;
+		SpriteText valueText = StatVal;
+		SpriteText bonusText = StatBonus;
 		
 		// The templates are hidden once and only clones are shown, so every row, including the
 		// first, gets its own copies.
@@ -70,47 +70,47 @@ public class GameStatsWidget : MonoBehaviour
 		group.Translate(0, -_statCount * _spacingY, 0);
 		
 		GameObject go = UnityEngine.Object.Instantiate(StatText.gameObject) as GameObject;
-		text1 = go.GetComponent<SpriteText>();
-		text1.isClone = true;
-		text1.transform.parent = group;
-		text1.transform.localPosition = StatText.transform.localPosition;
+		labelText = go.GetComponent<SpriteText>();
+		labelText.isClone = true;
+		labelText.transform.parent = group;
+		labelText.transform.localPosition = StatText.transform.localPosition;
 		
 		go = UnityEngine.Object.Instantiate(StatVal.gameObject) as GameObject;
-		text2 = go.GetComponent<SpriteText>();
-		text2.isClone = true;
-		text2.transform.parent = group;
-		text2.transform.localPosition = StatVal.transform.localPosition;
+		valueText = go.GetComponent<SpriteText>();
+		valueText.isClone = true;
+		valueText.transform.parent = group;
+		valueText.transform.localPosition = StatVal.transform.localPosition;
 
 		if(StatBonus != null)
 		{
 			go = UnityEngine.Object.Instantiate(StatBonus.gameObject) as GameObject;
-			text3 = go.GetComponent<SpriteText>();
-			text3.isClone = true;
-			text3.transform.parent = group;
-			text3.transform.localPosition = StatBonus.transform.localPosition;
+			bonusText = go.GetComponent<SpriteText>();
+			bonusText.isClone = true;
+			bonusText.transform.parent = group;
+			bonusText.transform.localPosition = StatBonus.transform.localPosition;
 		}
 		// Clones of the hidden templates come up with their row, before their animations are added.
 		group.gameObject.SetActiveRecursively(true);
 		
-		text1.Text = str;
-		text2.Text = val;
+		labelText.Text = str;
+		valueText.Text = val;
 		if(StatBonus != null)
 		{
 			// An empty bonus hides the bonus label for that row.
 			if(bonus != string.Empty)
-				text3.Text = bonus;
+				bonusText.Text = bonus;
 			else
-				text3.gameObject.active = false;
+				bonusText.gameObject.active = false;
 		}
 		
-		text1.gameObject.AddComponent<UIAnimationTypingText>().Setup(_statCount * 0.65f, 0.65f, EZAnimation.EASING_TYPE.Linear);
-		text2.gameObject.AddComponent<UIAnimationAlpha>().Setup(0, 1f, (_statCount + 1) * 0.65f, 0.4f, EZAnimation.EASING_TYPE.ExponentialIn);
+		labelText.gameObject.AddComponent<UIAnimationTypingText>().Setup(_statCount * 0.65f, 0.65f, EZAnimation.EASING_TYPE.Linear);
+		valueText.gameObject.AddComponent<UIAnimationAlpha>().Setup(0, 1f, (_statCount + 1) * 0.65f, 0.4f, EZAnimation.EASING_TYPE.ExponentialIn);
 		if(StatBonus != null)
-			text3.gameObject.AddComponent<UIAnimationAlpha>().Setup(0, 1f, (_statCount + 1) * 0.65f, 0.4f, EZAnimation.EASING_TYPE.ExponentialIn);
+			bonusText.gameObject.AddComponent<UIAnimationAlpha>().Setup(0, 1f, (_statCount + 1) * 0.65f, 0.4f, EZAnimation.EASING_TYPE.ExponentialIn);
 		
 		// The count-up starts 0.2 s after the fade begins and runs for 1 s, from 0 to valInt.
 		if(countAnimation)
-			text2.gameObject.AddComponent<UIAnimationCountText>().Setup(0, valInt, (_statCount + 1) * 0.65f + 0.2f, 1, EZAnimation.EASING_TYPE.Linear);
+			valueText.gameObject.AddComponent<UIAnimationCountText>().Setup(0, valInt, (_statCount + 1) * 0.65f + 0.2f, 1, EZAnimation.EASING_TYPE.Linear);
 		
 		LastAddedStatGroup = group;
 		++_statCount;
