@@ -28,7 +28,7 @@ public class LeaderboardsWidget : MonoBehaviour {
 		
 		_font = FontStore.GetFont(Zenmetor.AssetMapping.AssetMapper.Instance.MapObjectOrDefault<TextAsset>(UserText.font, UserText.font));
 
-		var d = new RecordInfo[]
+		var records = new RecordInfo[]
 	    {
 	    	new RecordInfo(Zenmetor.Localization.Strings.GetString("Vortex"),         	 	21840, false),
 	    	new RecordInfo(Zenmetor.Localization.Strings.GetString("K.Stone"),  	 	 	19840, false),
@@ -47,11 +47,11 @@ public class LeaderboardsWidget : MonoBehaviour {
 
 	    // Sorts descending by score. Subtraction is correct only while scores stay far enough from
 	    // int limits not to overflow.
-	    Array.Sort(d, delegate(RecordInfo x, RecordInfo y) { return y.Score - x.Score; });
+	    Array.Sort(records, delegate(RecordInfo x, RecordInfo y) { return y.Score - x.Score; });
 		
-		for(int i = 0; i < d.Length; ++i)
+		for(int i = 0; i < records.Length; ++i)
 		{
-			AddRecord(i + 1, d[i].UserName, d[i].Score, d[i].IsLocalUser);
+			AddRecord(i + 1, records[i].UserName, records[i].Score, records[i].IsLocalUser);
 		}
 	}
 	
@@ -61,26 +61,26 @@ public class LeaderboardsWidget : MonoBehaviour {
 	/// </summary>
 	public void AddRecord(int rank, string userName, int score, bool localPlayer)
 	{
-		var text = UserText;
-		var text2 = ScoreText;
+		var userLabel = UserText;
+		var scoreLabel = ScoreText;
 		
 		if(_recordsCount > 0)
 		{
 			GameObject go = UnityEngine.Object.Instantiate(UserText.gameObject) as GameObject;
-			text = go.GetComponent<SpriteText>();
-			text.isClone = true;
-			text.transform.parent = UserText.transform.parent;
-			text.transform.localPosition = UserText.transform.localPosition;
-			text.transform.Translate(0, -_recordsCount * SpacingY, 0);
-			text.Text = string.Empty;
+			userLabel = go.GetComponent<SpriteText>();
+			userLabel.isClone = true;
+			userLabel.transform.parent = UserText.transform.parent;
+			userLabel.transform.localPosition = UserText.transform.localPosition;
+			userLabel.transform.Translate(0, -_recordsCount * SpacingY, 0);
+			userLabel.Text = string.Empty;
 	
 			go = UnityEngine.Object.Instantiate(ScoreText.gameObject) as GameObject;
-			text2 = go.GetComponent<SpriteText>();
-			text2.isClone = true;
-			text2.transform.parent = ScoreText.transform.parent;
-			text2.transform.localPosition = ScoreText.transform.localPosition;
-			text2.transform.Translate(0, -_recordsCount * SpacingY, 0);
-			text2.Text = string.Empty;
+			scoreLabel = go.GetComponent<SpriteText>();
+			scoreLabel.isClone = true;
+			scoreLabel.transform.parent = ScoreText.transform.parent;
+			scoreLabel.transform.localPosition = ScoreText.transform.localPosition;
+			scoreLabel.transform.Translate(0, -_recordsCount * SpacingY, 0);
+			scoreLabel.Text = string.Empty;
 		}
 		
 		// Characters the font cannot draw are removed first, so a name made only of such
@@ -93,12 +93,12 @@ public class LeaderboardsWidget : MonoBehaviour {
 		
 		// A rank of 0 or below shows no rank prefix.
 		string sRank = rank > 0 ? GUIUtils.ColorYellowTitle + rank.ToString() + "." : string.Empty;
-		text.Text = sRank + (localPlayer ? GUIUtils.ColorYellowTitle : Color.white) + userName;
-		text2.Text = (localPlayer ? GUIUtils.ColorYellowTitle : Color.white) + score.ToString();
+		userLabel.Text = sRank + (localPlayer ? GUIUtils.ColorYellowTitle : Color.white) + userName;
+		scoreLabel.Text = (localPlayer ? GUIUtils.ColorYellowTitle : Color.white) + score.ToString();
 		
 		// Rows pop in 0.1 s apart, starting after 0.2 s.
-		text.gameObject.GetComponent<UIAnimationScale>().Delay = _recordsCount * 0.1f + 0.2f;
-		text2.gameObject.GetComponent<UIAnimationScale>().Delay = _recordsCount * 0.1f + 0.2f;
+		userLabel.gameObject.GetComponent<UIAnimationScale>().Delay = _recordsCount * 0.1f + 0.2f;
+		scoreLabel.gameObject.GetComponent<UIAnimationScale>().Delay = _recordsCount * 0.1f + 0.2f;
 		
 		++_recordsCount;
 	}
