@@ -49,11 +49,11 @@ public class CumulativeGoalGUI : MonoBehaviour
 		bool wasEmptyStar = _emptyStars.Remove(obj);
 		_fullStars.Add(obj);
 		
-		GameObject obj1 = Instantiate(FullStar) as GameObject;
-		obj1.active = true;
-		obj1.transform.position = obj.transform.position;
-		obj1.transform.parent = obj.transform;
-        obj1.transform.position -= Vector3.forward * 0.25f;
-		Destroy(obj1.GetComponent<UIAlign>());
+		GameObject fullStarCopy = Instantiate(FullStar) as GameObject;
+		fullStarCopy.active = true;
+		fullStarCopy.transform.position = obj.transform.position;
+		fullStarCopy.transform.parent = obj.transform;
+        fullStarCopy.transform.position -= Vector3.forward * 0.25f;
+		Destroy(fullStarCopy.GetComponent<UIAlign>());
     }
 }
