@@ -1615,7 +1615,7 @@ public class PlayerData : MonoBehaviourAndLog
 
 	/// <summary>
 	/// A missing or unreadable file is treated the same as a new player, and FirstStart overwrites
-	/// _data with fresh defaults plus the starting kit.
+	/// _data with fresh defaults plus the starting kit; an unreadable file is kept as .unreadable.
 	/// </summary>
 	private void Load()
 	{
@@ -1630,6 +1630,9 @@ public class PlayerData : MonoBehaviourAndLog
 		}
 		catch (Exception)
 		{
+			// The save that is there but cannot be read is copied aside, so the fresh one does not
+			// destroy it.
+			File.Copy(SaveDataPath, SaveDataPath + ".unreadable", true);
 			starting = false;
 		}
 

@@ -326,6 +326,7 @@ public class ProgressionTests
 		GameHarness.Restart();
 		Assert.Equal(firstSoft, Singleton.PlayerData.SoftCurrency);
 		Assert.Equal(1, Singleton.PlayerData.XP);
+		Assert.Equal("not a save", File.ReadAllText(SavePath + ".unreadable"));
 	}
 
 	// Job 26
