@@ -105,8 +105,10 @@ public class SoundManager : MonoBehaviourAndLog
 	{
 		// Dynamic Volume
 
+		// Only dimming takes the channels toward the dimmed level; the user's sound volume scales
+		// each channel's own volume and fades below.
 		float dynamicVolume=DynamicVolume;
-		if(dynamicVolume<1.0f)
+		if(_dynamicVolume<1.0f)
 		{
 			for(int i=0;i<MaxAudioSources;i++)
 			{
@@ -141,18 +143,18 @@ public class SoundManager : MonoBehaviourAndLog
 					if(_managed[i].fadeIn>0.0f && deltaTime<=_managed[i].fadeIn)
 					{
 						float factor=Mathf.Clamp01(deltaTime/_managed[i].fadeIn);
-						_managed[i].audioSource.volume=_managed[i].volume*factor;
+						_managed[i].audioSource.volume=_managed[i].volume*factor*dynamicVolume;
 					}
 					else if(_managed[i].fadeOut>0.0f)
 					{
 						// A 3 second clip with a 1 second fade-out gives factor 0.5 at 2.5 seconds
 						// in.
 						float factor=Mathf.Clamp01((_managed[i].audioSource.clip.length-deltaTime)/_managed[i].fadeOut);
-						_managed[i].audioSource.volume=_managed[i].volume*factor;
+						_managed[i].audioSource.volume=_managed[i].volume*factor*dynamicVolume;
 					}
-					else if(_managed[i].audioSource.volume!=_managed[i].volume)
+					else if(_managed[i].audioSource.volume!=_managed[i].volume*dynamicVolume)
 					{
-						_managed[i].audioSource.volume=_managed[i].volume;
+						_managed[i].audioSource.volume=_managed[i].volume*dynamicVolume;
 					}
 				}
 			}

@@ -155,6 +155,11 @@ public class SettingsTests
 		settings.SoundVolume = 0.3f;
 		AudioClip tap = SoundManager.Play("UI/generic_button_tap", false);
 		Assert.Equal(0.3f, Source(level, tap).volume, 3);
+
+		// A quiet sound fading in keeps its own volume and fade under the setting.
+		AudioClip quiet = SoundManager.Play("UI/shop_item_used", SoundManager.PriorityDefault, 0.5f, 0f, true, 1f, 0f);
+		Engine.RunSeconds(0.5f);
+		Assert.InRange(Source(level, quiet).volume, 0.5f * 0.4f * 0.3f, 0.5f * 0.6f * 0.3f);
 	}
 
 	[Fact]
