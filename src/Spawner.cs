@@ -310,8 +310,8 @@ public class Spawner : MonoBehaviourAndLog {
 	public Func<SpawnInfo> SpecialZombie(SpecialType specialType, float tier2Chance) {
 		return () => {
 			// For Any, the special type is drawn from a random integer range whose upper bound is
-			// excluded.
-			string n = specialType == SpecialType.Any ? ((SpecialType)UnityEngine.Random.Range(1, (int)SpecialType.Spitter)).ToString() : specialType.ToString();
+			// excluded, so Total keeps the last type in the draw.
+			string n = specialType == SpecialType.Any ? ((SpecialType)UnityEngine.Random.Range(1, (int)SpecialType.Total)).ToString() : specialType.ToString();
 			return new SpawnInfo(GetCharacter(n), Util.Chance(tier2Chance) ? 2 : 1);
 		};
 	}

@@ -34,6 +34,10 @@ public class CharacterTests
 			Assert.IsType<Thrower>(Assert.Single(Scene.Specials));
 			foreach (Zombie zombie in Scene.Zombies)
 				Assert.Same(Scene.Player.gameObject, zombie.AttackingWhom());
+
+			// A special of any type may be the last type, the spitter.
+			System.Func<Spawner.SpawnInfo> anySpecial = Scene.Spawner.SpecialZombie(Spawner.SpecialType.Any, 0f);
+			Assert.Contains(System.Linq.Enumerable.Range(0, 200), i => anySpecial().prefab.name == "Spitter");
 		});
 	}
 
