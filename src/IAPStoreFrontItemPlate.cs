@@ -129,7 +129,6 @@ public class IAPStoreFrontItemPlate : StoreFrontItem
     private void UpdateData()
     {
         GUIUtils.SetupPriceText( DescriptionText, _iapShopItem.Amount, _iapShopItem.currency );
-        PriceText.Text = string.Empty;
 
 		Transform buyButtonTextAnchor = transform.FindChild( "BuyLabel" );
 

@@ -88,6 +88,7 @@ public class ShopTests
 		// Only hard-currency packs that cover the shortfall of 2, smallest first.
 		IAPBuyButton[] packs = window.IAPContainer.GetComponentsInChildren<IAPBuyButton>();
 		Assert.Equal(new[] { "GoldPack1", "GoldPack2" }, System.Array.ConvertAll(packs, p => p.ShopItem.id));
+		Assert.Equal(packs[0].ShopItem.GetPriceAsString(), packs[0].PriceText.Text);
 
 		// The pack's purchase is reported by the store: the window closes and buys the item.
 		GameHarness.Tap(packs[0].BuyButton);
