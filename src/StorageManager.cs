@@ -59,6 +59,8 @@ public static class StorageManager
 		{
 			Directory.CreateDirectory(folder);
 		}
-		File.WriteAllBytes(location, data);
+		// Written beside it first, so a failed write leaves the previous file whole.
+		File.WriteAllBytes(location + ".tmp", data);
+		File.Move(location + ".tmp", location, true);
 	}
 }

@@ -9,7 +9,8 @@ namespace Zenmetor.Services
     {
         /// <summary>
         /// Null data or path throws. IO and XML failures are swallowed, so a failed save is silent
-        /// and the backup is not marked.
+        /// and the backup is not marked; the data is written to a temporary file first, so the
+        /// previous save stays whole.
         /// </summary>
         public static void Save<T>(T data, string path)
         {
@@ -23,14 +24,16 @@ namespace Zenmetor.Services
                 throw new ArgumentNullException("path");
             }
 		    string fullPath = GetFullPath(path);
+		    string tempPath = fullPath + ".tmp";
 		
 		    try
 		    {
                 XmlSerializer xmlSer = new XmlSerializer(typeof(T));
-			    using (FileStream writer = File.Create(fullPath))
+			    using (FileStream writer = File.Create(tempPath))
 			    {				
 				    xmlSer.Serialize(writer, data);
 			    }
+			    File.Move(tempPath, fullPath, true);
 			
 			    // mark the data as changed
 			    AJavaTools.Backup.DataChanged();
