@@ -82,12 +82,12 @@ public class CustomInterpolators
 	}
 	
 	/// <summary>
-	/// Returns a staircase of time alone; start and delta are ignored. For n = 4, duration = 1,
-	/// time 0.3: floor(2.15) = 2, so the result is 0.5.
+	/// Returns a staircase from start to start + delta in n steps. For n = 4, start = 0, delta = 1,
+	/// duration = 1, time 0.3: floor(2.15) = 2, so the result is 0.5.
 	/// </summary>
 	public static float LadderN(int n, float time, float start, float delta, float duration) {
 		float step = Mathf.Min(Mathf.FloorToInt(time / duration * n + 0.95f), n);
-		return (duration / n) * step;
+		return start + (delta / n) * step;
 	}
 	
 	/// <summary>
